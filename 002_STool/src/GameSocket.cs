@@ -31,7 +31,7 @@ public class GameSocket
   /// Magic 1 + version 1 + header 2 + session 2 + four 4-byte counters + checksum 2 + length 2 = 26
   /// bytes.
   /// </summary>
-  public static readonly int HEADER_SIZE = 2 + 2 + 4 + 4 + 4 + 4 + 2 + 2;
+  public static readonly int HEADER_SIZE = 2 + 2 + 2 + 4 + 4 + 4 + 4 + 2 + 2;
 
   public static readonly byte PROTOCOL_MAGIC = 0x58;
   public static readonly byte PROTOCOL_VERSION = 0;
@@ -223,6 +223,7 @@ public class GameSocket
         if (endPoint.Equals(conn.EndPoint))
         {
           mConnections.RemoveAt(j);
+          mClosedConnections.Enqueue(conn);
           return true;
         }
       }

@@ -53,7 +53,7 @@ public class MessageReader
       }
 
       mOffset = offset;
-      mLength = length;
+      mLength = offset + length;
     }
   }
 
