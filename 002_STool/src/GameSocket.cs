@@ -135,7 +135,8 @@ public class GameSocket
             }
             shouldRetryBind = true;
 
-            mSocket.Bind(new IPEndPoint(IPAddress.Any, mPort));
+            // A send before this point has already bound a client socket to an ephemeral port.
+            if (!mSocket.IsBound) mSocket.Bind(new IPEndPoint(IPAddress.Any, mPort));
             shouldRetryBind = false;
 
             isBinded = true;
