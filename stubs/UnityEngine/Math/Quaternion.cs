@@ -92,8 +92,10 @@ namespace UnityEngine
       double m20 = 2 * (qx * qz - qw * qy);
       double m22 = 1 - 2 * (qx * qx + qy * qy);
 
-      double ex = Math.Asin(Math.Max(-1.0, Math.Min(1.0, -m12)));
-      if (Math.Abs(m12) < 0.999999)
+      // atan2 keeps x accurate near +-90 degrees, where asin(-m12) loses precision.
+      double cosX = Math.Sqrt(m10 * m10 + m11 * m11);
+      double ex = Math.Atan2(-m12, cosX);
+      if (cosX > 0.0005)
       {
         return new Vector3((float)ex, (float)Math.Atan2(m02, m22), (float)Math.Atan2(m10, m11));
       }
