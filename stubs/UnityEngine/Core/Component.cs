@@ -9,6 +9,11 @@ namespace UnityEngine
   {
     [NonSerialized] internal GameObject mGameObject;
 
+    // Engine components that react when their object becomes active or inactive in a live scene
+    // (Animator restarts, AudioSource and ParticleSystem play on awake and stop).
+    internal virtual void EngineActivated() { }
+    internal virtual void EngineDeactivated() { }
+
     public GameObject gameObject { get { return mGameObject; } }
     public Transform transform { get { return mGameObject != null ? mGameObject.mTransform : null; } }
     public override string name { get { return mGameObject != null ? mGameObject.name : base.name; } set { if (mGameObject != null) mGameObject.name = value; else base.name = value; } }

@@ -57,6 +57,10 @@ namespace UnityEngine
       if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
       PlayerPrefs.Reset();
       Application.Reset();
+      UnityEngine.Purchasing.StandInStore.Reset();
+      UnityEngine.Advertisements.StandInAds.Reset();
+      UnityEngine.Analytics.StandInAnalytics.Reset();
+      GooglePlayGames.StandInPlayGames.Reset();
     }
 
     // ---------------------------------------------------------------- registry
@@ -174,6 +178,7 @@ namespace UnityEngine
       foreach (Component c in go.mComponents.ToArray())
       {
         if (c is MonoBehaviour mb) AwakeAndEnable(mb);
+        else c.EngineActivated();
         if (!go.activeInHierarchy) return;
       }
       foreach (Transform child in go.mTransform.mChildren.ToArray()) Activate(child.mGameObject);
@@ -192,6 +197,7 @@ namespace UnityEngine
             Messages.Call(mb, "OnDisable", null, false);
           }
         }
+        else c.EngineDeactivated();
       }
       foreach (Transform child in go.mTransform.mChildren.ToArray())
       {

@@ -1,0 +1,22 @@
+// Stand-in for InControl.InputControlType: the controls the game's sources name.
+namespace InControl
+{
+  public enum InputControlType
+  {
+    None = 0,
+    LeftStickUp,
+    LeftStickDown,
+    LeftStickLeft,
+    LeftStickRight,
+    DPadUp,
+    DPadDown,
+    DPadLeft,
+    DPadRight,
+    Action1,
+    Action2,
+    Action3,
+    RightTrigger,
+    Back,
+    Pause
+  }
+}

@@ -1,0 +1,52 @@
+// Stand-in for Unity Ads (UnityEngine.Advertisements): nothing is shown; an ad is ready only when a test arms one through StandInAds.
+using System;
+
+namespace UnityEngine.Advertisements
+{
+  public enum ShowResult
+  {
+    Failed = 0,
+    Skipped = 1,
+    Finished = 2
+  }
+
+  public class ShowOptions
+  {
+    public Action<ShowResult> resultCallback { get; set; }
+  }
+
+  public static class Advertisement
+  {
+    /// <summary>True on the mobile platforms (Application.platform Android or IPhonePlayer).</summary>
+    public static bool isSupported
+    {
+      get { return Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer; }
+    }
+
+    public static bool isInitialized { get { return StandInAds.Initialized; } }
+
+    public static void Initialize(string gameId, bool testMode)
+    {
+      StandInAds.RecordInitialize(gameId, testMode);
+    }
+
+    /// <summary>False unless a test armed an ad with StandInAds.SetNextResult.</summary>
+    public static bool IsReady(string placementId)
+    {
+      return StandInAds.HasAd;
+    }
+
+    /// <summary>
+    /// Reports the armed result through options.resultCallback at once (and disarms it), or Failed
+    /// when no ad is ready.
+    /// </summary>
+    public static void Show(string placementId, ShowOptions options)
+    {
+      ShowResult result = StandInAds.TakeResult(placementId);
+      if (options != null && options.resultCallback != null)
+      {
+        options.resultCallback(result);
+      }
+    }
+  }
+}

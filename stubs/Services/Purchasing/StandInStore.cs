@@ -1,0 +1,96 @@
+// Host side of the stand-in billing service (not part of Unity IAP): prices, the one test-armed purchase, and what the game asked for.
+using System.Collections.Generic;
+
+namespace UnityEngine.Purchasing
+{
+  public static class StandInStore
+  {
+    class Price
+    {
+      public decimal amount;
+      public string currency;
+      public string text;
+    }
+
+    static readonly Dictionary<string, Price> sPrices = new Dictionary<string, Price>();
+    static readonly List<string> sPurchaseRequests = new List<string>();
+    static readonly List<string> sConfirmedPurchases = new List<string>();
+    static string sApprovedProductId;
+    static string sApprovedReceipt;
+    static int sNextTransaction = 1;
+
+    /// <summary>
+    /// TEST ONLY. Arms exactly one purchase: the next InitiatePurchase of this product id reaches
+    /// the listener's ProcessPurchase with a Product that carries this receipt and a new transaction
+    /// id, instead of failing with PaymentDeclined. A second call replaces the armed purchase. This
+    /// is the only way a purchase gets through the stand-in store. Receipt validation stays in force
+    /// (CrossPlatformValidator rejects every receipt).
+    /// </summary>
+    public static void ApproveNextPurchase(string productId, string receipt)
+    {
+      sApprovedProductId = productId;
+      sApprovedReceipt = receipt;
+    }
+
+    /// <summary>Price that products with this id get when the store lists them (default 0.99 USD, "$0.99").</summary>
+    public static void SetPrice(string productId, decimal price, string isoCurrencyCode, string localizedPriceString)
+    {
+      sPrices[productId] = new Price { amount = price, currency = isoCurrencyCode, text = localizedPriceString };
+    }
+
+    /// <summary>Product ids passed to InitiatePurchase, in order.</summary>
+    public static IReadOnlyList<string> PurchaseRequests { get { return sPurchaseRequests; } }
+
+    /// <summary>Product ids passed to ConfirmPendingPurchase, in order.</summary>
+    public static IReadOnlyList<string> ConfirmedPurchases { get { return sConfirmedPurchases; } }
+
+    /// <summary>Forgets prices, the armed purchase and the recorded requests.</summary>
+    public static void Reset()
+    {
+      sPrices.Clear();
+      sPurchaseRequests.Clear();
+      sConfirmedPurchases.Clear();
+      sApprovedProductId = null;
+      sApprovedReceipt = null;
+      sNextTransaction = 1;
+    }
+
+    internal static ProductMetadata MetadataFor(string productId)
+    {
+      Price price;
+      if (productId != null && sPrices.TryGetValue(productId, out price))
+      {
+        return new ProductMetadata(price.text, price.currency, price.amount);
+      }
+      return new ProductMetadata("$0.99", "USD", 0.99m);
+    }
+
+    internal static bool TakeApproval(string productId, out string receipt)
+    {
+      receipt = null;
+      if (sApprovedProductId == null || sApprovedProductId != productId)
+      {
+        return false;
+      }
+      receipt = sApprovedReceipt;
+      sApprovedProductId = null;
+      sApprovedReceipt = null;
+      return true;
+    }
+
+    internal static string NewTransactionId()
+    {
+      return "standin-transaction-" + (sNextTransaction++);
+    }
+
+    internal static void RecordPurchaseRequest(string productId)
+    {
+      sPurchaseRequests.Add(productId);
+    }
+
+    internal static void RecordConfirmation(string productId)
+    {
+      sConfirmedPurchases.Add(productId);
+    }
+  }
+}

@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine.EventSystems.UIBehaviour: the MonoBehaviour base of the UI components and the event system.
+namespace UnityEngine.EventSystems
+{
+  public abstract class UIBehaviour : MonoBehaviour
+  {
+    protected UIBehaviour() { }
+
+    protected virtual void Awake() { }
+    protected virtual void OnEnable() { }
+    protected virtual void Start() { }
+    protected virtual void OnDisable() { }
+    protected virtual void OnDestroy() { }
+
+    public virtual bool IsActive() { return isActiveAndEnabled; }
+    public bool IsDestroyed() { return this == null; }
+  }
+}

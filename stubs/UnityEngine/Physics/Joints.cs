@@ -1,0 +1,27 @@
+// Stand-in for UnityEngine.Joint, HingeJoint and JointLimits: settings kept, nothing is held or broken.
+namespace UnityEngine
+{
+  public struct JointLimits
+  {
+    public float min { get; set; }
+    public float max { get; set; }
+    public float bounciness { get; set; }
+    public float bounceMinVelocity { get; set; }
+    public float contactDistance { get; set; }
+  }
+
+  public class Joint : Component
+  {
+    public Rigidbody connectedBody;
+    public Vector3 anchor;
+    public Vector3 axis = Vector3.right;
+    public float breakForce = float.PositiveInfinity;
+    public float breakTorque = float.PositiveInfinity;
+  }
+
+  public class HingeJoint : Joint
+  {
+    public bool useLimits;
+    public JointLimits limits;
+  }
+}

@@ -1,0 +1,120 @@
+// Stand-in for UnityEngine.Physics and RaycastHit: nothing collides, rays hit nothing; OverlapSphere is a plain geometric query.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+  public struct RaycastHit
+  {
+    public Vector3 point { get; set; }
+    public Vector3 normal { get; set; }
+    public float distance { get; set; }
+    public Collider collider { get; set; }
+    public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
+    public Transform transform
+    {
+      get
+      {
+        Rigidbody body = rigidbody;
+        if (body != null) return body.transform;
+        return collider != null ? collider.transform : null;
+      }
+    }
+  }
+
+  public class Physics
+  {
+    public const int IgnoreRaycastLayer = 1 << 2;
+    public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+    public const int AllLayers = ~0;
+
+    public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+    public static bool queriesHitTriggers = true;
+
+    static readonly HashSet<(int, int)> sIgnoredColliders = new HashSet<(int, int)>();
+    static readonly HashSet<(int, int)> sIgnoredLayers = new HashSet<(int, int)>();
+
+    static (int, int) Pair(int a, int b) { return a < b ? (a, b) : (b, a); }
+
+    // ------------------------------------------------------------ rays: there is no world to hit
+
+    public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+    {
+      return false;
+    }
+
+    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+    {
+      hitInfo = default(RaycastHit);
+      return false;
+    }
+
+    public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+    {
+      return false;
+    }
+
+    public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+    {
+      hitInfo = default(RaycastHit);
+      return false;
+    }
+
+    public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+    {
+      return new RaycastHit[0];
+    }
+
+    public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+    {
+      return new RaycastHit[0];
+    }
+
+    // ------------------------------------------------------------ overlap
+
+    /// <summary>
+    /// The enabled colliders of active objects on the mask's layers whose shape (a sphere collider)
+    /// or bounds (the others) meet the sphere; triggers too while queriesHitTriggers is set.
+    /// </summary>
+    public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
+    {
+      var found = new List<Collider>();
+      float r2 = radius * radius;
+      foreach (Object o in Object.FindObjectsOfType(typeof(Collider)))
+      {
+        var c = (Collider)o;
+        if (!c.enabled || (c.isTrigger && !queriesHitTriggers)) continue;
+        if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
+        bool hit;
+        if (c is SphereCollider s)
+        {
+          float reach = radius + s.worldRadius;
+          hit = (s.worldCenter - position).sqrMagnitude <= reach * reach;
+        }
+        else hit = c.bounds.SqrDistance(position) <= r2;
+        if (hit) found.Add(c);
+      }
+      return found.ToArray();
+    }
+
+    // ------------------------------------------------------------ collision settings (kept)
+
+    public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+    {
+      var key = Pair(collider1.GetInstanceID(), collider2.GetInstanceID());
+      if (ignore) sIgnoredColliders.Add(key); else sIgnoredColliders.Remove(key);
+    }
+
+    public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
+    {
+      return sIgnoredColliders.Contains(Pair(collider1.GetInstanceID(), collider2.GetInstanceID()));
+    }
+
+    public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+    {
+      var key = Pair(layer1, layer2);
+      if (ignore) sIgnoredLayers.Add(key); else sIgnoredLayers.Remove(key);
+    }
+
+    public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return sIgnoredLayers.Contains(Pair(layer1, layer2)); }
+  }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.Light: keeps its values, lights nothing.
+namespace UnityEngine
+{
+  public sealed class Light : Behaviour
+  {
+    public float intensity = 1f;
+    public Color color = Color.white;
+  }
+}
