@@ -1,8 +1,8 @@
 /// <summary>
-/// Marks a method with the merge strategy for a value; one per method.
+/// Marks a field with the merge strategy for its value; one per field.
 /// </summary>
 [System.Serializable]
-[System.AttributeUsage(System.AttributeTargets.Method, AllowMultiple = false)]
+[System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = false)]
 public class SyncStrategyAttribute : System.Attribute {
     public SyncStrategyAttribute(PlayerValue.SyncStrategy strategy)
     {

@@ -32,13 +32,13 @@ public class TitleData : UnityEngine.ScriptableObject, StoreManager.IListener
         }
     }
     
-    public StoreItem FindItem(string itemId)
+    public PlayerDataModels.StoreItem FindItem(string itemId)
     {
         if (m_TitleData != null && m_TitleData.Store != null && m_TitleData.Store.Items != null)
         {
             for (int i = 0, c = m_TitleData.Store.Items.Count; i < c; ++i)
             {
-                StoreItem item = m_TitleData.Store.Items[i];
+                PlayerDataModels.StoreItem item = m_TitleData.Store.Items[i];
                 if (item != null && item.Id == itemId)
                 {
                     return item;
@@ -57,7 +57,7 @@ public class TitleData : UnityEngine.ScriptableObject, StoreManager.IListener
         {
             for (int i = 0, c = m_TitleData.Store.Items.Count; i < c; ++i)
             {
-                StoreItem item = m_TitleData.Store.Items[i];
+                PlayerDataModels.StoreItem item = m_TitleData.Store.Items[i];
                 // Only "Durable" and "Consumable" types become store products; any other type is
                 // not offered.
                 if (item.Type == "Durable")
@@ -88,7 +88,7 @@ public class TitleData : UnityEngine.ScriptableObject, StoreManager.IListener
     
     public IObservable<Product> ProcessPurchase(Product purchasedProduct)
     {
-        StoreItem item = FindItem(purchasedProduct.definition.id);
+        PlayerDataModels.StoreItem item = FindItem(purchasedProduct.definition.id);
         if (item == null)
         {
             return Observable.Throw<Product>(new Exception("Unknown product id: " + purchasedProduct.definition.id));

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// Keeps the truck kinematic, driven by UpdateTransform, until it is hit. Then it turns into free

@@ -267,10 +267,11 @@ public class WaterSurface : MonoBehaviour
 					
 					if(!UpdateBody(ountilBody, start, i - 1))
 					{
-						// A body fully out of the water is dropped with all its entries, and the
-						// loop bounds shrink to match.
+						// A body fully out of the water is dropped with all its entries, the loop
+						// bounds shrink to match, and i steps back to where the next body now starts.
 						mColliders.RemoveRange(start, i - start);
 						iEnd = colCount = mColliders.Count;
+						i = start;
 					}
 				}
 				
@@ -414,9 +415,12 @@ public class WaterSurface : MonoBehaviour
 				
 				waterPos.y = mWaterLevel;
 				
-				AudioController.Play(WaterController.active.bubbleAudioId, waterPos);
+				if(WaterController.active != null)
+				{
+					AudioController.Play(WaterController.active.bubbleAudioId, waterPos);
 				
-				WaterController.active.EmmitRipple(waterPos);
+					WaterController.active.EmmitRipple(waterPos);
+				}
 				
 				item = mColliders[startIdx];
 				item.data.wasUnderwater = true;

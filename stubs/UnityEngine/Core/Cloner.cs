@@ -41,7 +41,13 @@ namespace UnityEngine
         t.mLocalRotation = rotation.Value;
         if (parent != null) t.SetParent(parent, true);
       }
-      else if (parent != null)
+      else if (parent == null)
+      {
+        // a root copy keeps the original's world pose
+        t.mLocalPosition = srcGo.mTransform.position;
+        t.mLocalRotation = srcGo.mTransform.rotation;
+      }
+      else
       {
         if (worldSpace)
         {

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A path object referenced by SpawnPos (startPath, startPathCrate).
+/// </summary>
+public class SplinePath : MonoBehaviour
+{
+}
