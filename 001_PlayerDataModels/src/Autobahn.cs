@@ -1548,12 +1548,8 @@ public class Autobahn : MonoBehaviour
 		for (int i = 3; i < mLanes.Length; ++ i) {
 			mLanes[i].Blocked = false;
 		}
-		if (Tooltip.Instance != null) {
-			Tooltip.Instance.HideTooltiparrow();
-		}
-		if (CandyInGameUI.Instance != null) {
-			CandyInGameUI.Instance.HideArrow();
-		}
+		Tooltip.Instance.HideTooltiparrow();
+		CandyInGameUI.Instance.HideArrow();
 		// reset multiplicator deduction
 		mPlayerCar.playerCar.MultiplicatorReducer = mPlayerCar.ScoredBahnPosition;
 	}
@@ -1619,9 +1615,8 @@ public class Autobahn : MonoBehaviour
 			float posOnRoad = newPart.Start + UnityEngine.Random.Range(MinOffset, MaxOffset);
 			while (posOnRoad < newPart.Start + newPart.Length) {
 				float side = laneId <= 0 ? -1.0f : 1.0f;
-				// posBeside is in lane units, as SpawnTree reads it: 4.2 up to 15 + 1.5 per lane
-				// step, i.e. about 16.5 m to 72 m from the road centre, beside the outer lanes. Trees
-				// stand every 4.2..4.5 m along the road, for each of the six lanes.
+				// Trees stand 4.2 m up to 15 m + 1.5 m per lane step to the side of the road, and
+				// every 4.2..4.5 m along it, for each of the six lanes.
 				float posBeside = side * UnityEngine.Random.Range(minDistOnRoad, maxDistOnRoad + Mathf.Abs(laneId) * 1.5f);
 				float pOR = posOnRoad;
 				newPart.SpawnTree(trees[UnityEngine.Random.Range(0, trees.Count)], pOR, posBeside);

@@ -108,7 +108,7 @@ public class CarBoost : MonoBehaviour
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.M) || (GamePlatform.IsTV && (InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed || Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveControllerDevice.RightTrigger.WasPressed)) && !GameSceneManager.Paused)
+        if ((Input.GetKeyDown(KeyCode.M) || (GamePlatform.IsTV && (InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed || Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveControllerDevice.RightTrigger.WasPressed))) && !GameSceneManager.Paused)
         {
             FireNitro();
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Siren and lights of a cop car: while the game runs the siren plays and the lights h1..h5 flash
-/// one after another, each for duration seconds; a tap honks. A crash ends both.
+/// one after another, each for duration seconds. A crash ends both.
 /// </summary>
 public class CopCar : MonoBehaviour
 {
@@ -50,14 +50,6 @@ public class CopCar : MonoBehaviour
             siren.Stop();
         }
         SetLights(-1);
-    }
-
-    void HandleTap()
-    {
-        if (mRunning && honk != null)
-        {
-            honk.Play();
-        }
     }
 
     void Update()

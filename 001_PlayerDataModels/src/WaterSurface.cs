@@ -415,12 +415,9 @@ public class WaterSurface : MonoBehaviour
 				
 				waterPos.y = mWaterLevel;
 				
-				if(WaterController.active != null)
-				{
-					AudioController.Play(WaterController.active.bubbleAudioId, waterPos);
+				AudioController.Play(WaterController.active.bubbleAudioId, waterPos);
 				
-					WaterController.active.EmmitRipple(waterPos);
-				}
+				WaterController.active.EmmitRipple(waterPos);
 				
 				item = mColliders[startIdx];
 				item.data.wasUnderwater = true;

@@ -42,7 +42,10 @@ namespace UnityEngine
     /// <summary>Ends everything and starts again empty: objects, scenes, time, input, prefs cache.</summary>
     public static void Reset(string persistentDataPath = null)
     {
+      // what is still alive ends as it would when the app closes (OnDisable, OnDestroy)
       sScopes.Clear();
+      foreach (GameObject go in sObjects.ToArray()) if (!go.mDestroyed && go.mTransform.mParent == null) DestroyTree(go);
+      foreach (ScriptableObject so in sScriptables.ToArray()) if (!so.mDestroyed) DestroyNow(so);
       sObjects.Clear();
       sScriptables.Clear();
       sBehaviours.Clear();

@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using InControl;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Example
+{
+	/// <summary>
+	/// Starts the game as the player does: loads scene 0 and runs the frame loop, with keys from the
+	/// terminal (in real time) or from a script on standard input (frame by frame, deterministic).
+	/// Prints the game's log and once a second of game time the state and what the HUD shows. On Q
+	/// or at the end of input the app goes to the background and quits, which saves.
+	///
+	///   dotnet run --project example -- [data-folder]      (default: ./data)
+	/// </summary>
+	public static class Program
+	{
+		enum Key { Left, Right, Up, Down, A, D, W, S, Space, Return, M, Pause, Escape, Quit }
+
+		/// <summary>
+		/// Frames a script waits after each key, and for a '.'.
+		/// </summary>
+		const int ksFramesAfterKey = 6;
+		const int ksFramesPerDot = 30;
+
+		public static int Main(string[] args)
+		{
+			if (args.Length > 1 || (args.Length == 1 && args[0].StartsWith("-")))
+			{
+				Console.Error.WriteLine("usage: dotnet run --project example -- [data-folder]   (keys: see README, section Start)");
+				return 2;
+			}
+			string dataFolder = Path.GetFullPath(args.Length == 1 ? args[0] : "data");
+			Directory.CreateDirectory(dataFolder);
+
+			UnityEngine.Debug.Output = Console.WriteLine;
+			EngineHost.Reset(dataFolder);
+			if (Console.IsInputRedirected)
+			{
+				// A script plays the same run every time.
+				UnityEngine.Random.InitState(1);
+			}
+			ExampleGame.Register();
+			EngineHost.LoadFirstScene(0);
+			Console.WriteLine("[host] data folder " + dataFolder + ", coins " + PlayerData.Instance.Coins.TotalValue);
+
+			if (Console.IsInputRedirected)
+			{
+				RunScript(Console.In.ReadToEnd());
+			}
+			else
+			{
+				RunInteractive();
+			}
+
+			EngineHost.SetApplicationPaused(true);
+			EngineHost.Quit();
+			Console.WriteLine("[host] saved, coins " + PlayerData.Instance.Coins.TotalValue + ", script exceptions " + EngineHost.Exceptions.Count);
+			return 0;
+		}
+
+		// ------------------------------------------------------------ frames
+
+		static float msNextStatus = 1.0f;
+
+		static void Frame()
+		{
+			EngineHost.Frame();
+			if (Time.unscaledTime >= msNextStatus)
+			{
+				msNextStatus += 1.0f;
+				Console.WriteLine(Status());
+			}
+		}
+
+		static void RunInteractive()
+		{
+			Console.WriteLine("[host] keys: arrows/A/D steer, Space tap, Return dynamite/select, M power-up, P/Esc pause/back, Q quit");
+			Stopwatch clock = Stopwatch.StartNew();
+			for (long frame = 1; ; ++frame)
+			{
+				while (Console.KeyAvailable)
+				{
+					Key? key = FromConsole(Console.ReadKey(true).Key);
+					if (key == Key.Quit)
+					{
+						return;
+					}
+					if (key.HasValue)
+					{
+						Press(key.Value);
+					}
+				}
+				Frame();
+				int wait = (int)(frame * EngineHost.FrameStep * 1000.0f - clock.ElapsedMilliseconds);
+				if (wait > 0)
+				{
+					Thread.Sleep(wait);
+				}
+			}
+		}
+
+		static Key? FromConsole(ConsoleKey key)
+		{
+			switch (key)
+			{
+				case ConsoleKey.LeftArrow: return Key.Left;
+				case ConsoleKey.RightArrow: return Key.Right;
+				case ConsoleKey.UpArrow: return Key.Up;
+				case ConsoleKey.DownArrow: return Key.Down;
+				case ConsoleKey.A: return Key.A;
+				case ConsoleKey.D: return Key.D;
+				case ConsoleKey.W: return Key.W;
+				case ConsoleKey.S: return Key.S;
+				case ConsoleKey.Spacebar: return Key.Space;
+				case ConsoleKey.Enter: return Key.Return;
+				case ConsoleKey.M: return Key.M;
+				case ConsoleKey.P: return Key.Pause;
+				case ConsoleKey.Escape: return Key.Escape;
+				case ConsoleKey.Q: return Key.Quit;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A script: each character is a key pressed for one frame, followed by ksFramesAfterKey
+		/// frames; '.' waits a second; whitespace is ignored and '#' starts a comment. Keys: a d w s m
+		/// p q, '_' (space), and &lt;left&gt; &lt;right&gt; &lt;up&gt; &lt;down&gt; &lt;enter&gt;
+		/// &lt;space&gt; &lt;esc&gt;, or the terminal's arrow sequences (ESC [ A..D).
+		/// </summary>
+		static void RunScript(string script)
+		{
+			foreach (Key? key in ParseScript(script))
+			{
+				if (key == Key.Quit)
+				{
+					return;
+				}
+				int frames = ksFramesPerDot;
+				if (key.HasValue)
+				{
+					Press(key.Value);
+					frames = 1 + ksFramesAfterKey;
+				}
+				for (int i = 0; i < frames; ++i)
+				{
+					Frame();
+				}
+			}
+		}
+
+		static IEnumerable<Key?> ParseScript(string s)
+		{
+			for (int i = 0; i < s.Length; ++i)
+			{
+				char c = s[i];
+				if (c == '#')
+				{
+					while (i < s.Length && s[i] != '\n') ++i;
+					continue;
+				}
+				if (char.IsWhiteSpace(c))
+				{
+					continue;
+				}
+				if (c == '.')
+				{
+					yield return null;
+					continue;
+				}
+				if (c == '\x1b')
+				{
+					if (i + 2 < s.Length && s[i + 1] == '[' && "ABCD".IndexOf(s[i + 2]) >= 0)
+					{
+						yield return new[] { Key.Up, Key.Down, Key.Right, Key.Left }["ABCD".IndexOf(s[i + 2])];
+						i += 2;
+					}
+					else
+					{
+						yield return Key.Escape;
+					}
+					continue;
+				}
+				if (c == '<')
+				{
+					int end = s.IndexOf('>', i);
+					if (end < 0)
+					{
+						throw new FormatException("script: '<' without '>' at " + i);
+					}
+					string name = s.Substring(i + 1, end - i - 1).ToLowerInvariant();
+					i = end;
+					switch (name)
+					{
+						case "left": yield return Key.Left; break;
+						case "right": yield return Key.Right; break;
+						case "up": yield return Key.Up; break;
+						case "down": yield return Key.Down; break;
+						case "enter": case "return": yield return Key.Return; break;
+						case "space": yield return Key.Space; break;
+						case "esc": case "escape": yield return Key.Escape; break;
+						default: throw new FormatException("script: unknown key <" + name + ">");
+					}
+					continue;
+				}
+				switch (char.ToLowerInvariant(c))
+				{
+					case 'a': yield return Key.A; break;
+					case 'd': yield return Key.D; break;
+					case 'w': yield return Key.W; break;
+					case 's': yield return Key.S; break;
+					case 'm': yield return Key.M; break;
+					case 'p': yield return Key.Pause; break;
+					case 'q': yield return Key.Quit; break;
+					case '_': yield return Key.Space; break;
+					default: throw new FormatException("script: unknown key '" + c + "'");
+				}
+			}
+		}
+
+		// ------------------------------------------------------------ input
+
+		/// <summary>
+		/// The key is down for the next frame, on the keyboard and on the controller where one has the
+		/// same button; the scripts read either.
+		/// </summary>
+		static void Press(Key key)
+		{
+			InputDevice device = InputManager.ActiveDevice;
+			switch (key)
+			{
+				case Key.Left: UnityEngine.Input.PressKey(KeyCode.LeftArrow); device.Press(InputControlType.DPadLeft); break;
+				case Key.Right: UnityEngine.Input.PressKey(KeyCode.RightArrow); device.Press(InputControlType.DPadRight); break;
+				case Key.Up: UnityEngine.Input.PressKey(KeyCode.UpArrow); device.Press(InputControlType.DPadUp); break;
+				case Key.Down: UnityEngine.Input.PressKey(KeyCode.DownArrow); device.Press(InputControlType.DPadDown); break;
+				case Key.A: UnityEngine.Input.PressKey(KeyCode.A); break;
+				case Key.D: UnityEngine.Input.PressKey(KeyCode.D); break;
+				case Key.W: UnityEngine.Input.PressKey(KeyCode.W); break;
+				case Key.S: UnityEngine.Input.PressKey(KeyCode.S); break;
+				case Key.Space: UnityEngine.Input.PressKey(KeyCode.Space); break;
+				case Key.Return: UnityEngine.Input.PressKey(KeyCode.Return); break;
+				case Key.M: UnityEngine.Input.PressKey(KeyCode.M); break;
+				case Key.Pause:
+				case Key.Escape:
+					// Nothing in the game pauses on a key: in a run the player taps the HUD's pause
+					// button; elsewhere it is the back key (Escape, the controller's B).
+					if (GameSceneManager.Active != null && GameSceneManager.Active.StateMachine.CurrentState == GameState.Playing &&
+						!GameSceneManager.Paused && PlayerHUD_uGUI.Instance != null)
+					{
+						Tap(PlayerHUD_uGUI.Instance.pauseButton);
+					}
+					else
+					{
+						UnityEngine.Input.PressKey(KeyCode.Escape);
+						device.Press(InputControlType.Action2);
+					}
+					break;
+			}
+		}
+
+		/// <summary>
+		/// A finger on an on-screen button: the click the event system would route to it.
+		/// </summary>
+		static void Tap(GameObject button)
+		{
+			EventSystem eventSystem = EventSystem.current;
+			if (button != null && eventSystem != null)
+			{
+				ExecuteEvents.Execute(button, new PointerEventData(eventSystem), ExecuteEvents.pointerClickHandler);
+			}
+		}
+
+		// ------------------------------------------------------------ status
+
+		static string Status()
+		{
+			string time = string.Format("[{0,6:0.0}s] ", Time.unscaledTime);
+			GameSceneManager game = GameSceneManager.Active;
+			PlayerHUD_uGUI hud = PlayerHUD_uGUI.Instance;
+			if (game != null && hud != null)
+			{
+				string state = game.StateMachine.CurrentState.ToString() + (GameSceneManager.Paused ? " (paused)" : "");
+				PlayerCar player = PlayerCar.active;
+				string car = player == null ? "" : string.Format(" | lane {0} at {1:0} m, {2:0} m/s{3}",
+					player.car.Lane, player.car.BahnPosition, player.car.speed, player.car.HasCrashed ? ", crashed" : "");
+				return time + "Game " + state + car + " | score " + hud.scoreLabel.text + " x" + hud.multiplicatorLabel.text +
+					" coins " + hud.coinsLabel.text + " dynamite " + hud.dynamiteLabel.text;
+			}
+			ScreenManager screens = ScreenManager.Active;
+			if (screens != null && MainMenu.Instance != null)
+			{
+				Animator open = Build.Get<Animator>(screens, "m_Open");
+				return time + "Menu panel " + (open != null ? open.name : "-") + " | coins " + PlayerData.Instance.Coins.TotalValue;
+			}
+			return time + "Loading";
+		}
+	}
+}
