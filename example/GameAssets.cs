@@ -35,10 +35,21 @@ namespace Example
 
 			playerCars = Asset<PlayerCarPrefabCollection>("PlayerCars");
 			Set(playerCars, "m_Prefabs", new[] {
-				prefabs.PlayerCarPrefab(CarInfo("Coupe", 0), 10.0f, 80.0f),
-				prefabs.PlayerCarPrefab(CarInfo("Cubara", 2000), 12.0f, 90.0f),
+				prefabs.PlayerCarPrefab(CarInfo("Cubara", 0), 10.0f, 80.0f),
+				// The cars a test drive offers (PlayerCar.ksTestableCars), each bought with coins.
+				prefabs.PlayerCarPrefab(CarInfo("Coupe", 2000), 12.0f, 90.0f),
+				prefabs.PlayerCarPrefab(CarInfo("CopCar", 3000), 12.0f, 90.0f),
+				prefabs.PlayerCarPrefab(CarInfo("Pickup", 4000), 11.0f, 85.0f, prefabs.PickupParts),
+				prefabs.PlayerCarPrefab(CarInfo("IceTruck", 5000), 10.0f, 80.0f),
+				prefabs.PlayerCarPrefab(CarInfo("Hackervan", 6000), 12.0f, 90.0f, prefabs.HackervanParts),
+				prefabs.PlayerCarPrefab(CarInfo("Hovercraft", 8000), 13.0f, 95.0f),
 			});
 			prefabs.playerCars.AddRange(Get<PlayerCar[]>(playerCars, "m_Prefabs"));
+			// The tank is the secret car (its best crash is kept apart): a car a configuration can
+			// choose, not one the car menu sells.
+			Set(playerCars, "m_Prefabs", Get<PlayerCar[]>(playerCars, "m_Prefabs").Concat(new[] {
+				prefabs.PlayerCarPrefab(CarInfo("Tank", 10000), 8.0f, 60.0f, prefabs.TankParts),
+			}).ToArray());
 
 			cars = Asset<CarsPrefabCollection>("Cars");
 			Set(cars, "m_Prefabs", prefabs.traffic.ToArray());

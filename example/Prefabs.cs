@@ -18,7 +18,9 @@ namespace Example
 		public GameObject cone;
 		public TextMesh infoText;
 		public GameObject hitListItem;
-		public Explosion tntExplosion, crashExplosion;
+		public Explosion tntExplosion, crashExplosion, shellExplosion;
+		public GameObject waterSplashHeavy, waterSplashLight;
+		GameObject hackingParticles, hackingGround;
 		public readonly List<Car> traffic = new List<Car>();
 		public readonly List<PlayerCar> playerCars = new List<PlayerCar>();
 		public readonly Dictionary<string, GameObject> powerUps = new Dictionary<string, GameObject>();
@@ -56,11 +58,26 @@ namespace Example
 			});
 			tntExplosion = ExplosionPrefab("TNTExplosion", effect, 12.0f);
 			crashExplosion = ExplosionPrefab("CrashExplosion", effect, 8.0f);
+			shellExplosion = ExplosionPrefab("ShellExplosion", effect, 6.0f);
+			waterSplashHeavy = EngineHost.Prefab("WaterExplosionHeavy", go => go.AddComponent<ParticleSystem>());
+			waterSplashLight = EngineHost.Prefab("WaterExplosionLight", go => go.AddComponent<ParticleSystem>());
 
 			traffic.Add(TrafficCar("Atilog", 1.0f, 1100.0f));
 			traffic.Add(TrafficCar("Cubara", 1.0f, 1300.0f));
 			traffic.Add(TrafficCar("Liga", 0.8f, 1000.0f));
 			traffic.Add(TruckPrefab("WoodTruck", 0.4f));
+			// The cars whose abilities the hijack takes. Spawn fact 0: no share of the random traffic,
+			// so a seeded run's traffic stays as it was; a test puts them on the road (CreateCar).
+			traffic.Add(TrafficCar("CopCar", 0.0f, 1400.0f, CopCarParts));
+			traffic.Add(TrafficCar("CandyCopCar", 0.0f, 1400.0f, car =>
+			{
+				car.gameObject.AddComponent<CandyCopCar>();
+				car.bodyProperties.drag = 0.3f;
+			}));
+			traffic.Add(TrafficCar("Pickup", 0.0f, 1600.0f));
+
+			hackingParticles = EngineHost.Prefab("HackingParticles", go => go.AddComponent<ParticleSystem>());
+			hackingGround = EngineHost.Prefab("HackingGround", go => go.AddComponent<GroundEffect>());
 
 			powerUps["boost"] = BoostPowerUp();
 			powerUps["jump"] = JumpPowerUp();
@@ -160,14 +177,38 @@ namespace Example
 			return w;
 		}
 
-		static Car TrafficCar(string model, float spawnFact, float mass)
+		static Car TrafficCar(string model, float spawnFact, float mass, System.Action<Car> special = null)
 		{
 			return EngineHost.Prefab(model, go =>
 			{
 				Car car = CarBase(go, model, mass);
 				car.carSpawnFact = spawnFact;
-				go.AddComponent<Rigidbody>().isKinematic = true;
+				Rigidbody body = go.AddComponent<Rigidbody>();
+				body.isKinematic = true;
+				body.mass = mass;
+				if (special != null)
+				{
+					special(car);
+				}
 			}).GetComponent<Car>();
+		}
+
+		/// <summary>
+		/// The cop car's siren with its five lights, and its horn, in the mesh (where Hackervan looks
+		/// for them when it takes the car over).
+		/// </summary>
+		static void CopCarParts(Car car)
+		{
+			CopCar cop = car.gameObject.AddComponent<CopCar>();
+			cop.siren = Child<AudioSource>("Siren", car.meshTransform);
+			cop.siren.clip = AudioClip.Create("Siren", 44100, 1, 44100, false);
+			cop.siren.loop = true;
+			cop.h1 = Obj("H1", cop.siren.transform);
+			cop.h2 = Obj("H2", cop.siren.transform);
+			cop.h3 = Obj("H3", cop.siren.transform);
+			cop.h4 = Obj("H4", cop.siren.transform);
+			cop.h5 = Obj("H5", cop.siren.transform);
+			cop.honk = Child<AudioSource>("Honk", car.meshTransform);
 		}
 
 		/// <summary>
@@ -221,7 +262,7 @@ namespace Example
 		/// <summary>
 		/// A player's car: the car, its rigidbody and engine sound, and the unlock info of its model.
 		/// </summary>
-		public PlayerCar PlayerCarPrefab(UnlockableCarInfo info, float speedGainPerMinute, float maxSpeed)
+		public PlayerCar PlayerCarPrefab(UnlockableCarInfo info, float speedGainPerMinute, float maxSpeed, System.Action<PlayerCar> special = null)
 		{
 			return EngineHost.Prefab(info.modelName, go =>
 			{
@@ -235,7 +276,76 @@ namespace Example
 				player.unlockable = info;
 				player.engineStartAudioSource = Child<AudioSource>("EngineStart", go.transform);
 				player.tntExplosion = tntExplosion;
+				if (special != null)
+				{
+					special(player);
+				}
 			}).GetComponent<PlayerCar>();
+		}
+
+		/// <summary>
+		/// The hacker van: takes over the car ahead (HUD action button, swipe up, double tap) and gains
+		/// its ability; a sports car's nitro comes from BoostPrefab.
+		/// </summary>
+		public void HackervanParts(PlayerCar player)
+		{
+			Hackervan van = player.gameObject.AddComponent<Hackervan>();
+			van.SateliteDish = Child<Animator>("SateliteDish", player.GetComponent<Car>().meshTransform);
+			van.ParticleSys = hackingParticles;
+			van.GroundParticleSys = hackingGround;
+			van.inRangeEffect = Child<AudioSource>("InRange", player.transform);
+			van.progressEffect = Child<AudioSource>("Progress", player.transform);
+			van.cancelEffect = Child<AudioSource>("Cancel", player.transform);
+			van.maxHackingDist = 40.0f;
+			van.minHackingDist = 10.0f;
+			van.minSpeedClamping = 20.0f;
+			van.crashExplosion = crashExplosion;
+			van.BoostPrefab = EngineHost.Prefab("CarBoost", go =>
+			{
+				CarBoost boost = go.AddComponent<CarBoost>();
+				boost.crashExplosion = crashExplosion;
+				boost.nitroAudio = Child<AudioSource>("NitroAudio", go.transform);
+				boost.nitroSmoke = Child<ParticleSystem>("NitroSmoke", go.transform);
+				boost.nitroSmoke.transform.localPosition = new Vector3(0.0f, 0.5f, -2.2f);
+				boost.nitroTrail = Obj("NitroTrail", go.transform);
+			});
+		}
+
+		/// <summary>
+		/// The tank: a tap fires a shell from the barrel, engine damage makes smoke; it drives over
+		/// the median.
+		/// </summary>
+		public void TankParts(PlayerCar player)
+		{
+			player.GetComponent<Car>().bodyProperties.mass = 30000.0f;
+			player.GetComponent<Rigidbody>().mass = 30000.0f;
+			Tank tank = player.gameObject.AddComponent<Tank>();
+			tank.smallExplosionWithSmoke = EngineHost.Prefab("MuzzleFlash", go =>
+			{
+				go.AddComponent<ParticleSystem>().loop = false;
+				GameObject flash = Obj("Flash", go.transform);
+				flash.AddComponent<Light>().intensity = 4.0f;
+				flash.AddComponent<LightFlash>();
+			});
+			tank.fireOrigin = Obj("FireOrigin", player.transform, new Vector3(0.0f, 2.0f, 0.5f)).transform;
+			tank.fireExitPoint = Obj("FireExit", player.transform, new Vector3(0.0f, 2.0f, 4.0f)).transform;
+			tank.tankHit = shellExplosion;
+			tank.shotAudioSource = Child<AudioSource>("Shot", player.transform);
+			tank.shotAudioSource.clip = AudioClip.Create("Shot", 44100, 1, 44100, false);
+			tank.jumpSound = Child<AudioSource>("Jump", player.transform);
+			tank.engineSmoke = Obj("EngineSmoke", player.GetComponent<Car>().meshTransform, new Vector3(0.0f, 1.5f, 2.0f));
+			tank.engineSmoke.AddComponent<ParticleSystem>();
+			tank.engineSmoke.AddComponent<MeshRenderer>();
+			tank.engineSmokeMaterial = new Material(Shader.Find("Particles/Alpha Blended"));
+			tank.crashExplosion = crashExplosion;
+		}
+
+		/// <summary>
+		/// The pickup: the player detonates it (Space, swipe up, double tap, HUD).
+		/// </summary>
+		public void PickupParts(PlayerCar player)
+		{
+			player.gameObject.AddComponent<Pickup>().crashExplosion = crashExplosion;
 		}
 
 		// ------------------------------------------------------------ power-ups
@@ -290,18 +400,18 @@ namespace Example
 			});
 		}
 
-		static GameObject HijackPowerUp()
+		GameObject HijackPowerUp()
 		{
-			GameObject marker = EngineHost.Prefab("HackingParticles", go => go.AddComponent<ParticleSystem>());
-			GameObject ground = EngineHost.Prefab("HackingGround", go => go.AddComponent<GroundEffect>());
 			return EngineHost.Prefab("PowerUpHijack", go =>
 			{
 				PowerUpHijack p = go.AddComponent<PowerUpHijack>();
-				p.ParticleSys = marker;
-				p.GroundParticleSys = ground;
+				p.ParticleSys = hackingParticles;
+				p.GroundParticleSys = hackingGround;
 				p.inRangeEffect = Child<AudioSource>("InRange", go.transform);
 				p.progressEffect = Child<AudioSource>("Progress", go.transform);
 				p.cancelEffect = Child<AudioSource>("Cancel", go.transform);
+				p.maxHackingDist = 40.0f;
+				p.minHackingDist = 10.0f;
 				p.minSpeedClamping = 20.0f;
 			});
 		}

@@ -19,7 +19,7 @@ namespace Example
 	/// </summary>
 	public static class Program
 	{
-		enum Key { Left, Right, Up, Down, A, D, W, S, Space, Return, M, Pause, Escape, Quit }
+		enum Key { Left, Right, Up, Down, A, D, W, S, Space, Return, M, Pause, Escape, Quit, Screenshot, Action }
 
 		/// <summary>
 		/// Frames a script waits after each key, and for a '.'.
@@ -66,10 +66,21 @@ namespace Example
 		// ------------------------------------------------------------ frames
 
 		static float msNextStatus = 1.0f;
+		static bool msRemoteConfigChecked = false;
 
 		static void Frame()
 		{
+			// The video ad service always has a rewarded video ready, which plays to the end.
+			UnityEngine.Advertisements.StandInAds.SetNextResult(UnityEngine.Advertisements.ShowResult.Finished);
 			EngineHost.Frame();
+			if (!msRemoteConfigChecked && GameSession.InitializationCompleted)
+			{
+				msRemoteConfigChecked = true;
+				if (RemoteConfig.SaveSample())
+				{
+					Console.WriteLine("[host] sample remote config saved for the install id: video offers from the next start");
+				}
+			}
 			if (Time.unscaledTime >= msNextStatus)
 			{
 				msNextStatus += 1.0f;
@@ -79,13 +90,14 @@ namespace Example
 
 		static void RunInteractive()
 		{
-			Console.WriteLine("[host] keys: arrows/A/D steer, Space tap, Return dynamite/select, M power-up, P/Esc pause/back, Q quit");
+			Console.WriteLine("[host] keys: arrows/A/D steer, Space tap, Return dynamite/select, M power-up, F HUD action, P/Esc pause/back, Shift+Space screenshot, Q quit");
 			Stopwatch clock = Stopwatch.StartNew();
 			for (long frame = 1; ; ++frame)
 			{
 				while (Console.KeyAvailable)
 				{
-					Key? key = FromConsole(Console.ReadKey(true).Key);
+					ConsoleKeyInfo info = Console.ReadKey(true);
+					Key? key = info.Key == ConsoleKey.Spacebar && (info.Modifiers & ConsoleModifiers.Shift) != 0 ? Key.Screenshot : FromConsole(info.Key);
 					if (key == Key.Quit)
 					{
 						return;
@@ -119,6 +131,7 @@ namespace Example
 				case ConsoleKey.Spacebar: return Key.Space;
 				case ConsoleKey.Enter: return Key.Return;
 				case ConsoleKey.M: return Key.M;
+				case ConsoleKey.F: return Key.Action;
 				case ConsoleKey.P: return Key.Pause;
 				case ConsoleKey.Escape: return Key.Escape;
 				case ConsoleKey.Q: return Key.Quit;
@@ -129,8 +142,9 @@ namespace Example
 		/// <summary>
 		/// A script: each character is a key pressed for one frame, followed by ksFramesAfterKey
 		/// frames; '.' waits a second; whitespace is ignored and '#' starts a comment. Keys: a d w s m
-		/// p q, '_' (space), and &lt;left&gt; &lt;right&gt; &lt;up&gt; &lt;down&gt; &lt;enter&gt;
-		/// &lt;space&gt; &lt;esc&gt;, or the terminal's arrow sequences (ESC [ A..D).
+		/// f p q, '_' (space), and &lt;left&gt; &lt;right&gt; &lt;up&gt; &lt;down&gt; &lt;enter&gt;
+		/// &lt;space&gt; &lt;esc&gt; &lt;shift+space&gt; (a screenshot), or the terminal's arrow sequences
+		/// (ESC [ A..D).
 		/// </summary>
 		static void RunScript(string script)
 		{
@@ -203,6 +217,7 @@ namespace Example
 						case "enter": case "return": yield return Key.Return; break;
 						case "space": yield return Key.Space; break;
 						case "esc": case "escape": yield return Key.Escape; break;
+						case "shift+space": yield return Key.Screenshot; break;
 						default: throw new FormatException("script: unknown key <" + name + ">");
 					}
 					continue;
@@ -214,6 +229,7 @@ namespace Example
 					case 'w': yield return Key.W; break;
 					case 's': yield return Key.S; break;
 					case 'm': yield return Key.M; break;
+					case 'f': yield return Key.Action; break;
 					case 'p': yield return Key.Pause; break;
 					case 'q': yield return Key.Quit; break;
 					case '_': yield return Key.Space; break;
@@ -244,6 +260,15 @@ namespace Example
 				case Key.Space: UnityEngine.Input.PressKey(KeyCode.Space); break;
 				case Key.Return: UnityEngine.Input.PressKey(KeyCode.Return); break;
 				case Key.M: UnityEngine.Input.PressKey(KeyCode.M); break;
+				case Key.Action:
+					// The HUD's action button, the power-up's button on a phone (the Hackervan's hack
+					// has no key of its own).
+					if (PlayerHUD_uGUI.Instance != null)
+					{
+						Tap(PlayerHUD_uGUI.Instance.actionButton);
+					}
+					break;
+				case Key.Screenshot: UnityEngine.Input.PressKey(KeyCode.LeftShift); UnityEngine.Input.PressKey(KeyCode.Space); break;
 				case Key.Pause:
 				case Key.Escape:
 					// Nothing in the game pauses on a key: in a run the player taps the HUD's pause
@@ -287,16 +312,28 @@ namespace Example
 				PlayerCar player = PlayerCar.active;
 				string car = player == null ? "" : string.Format(" | lane {0} at {1:0} m, {2:0} m/s{3}",
 					player.car.Lane, player.car.BahnPosition, player.car.speed, player.car.HasCrashed ? ", crashed" : "");
+				Tooltip hint = Tooltip.Instance;
 				return time + "Game " + state + car + " | score " + hud.scoreLabel.text + " x" + hud.multiplicatorLabel.text +
-					" coins " + hud.coinsLabel.text + " dynamite " + hud.dynamiteLabel.text;
+					" coins " + hud.coinsLabel.text + " dynamite " + hud.dynamiteLabel.text +
+					(hint != null && hint.tooltiptext != null && hint.tooltiptext.enabled && hint.tooltiptext.gameObject.activeInHierarchy ? " | hint \"" + hint.tooltip + "\"" : "") + Selection();
 			}
 			ScreenManager screens = ScreenManager.Active;
 			if (screens != null && MainMenu.Instance != null)
 			{
 				Animator open = Build.Get<Animator>(screens, "m_Open");
-				return time + "Menu panel " + (open != null ? open.name : "-") + " | coins " + PlayerData.Instance.Coins.TotalValue;
+				return time + "Menu panel " + (open != null ? open.name : "-") + " | coins " + PlayerData.Instance.Coins.TotalValue +
+					(GameSettings.Muted ? " | sound off" : "") + Selection();
 			}
 			return time + "Loading";
+		}
+
+		/// <summary>
+		/// The button that Return (and the arrows) act on, if any.
+		/// </summary>
+		static string Selection()
+		{
+			GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+			return selected != null && selected.activeInHierarchy ? " | selected " + selected.name : "";
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -8,8 +9,8 @@ namespace Example
 {
 	/// <summary>
 	/// The build's scenes as code that creates their objects and sets what the scene file holds:
-	/// the bootstrap scene (build index 0) with the persistent managers, the menu (1) and the run
-	/// ("Game", loaded by name through GameDataManager.LaunchGame).
+	/// the bootstrap scene (build index 0) with the persistent managers, the menu (1), the run
+	/// ("Game", loaded by name through GameDataManager.LaunchGame) and "GameReset" (progress reset).
 	/// </summary>
 	public static class Scenes
 	{
@@ -20,8 +21,9 @@ namespace Example
 		public static void Register(GameAssets assets)
 		{
 			EngineHost.RegisterScene(Bootstrap, 0, () => BuildBootstrap(assets));
-			EngineHost.RegisterScene(Menu, 1, BuildMenu);
+			EngineHost.RegisterScene(Menu, 1, () => BuildMenu(assets));
 			EngineHost.RegisterScene(Game, 2, () => BuildGame(assets));
+			EngineHost.RegisterScene(GameResetScene.kSceneName, 3, BuildGameReset);
 		}
 
 		// ------------------------------------------------------------ bootstrap (0)
@@ -30,6 +32,7 @@ namespace Example
 		{
 			Obj("Bootstrap").AddComponent<global::Bootstrap>();
 			Obj("GameSession").AddComponent<GameSession>();
+			Obj("SocialManagerLegacy").AddComponent<SocialManagerLegacy>();
 
 			GameDataLoader loader = Obj("GameDataLoader").AddComponent<GameDataLoader>();
 			Set(loader, "m_GameData", assets.gameData);
@@ -49,6 +52,15 @@ namespace Example
 
 			Obj("AudioVolumeController").AddComponent<AudioVolumeController>();
 
+			// Kept for the whole session with the other bootstrap objects: the frame-rate meter and
+			// the screenshot tool (Shift+Space).
+			GameObject fps = Obj("FPS");
+			fps.AddComponent<GUIText>();
+			fps.AddComponent<FPS>();
+			GameObject screenshots = Obj("ScreenshotsTool");
+			screenshots.AddComponent<STool.ScreenshotsTool>();
+			screenshots.AddComponent<STool.ResolutionAdapter>();
+
 			GameObject eventSystem = Obj("EventSystem");
 			eventSystem.AddComponent<EventSystem>();
 			eventSystem.AddComponent<StandaloneInputModule>();
@@ -63,7 +75,7 @@ namespace Example
 
 		// ------------------------------------------------------------ menu (1)
 
-		static void BuildMenu()
+		static void BuildMenu(GameAssets assets)
 		{
 			Obj("MenuSceneManager").AddComponent<MenuSceneManager>();
 			MainMenu mainMenu = Obj("MainMenu").AddComponent<MainMenu>();
@@ -76,9 +88,18 @@ namespace Example
 			Button("Cars", main.transform, () => screens.OpenPanel("CarMenu"));
 			Button("Store", main.transform, () => screens.OpenPanel("Store"));
 			Button("Achievements", main.transform, mainMenu.OnAchievementPressed);
-			// Only Play is reached by keys: ScreenManager drops the selection when it opens a panel
-			// (pointer input mode), so a key user would be left in a panel with nothing selected.
-			play.navigation = new Navigation();
+			Label("Coins", main.transform).gameObject.AddComponent<PlayerBalanceLabel>().key = "coins";
+			Label("Dynamite", main.transform).gameObject.AddComponent<PlayerBalanceSubscription>().statsKey = "dynamite";
+			// The sound switch (PlayerPrefsManager.Muted).
+			GameObject soundObj = Panel("Sound", main.transform);
+			soundObj.AddComponent<Image>();
+			Toggle sound = soundObj.AddComponent<Toggle>();
+			soundObj.AddComponent<SoundToggle>();
+			Label("Text", soundObj.transform, "Sound");
+			// Only Play and the sound switch are reached by keys: off a TV, ScreenManager drops the
+			// selection when it opens a panel, so a key user would be left in a panel with nothing
+			// selected.
+			Chain(play, sound);
 
 			foreach (string name in new[] { "CarMenu", "Store", "Achievements" })
 			{
@@ -87,11 +108,125 @@ namespace Example
 			}
 			mainMenu.storePanel = canvas.transform.Find("Store").gameObject;
 			mainMenu.achievementsPanel = canvas.transform.Find("Achievements").gameObject;
+			CarMenu(canvas.transform.Find("CarMenu"), assets);
+			Store(canvas.transform.Find("Store"), MenuObject());
 
 			// The menu's own event system starts with Play selected, for keys and controllers.
 			GameObject eventSystem = Obj("MenuEventSystem");
 			eventSystem.AddComponent<EventSystem>().firstSelectedGameObject = play.gameObject;
 			eventSystem.AddComponent<StandaloneInputModule>();
+		}
+
+		/// <summary>
+		/// The cars and power-ups for coins, four a page: a slot selects its item, the price button
+		/// buys it. Use makes an owned car the player's car, or puts a power-up on the player's car.
+		/// </summary>
+		static void CarMenu(Transform panel, GameAssets assets)
+		{
+			UnlockPanel unlocks = Panel("Unlocks", panel).AddComponent<UnlockPanel>();
+			unlocks.grid = Panel("Grid", unlocks.transform).GetComponent<RectTransform>();
+			UnlockPanelItem slot = Button("Item", unlocks.grid, null).gameObject.AddComponent<UnlockPanelItem>();
+			slot.panel = unlocks;
+			ClickCall select = slot.gameObject.AddComponent<ClickCall>();
+			select.target = slot;
+			select.method = "MakeActive";
+			unlocks.firstItem = slot;
+			unlocks.pricePanel = Panel("Price", unlocks.transform).AddComponent<PricePanel>();
+			unlocks.pricePanel.button = Button("Unlock", unlocks.pricePanel.transform, null);
+			unlocks.pricePanel.priceLabel = unlocks.pricePanel.button.GetComponentInChildren<Text>();
+			unlocks.buttonLeft = Button("Left", unlocks.transform, null);
+			unlocks.buttonRight = Button("Right", unlocks.transform, null);
+			unlocks.multiPageIndicator = Panel("Pages", unlocks.transform).AddComponent<MultiPageIndicator>();
+			unlocks.multiPageIndicator.selectedPrefab = EngineHost.Prefab("PageSelected", go => go.AddComponent<Image>());
+			unlocks.multiPageIndicator.unselectedPrefab = EngineHost.Prefab("Page", go => go.AddComponent<Image>());
+			unlocks.Items = assets.prefabs.playerCars.Select(car => (IUnlockable)car.unlockable).Concat(assets.powerUps.GetObjects()).ToArray();
+			unlocks.SelectItemOrFirst(null);
+			Button("Use", panel, () => UseItem(unlocks.SelectedItem));
+		}
+
+		static void UseItem(IUnlockable item)
+		{
+			UnlockableCarInfo car = item as UnlockableCarInfo;
+			if (car != null)
+			{
+				if (Unlockable.IsUnlocked(car))
+				{
+					PlayerData.Instance.CarModel.Value = car.modelName;
+				}
+				return;
+			}
+			CarConfiguration config = new CarConfiguration();
+			config.powerup = item.key;
+			ExampleGame.GameData.SelectedCar.ApplyConfiguration(ref config);
+		}
+
+		/// <summary>
+		/// The 3D menu's root (anchor "MainMenuObject") and its camera. Its store holds the items of
+		/// the coin store, the doubler first; each tile follows its item's PositionMarker.
+		/// </summary>
+		static Camera MenuObject()
+		{
+			Camera camera = Obj("MenuCamera").AddComponent<Camera>();
+			MainMenuObject menuObject = Obj("MainMenuObject").AddComponent<MainMenuObject>();
+			menuObject.store = Obj("Store", menuObject.transform, new Vector3(0.0f, 0.0f, 10.0f));
+			string[] ids = { "doubler", "coins.small", "coins.large", "dynamite.pack" };
+			int[] coins = { 0, 5000, 25000, 0 };
+			for (int i = 0; i < ids.Length; ++i)
+			{
+				StoreItem item = Obj(ids[i], menuObject.store.transform, new Vector3(i * 2.0f - 3.0f, 0.0f, 0.0f)).AddComponent<StoreItem>();
+				item.itemId = ids[i];
+				Obj("PositionMarker", item.transform);
+				if (coins[i] > 0)
+				{
+					item.gameObject.AddComponent<CoinPack>().coins = coins[i];
+				}
+			}
+			menuObject.store.transform.Find("doubler").gameObject.AddComponent<Entitlement>().keyName = "doubler";
+			return camera;
+		}
+
+		/// <summary>
+		/// The in-app store: the catalogue's listings once purchasing is available, with Restore;
+		/// below them the coin store's tiles.
+		/// </summary>
+		static void Store(Transform panel, Camera camera)
+		{
+			ShopMenuScreen screen = Panel("ShopMenu", panel).AddComponent<ShopMenuScreen>();
+			screen.statusText = Label("Status", screen.transform);
+			screen.storePanel = Panel("StorePanel", screen.transform).AddComponent<StorePanel>();
+			StorePanel store = screen.storePanel;
+			store.statusText = Label("Status", store.transform);
+			StorePanelItem item = Panel("Item", store.transform).AddComponent<StorePanelItem>();
+			item.nameText = Label("Name", item.transform);
+			item.priceText = Label("Price", item.transform);
+			item.icon = Image("Icon", item.transform);
+			item.coinIconParent = Image("CoinIcon", item.transform).gameObject;
+			item.buyButton = Button("Buy", item.transform, null);
+			store.storeItem = item;
+			Button restore = Button("Restore", store.transform, store.RestorePurchases);
+
+			ShopElementsManager coins = Panel("CoinStore", panel).AddComponent<ShopElementsManager>();
+			ShopElement tile = Button("Tile", coins.transform, null).gameObject.AddComponent<ShopElement>();
+			tile.gameObject.AddComponent<DataView>();
+			tile.GetComponent<AlignWithWorldTransform>().worldCamera = camera;
+			tile.Price = Label("Price", tile.transform);
+			tile.Coins = Label("Coins", tile.transform);
+			tile.CoinLabel = Panel("CoinLabel", tile.transform).GetComponent<RectTransform>();
+			ClickCall call = tile.gameObject.AddComponent<ClickCall>();
+			call.target = coins;
+			call.method = "OnStoreItemPressed";
+			call.argument = tile;
+			coins.shopButton = tile;
+			coins.Back = panel.Find("Back").GetComponent<Button>();
+			coins.Restore = restore;
+		}
+
+		/// <summary>
+		/// "Reset progress": wipes the player data, then goes on to the menu.
+		/// </summary>
+		static void BuildGameReset()
+		{
+			Obj("GameResetScene").AddComponent<GameResetScene>();
 		}
 
 		static GameObject ScreenPanel(string name, Transform parent)
@@ -114,6 +249,12 @@ namespace Example
 			cameraObj.AddComponent<AudioListener>();
 			cameraObj.AddComponent<GameCamera>();
 			Obj("CrashCamController").AddComponent<CrashCamController>();
+			WaterController water = Obj("WaterController").AddComponent<WaterController>();
+			water.waterExplosionHeavy = prefabs.waterSplashHeavy;
+			water.waterExplosionLight = prefabs.waterSplashLight;
+			// The game scene's code asks the menu controller too (car prefabs for the test-drive
+			// offer, the HUD tooltip, the game-over Me button).
+			Obj("MainMenu").AddComponent<MainMenu>();
 
 			TerrainPart terrain = Terrain();
 
@@ -195,6 +336,11 @@ namespace Example
 			hud.dynamiteButton = Button("Dynamite", canvas.transform, hud.OnDynamiteButtonClicked).gameObject;
 			hud.dynamiteLabel = Label("Count", hud.dynamiteButton.transform, "0");
 			hud.SoundIceButton = Button("SoundIce", canvas.transform, null).gameObject;
+			// The ice truck's music switch: the HUD shows it only for the ice truck.
+			SoundBtnPlayer iceMusic = hud.SoundIceButton.AddComponent<SoundBtnPlayer>();
+			iceMusic.mImage = hud.SoundIceButton.GetComponent<Image>();
+			hud.SoundIceButton.GetComponent<Button>().onClick.AddListener(iceMusic.Clicked);
+			hud.SoundIceButton.SetActive(false);
 			hud.pauseButton = Button("Pause", canvas.transform, hud.OnPauseButtonClicked).gameObject;
 
 			Tooltip tooltip = Child<Tooltip>("Tooltip", canvas.transform);
@@ -266,7 +412,6 @@ namespace Example
 			Button play = Button("Play", content.transform, canvas.PlayBtnClick);
 			Button back = Button("Back", content.transform, canvas.BackBtnClick);
 			Button me = Button("Me", content.transform, canvas.MeBtnClick);
-			Chain(play, back);
 			canvas.meButton = me.GetComponent<Image>();
 
 			canvas.kamcordPanel = Panel("KamcordPanel", t).GetComponent<RectTransform>();
@@ -275,10 +420,31 @@ namespace Example
 			canvas.stampSound = Child<AudioSource>("StampSound", t);
 			canvas.coinSound = Child<AudioSource>("CoinSound", t);
 			canvas.TVOfferTryCar = Panel("TVOfferTryCar", t);
+			// Up from Play leads to the test-drive offer's video button while the offer shows.
+			Chain(TryCarOffer(canvas.TVOfferTryCar), play, back);
 			canvas.TVOfferTryCar.SetActive(false);
 
 			menu.canvas = canvas;
 			menu.firstSelectedButton = play.gameObject;
+		}
+
+		/// <summary>
+		/// The pre-game offer to test-drive a car for a video (GameOverMenu opens it on Play); gives
+		/// its video button. Its back button is the back key too.
+		/// </summary>
+		static Button TryCarOffer(GameObject panel)
+		{
+			TVPanelDriveCar offer = panel.AddComponent<TVPanelDriveCar>();
+			offer.blackOutPanel = Image("BlackOut", panel.transform).gameObject;
+			offer.blackOutPanel.SetActive(false);
+			offer.PromoTextPanel = Panel("Promo", panel.transform).GetComponent<RectTransform>();
+			offer.PromoText1 = Child<TMPro.TextMeshProUGUI>("PromoText1", offer.PromoTextPanel);
+			offer.PromoText2 = Child<TMPro.TextMeshProUGUI>("PromoText2", offer.PromoTextPanel);
+			offer.PromoText = Label("PromoText", offer.PromoTextPanel);
+			Button tv = Button("TV", panel.transform, offer.TVPressed);
+			offer.TV = tv.GetComponent<RectTransform>();
+			offer.BackButtonText = Button("Back", panel.transform, offer.BackPressed).GetComponentInChildren<Text>();
+			return tv;
 		}
 
 		/// <summary>
@@ -296,8 +462,35 @@ namespace Example
 			tv.CoinRewardAnimation = Panel("CoinReward", panel.transform).AddComponent<Animator>();
 			tv.CoinRewardAnimation.gameObject.SetActive(false);
 			Chain(Button("Watch", panel.transform, tv.OnPlayButton), Button("NoThanks", panel.transform, tv.OnExitButton));
+			// The panel variants of the pause and game-over screens, which PauseMenu and
+			// GameOverMenu open by name when they have no canvas.
+			PausePanel(screens.transform);
+			GameOverPanel(screens.transform);
 
 			Obj("RewardedVideoController").AddComponent<RewardedVideoController>().rewardedVideoPanel = tv;
+		}
+
+		static void PausePanel(Transform screens)
+		{
+			GameObject panel = ScreenPanel("PauseMenu", screens);
+			PauseScreen screen = panel.AddComponent<PauseScreen>();
+			screen.damageCausedText = Label("DamageCaused", panel.transform);
+			screen.mostDamageCausedText = Label("MostDamageCaused", panel.transform);
+			screen.crashesCausedText = Label("Crashes", panel.transform);
+			screen.crashesBar = Image("CrashesBar", panel.transform);
+			Chain(Button("Play", panel.transform, screen.PlayBtnClick), Button("Restart", panel.transform, screen.RestartBtnClick),
+				Button("Home", panel.transform, screen.HomeBtnClick));
+		}
+
+		static void GameOverPanel(Transform screens)
+		{
+			GameObject panel = ScreenPanel("GameOver", screens);
+			GameOverScreen screen = panel.AddComponent<GameOverScreen>();
+			screen.damageCausedText = Label("DamageCaused", panel.transform);
+			screen.mostDamageCausedText = Label("MostDamageCaused", panel.transform);
+			screen.crashesCausedText = Label("Crashes", panel.transform);
+			screen.crashesBar = Image("CrashesBar", panel.transform);
+			Chain(Button("Play", panel.transform, screen.PlayBtnClick), Button("Home", panel.transform, screen.HomeBtnClick));
 		}
 	}
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -8,7 +10,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// One game on a fresh engine with its own temporary data folder, built as the example builds it
+/// One start of the app, as a new process: a fresh engine with its own temporary data folder (or a
+/// given one), the game's static state as at a process start, built as the example builds it
 /// (ExampleGame.Register). Dispose ends the engine and deletes the folder.
 /// </summary>
 public sealed class TestGame : IDisposable
@@ -23,8 +26,33 @@ public sealed class TestGame : IDisposable
   {
     if (dataFolder != null) Root = Path.GetDirectoryName(dataFolder);
     EngineHost.Reset(dataFolder ?? DataFolder);
+    NewProcess();
     UnityEngine.Random.InitState(1);
     ExampleGame.Register();
+  }
+
+  static readonly FieldInfo[] sRewardFields = typeof(RewardConstants).GetFields(BindingFlags.Public | BindingFlags.Static);
+  static readonly object[] sRewardDefaults = sRewardFields.Select(f => f.GetValue(null)).ToArray();
+
+  /// <summary>
+  /// The engine's reset does not reach the game's own statics: what the jobs' classes keep for the
+  /// life of a process starts anew here (the vault is read from the data folder again).
+  /// </summary>
+  static void NewProcess()
+  {
+    Reset(typeof(GameSession), "msFirstLaunch", -1, "msDidVersionChange", -1, "msInstallId", null, "msInitializationCompleted", false);
+    Reset(typeof(GameVars), "msUserId", null);
+    Reset(typeof(AdsManager), "msActiveNetworks", null, "msForceInMobi", false, "msMayShowInterstital", false, "msNextAdDenied", false, "mShowNextAdAfter", 0f);
+    Reset(typeof(SocialManagerLegacy), "msLastSyncTime", 0f);
+    for (int i = 0; i < sRewardFields.Length; ++i) sRewardFields[i].SetValue(null, sRewardDefaults[i]);
+    Localize.setLanguageCode("none");
+    PlayerVault.Load();
+  }
+
+  static void Reset(Type type, params object[] namesAndValues)
+  {
+    for (int i = 0; i < namesAndValues.Length; i += 2)
+      type.GetField((string)namesAndValues[i], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, namesAndValues[i + 1]);
   }
 
   public GameDataManager GameData { get { return ExampleGame.GameData; } }

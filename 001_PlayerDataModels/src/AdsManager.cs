@@ -355,8 +355,9 @@ public class AdsManager : MonoBehaviour {
 
         msInstance = this;
         DontDestroyOnLoad(this);
+        foreach (var id in StandInAdNetwork.Ids) RegisterAdProvider(new StandInAdNetwork(id));
         
-        string networks = PlayerPrefs.GetString("AdNetworks");
+        string networks = PlayerPrefs.GetString("AdNetworks", null);
         if(networks == null) {
             networks = "inmobi";
         }

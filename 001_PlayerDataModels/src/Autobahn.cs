@@ -1524,7 +1524,7 @@ public class Autobahn : MonoBehaviour
 					// spawned coin; otherwise the cone slot moves on by 15 m.
 					if (coneOnly && mNextCone < newPartEnd) {
 						if (Mathf.Abs(mNextCone - mNextCoin) <= 10.0f) {
-							part.SpawnCone(mNextCone, GetLane(UnityEngine.Random.Range(1, 4) * mCoinLaneSign), conePrefab);
+							part.SpawnCone(mNextCone, GetLane(UnityEngine.Random.Range(0, 3) * mCoinLaneSign), conePrefab);
 							mNextCone += 300.0f;
 						}
 					}

@@ -11,7 +11,7 @@ public class Entitlement : MonoBehaviour
     {
         get
         {
-            return PlayerData.Instance.GetBoolProperty(keyName).Value;
+            return PlayerData.Instance.IsItemUnlocked(keyName);
         }
     }
 

@@ -88,7 +88,6 @@ public class FPS : MonoBehaviour
     {
         float now = Time.realtimeSinceStartup;
         float delta = now - lastUpdate;
-        timeleft -= delta;
         lastUpdate = now;
 
         // Paused frames are left out of the overall, menu, game and crash statistics.

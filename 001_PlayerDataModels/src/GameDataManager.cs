@@ -129,14 +129,15 @@ public class GameDataManager : SingletonDataObject<GameDataManager>
 	}
 
 	/// <summary>
-	/// A new selection of the car model the player chose (PlayerData.CarModel), with its saved and
-	/// unlocked colour, wheels and power-up. Without a chosen model it is the default player car.
+	/// A new selection of the car being test-driven (PlayerData.TestDrive), else of the car model the
+	/// player chose (PlayerData.CarModel), with its saved and unlocked colour, wheels and power-up.
+	/// Without a chosen model it is the default player car.
 	/// </summary>
 	public CarSelection SelectedCar
 	{
 		get
 		{
-			string modelName = m_PlayerData.CarModel.Value;
+			string modelName = string.IsNullOrEmpty(m_PlayerData.TestDrive.Value) ? m_PlayerData.CarModel.Value : m_PlayerData.TestDrive.Value;
 			if (string.IsNullOrEmpty(modelName) && m_PlayerCars != null)
 			{
 				PlayerCar defaultCar = m_PlayerCars.GetObjectOrDefault(string.Empty);

@@ -11,9 +11,10 @@ public class GameResetScene : MonoBehaviour {
 	void Start () 
     {
         // Player data is reloaded only after the reset so the session sees the cleared values
-        // before the menu launches.
+        // before the menu launches; the reset is saved before it, so a new start keeps it.
         PlayerData.Instance.ResetAllValues();
         GameSession.ReloadPlayerData();
+        PlayerData.Instance.Synchronize();
         SingletonDataObject<GameDataManager>.Active.LaunchMenu();
 	}
 }

@@ -338,6 +338,8 @@ public class GameSceneManager : MonoBehaviour
 			{
 				// Spawn the player car
 				CarSelection selectedCar = m_GameData.SelectedCar;
+				// A test drive is for the one run that takes it.
+				PlayerData.Instance.TestDrive.Value = string.Empty;
 				playerCar = m_GameData.SpawnCar(selectedCar, spawnPos, spawnRot);
 
 				eventParams["car"] = playerCar.unlockable.modelName;

@@ -392,6 +392,7 @@ public class GameSession : MonoBehaviour
 		// mainly for the game state files
 		if (!string.IsNullOrEmpty(msInstallId))
 			GameVars.Init(msInstallId);
+		RewardConstants.LoadFromGameVars();
 
 		AnalyticsProvider.CustomEvent("game.launch");
 		

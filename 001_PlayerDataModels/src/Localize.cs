@@ -50,7 +50,7 @@ public class Localize {
 			if(localizationStrings.ContainsKey("_lang")){
 				serverLocalizationLang = localizationStrings["_lang"] as string;
 				// A null or absent "_lang" still allows the server strings to be used.
-				if(serverLocalizationLang != null && serverLocalizationLang != _langCode) //server response language differs from the real selected language
+				if(serverLocalizationLang != null && serverLocalizationLang != getLangCode()) //server response language differs from the real selected language
 					useServerLocalization = true;
 			}
 

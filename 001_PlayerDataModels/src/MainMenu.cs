@@ -22,7 +22,8 @@ public class MainMenu : MonoBehaviour
 	public static MainMenu Instance { get; private set; }
 
 	/// <summary>
-	/// Set when the player starts a game from the menu; cleared when the game scene spawns the car.
+	/// Set when a game started from the menu loads (behind the black fade); cleared when the game
+	/// scene spawns the car.
 	/// </summary>
 	public static bool StartQueued = false;
 
@@ -128,8 +129,8 @@ public class MainMenu : MonoBehaviour
 		if (StartQueued)
 			return;
 
-		StartQueued = true;
 		TransitionManager.StartTransition(transition => {
+			StartQueued = true;
 			var launchGame = SingletonDataObject<GameDataManager>.Active.LaunchGame();
 			if (transition != null)
 			{

@@ -78,9 +78,9 @@ public class Pickup : MonoBehaviour {
 		{
 			return;
 		}
+		HideTooltip(true);
 		mPlayerCar.car.Crash(0);
 		ForceExplode();
-		HideTooltip(true);
 	}
 
 	void ForceExplode() {

@@ -502,8 +502,8 @@ public class PlayerCar : MonoBehaviour
   {
     get
     {
-      // A car priced zero or below counts as unlocked without being in the set.
-      return unlockPrice <= 0 || PlayerData.Instance.IsInSet("UnlockedCars", modelName);
+      // A car priced zero or below counts as unlocked without being bought.
+      return unlockPrice <= 0 || PlayerData.Instance.IsItemUnlocked(unlockable.itemId);
     }
   }
 
@@ -829,6 +829,7 @@ public class PlayerCar : MonoBehaviour
           PlayerData.Instance.numWoodTrucks.Value = (long)numWoodTrucks;
           // Drownings of this round are added on top of the stored total loaded in Start.
           PlayerData.Instance.numCarsUnderwater.Value = (long)(numCarsUnderwater + carsInWater);
+          UpdateStats();
 
           coinsEarnedInGame = coinsEarned;
           
@@ -953,7 +954,7 @@ public class PlayerCar : MonoBehaviour
 
     for (int i = 0; i < testableCars.Length; ++i)
     {
-      if (!PlayerData.Instance.IsInSet("UnlockedCars", testableCars[i]))
+      if (!PlayerData.Instance.IsItemUnlocked(UnlockableCarInfo.ksItemIdPrefix + testableCars[i]))
         return true;
     }
 
@@ -969,7 +970,7 @@ public class PlayerCar : MonoBehaviour
     int i;
     for (i = 0; i < ksTestableCars.Length; ++i)
     {
-      if (!PlayerData.Instance.IsInSet("UnlockedCars", ksTestableCars[i]))
+      if (!PlayerData.Instance.IsItemUnlocked(UnlockableCarInfo.ksItemIdPrefix + ksTestableCars[i]))
         total += 1.0 / MainMenu.Instance.GetCarPrefab(ksTestableCars[i]).unlockPrice;
     }
 
@@ -986,7 +987,7 @@ public class PlayerCar : MonoBehaviour
     double t = 0;
     for (i = 0; i < ksTestableCars.Length; ++i)
     {
-      if (!PlayerData.Instance.IsInSet("UnlockedCars", ksTestableCars[i]))
+      if (!PlayerData.Instance.IsItemUnlocked(UnlockableCarInfo.ksItemIdPrefix + ksTestableCars[i]))
       {
         PlayerCar p = MainMenu.Instance.GetCarPrefab(ksTestableCars[i]);
         t += 1.0 / p.unlockPrice;

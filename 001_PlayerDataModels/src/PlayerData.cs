@@ -39,10 +39,10 @@ public class PlayerData : ReactivePropertyContainer<PlayerData>
 	public PlayerStatistic CoinsEarned;
 	
 	/// <summary>
-	/// Not serialized, and its name matches no public long field, so it never acts as a default;
-	/// the PlayerValue default is read only from a double field.
+	/// Not serialized; OnEnable reads it as the default of BestCrashSecret, as PlayerValue
+	/// defaults are read from double fields.
 	/// </summary>
-	private long m_BestCrashSecret = -1;
+	private double m_BestCrashSecret = -1;
 	[SerializeField]
 	private long m_Dynamite = 3;
 	public PlayerBalance Dynamite;

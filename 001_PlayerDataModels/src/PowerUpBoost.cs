@@ -114,7 +114,7 @@ public class PowerUpBoost : MonoBehaviour , IPowerUp
 
 		// M on keyboard, or controller buttons and Up on TV, fire nitro directly alongside the HUD
 		// button.
-		if(Input.GetKeyDown(KeyCode.M) || (GamePlatform.IsTV && (InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed || Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveControllerDevice.RightTrigger.WasPressed)) && !GameSceneManager.Paused) 
+		if((Input.GetKeyDown(KeyCode.M) || (GamePlatform.IsTV && (InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed || Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveControllerDevice.RightTrigger.WasPressed))) && !GameSceneManager.Paused) 
 		{
 			FireNitro();
 		}

@@ -274,7 +274,7 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
             SpeedReset = true;
         }
 
-        if (Input.GetKeyDown(KeyCode.M) || (Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action3).WasPressed) && GamePlatform.IsTV && !GameSceneManager.Paused)
+        if ((Input.GetKeyDown(KeyCode.M) || (Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action3).WasPressed) && GamePlatform.IsTV) && !GameSceneManager.Paused)
         {
             DoAction();
         }
@@ -354,7 +354,7 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
             mCar.wheelBackLeft = tmpCar.wheelBackLeft;
             mCar.wheelBackRight = tmpCar.wheelBackRight;
             mCar.GetComponent<Rigidbody>().mass = tmpCar.bodyProperties.mass;
-            mCar.GetComponent<Rigidbody>().drag = mCar.bodyProperties.drag;
+            mCar.GetComponent<Rigidbody>().drag = tmpCar.bodyProperties.drag;
             mCar.GetComponent<Rigidbody>().angularDrag = tmpCar.bodyProperties.angularDrag;
            
             StartCoroutine(WaitAndStartBody());

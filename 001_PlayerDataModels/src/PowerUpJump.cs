@@ -97,7 +97,7 @@ public class PowerUpJump : MonoBehaviour, IPowerUp
         }
 
 
-        if (Input.GetKeyDown(KeyCode.M) || (Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action3).WasPressed) && GamePlatform.IsTV && !GameSceneManager.Paused)
+        if ((Input.GetKeyDown(KeyCode.M) || (Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action3).WasPressed) && GamePlatform.IsTV) && !GameSceneManager.Paused)
         {
             OnSwipeUp();
         }

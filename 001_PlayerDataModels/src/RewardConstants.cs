@@ -237,9 +237,8 @@ public class RewardConstants : MonoBehaviour {
 		if (!rewardsEnabled) { return false; }
 		if (MayShowOffer()) {
 			rewardType = RewardType.Coins;
-			// The reward is fixed at 500 coins here; coinsCollected, coinRewardAmount and the coin
-			// probability are not consulted.
-			rewardAmount = 500;
+			// coinsCollected and the coin probability are not consulted.
+			rewardAmount = coinRewardAmount;
 		}
 		
 		if (rewardType == RewardType.None || rewardAmount == 0) { return false; }
