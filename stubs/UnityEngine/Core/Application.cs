@@ -40,7 +40,11 @@ namespace UnityEngine
     public static bool isQuitting { get; private set; }
     public static string lastOpenedURL { get; private set; }
 
-    internal static void Reset() { isQuitting = false; lastOpenedURL = null; }
+    internal static void Reset()
+    {
+      isQuitting = false; lastOpenedURL = null;
+      platform = RuntimePlatform.Android; isEditor = false; systemLanguage = SystemLanguage.English;
+    }
 
     public static void Quit() { isQuitting = true; }
     public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }

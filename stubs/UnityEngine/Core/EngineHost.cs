@@ -60,6 +60,11 @@ namespace UnityEngine
       if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
       PlayerPrefs.Reset();
       Application.Reset();
+      // the device's settings as a new start finds them
+      Screen.width = 1280; Screen.height = 720;
+      QualitySettings.SetQualityLevel(2); QualitySettings.lodBias = 1f;
+      AudioListener.volume = 1f; AudioListener.pause = false;
+      FrameStep = 1f / 30f;
       UnityEngine.Purchasing.StandInStore.Reset();
       UnityEngine.Advertisements.StandInAds.Reset();
       UnityEngine.Analytics.StandInAnalytics.Reset();
