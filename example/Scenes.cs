@@ -258,18 +258,7 @@ namespace Example
 
 			TerrainPart terrain = Terrain();
 
-			Autobahn autobahn = Obj("Autobahn").AddComponent<Autobahn>();
-			autobahn.partBase = prefabs.partBase;
-			autobahn.partBaseStretched = prefabs.partBaseStretched;
-			autobahn.partOpen = prefabs.partOpen;
-			autobahn.partOpenToBase = prefabs.partOpenToBase;
-			autobahn.partBaseToOpen = prefabs.partBaseToOpen;
-			autobahn.partBridge = prefabs.partBridge;
-			autobahn.partCurve15 = prefabs.partCurve15;
-			autobahn.partCurveOpen15 = prefabs.partCurveOpen15;
-			autobahn.collectables = new List<Collectable> { prefabs.coin };
-			autobahn.conePrefab = prefabs.cone;
-			autobahn.infoTextPrefab = prefabs.infoText;
+			Autobahn autobahn = Road(prefabs);
 			autobahn.terrainPart = terrain;
 			autobahn.cameraObj = cameraObj;
 			autobahn.backgroundPlane = Obj("BackgroundPlane");
@@ -293,6 +282,26 @@ namespace Example
 		/// One round of road the TerrainPart repeats: straights and two opposite 15 degree curves
 		/// (the lengths Autobahn's own curve pieces have), with empty ground and no trees.
 		/// </summary>
+		/// <summary>
+		/// The Autobahn with the road-part, coin, cone and label prefabs it lays.
+		/// </summary>
+		public static Autobahn Road(Prefabs prefabs)
+		{
+			Autobahn autobahn = Obj("Autobahn").AddComponent<Autobahn>();
+			autobahn.partBase = prefabs.partBase;
+			autobahn.partBaseStretched = prefabs.partBaseStretched;
+			autobahn.partOpen = prefabs.partOpen;
+			autobahn.partOpenToBase = prefabs.partOpenToBase;
+			autobahn.partBaseToOpen = prefabs.partBaseToOpen;
+			autobahn.partBridge = prefabs.partBridge;
+			autobahn.partCurve15 = prefabs.partCurve15;
+			autobahn.partCurveOpen15 = prefabs.partCurveOpen15;
+			autobahn.collectables = new List<Collectable> { prefabs.coin };
+			autobahn.conePrefab = prefabs.cone;
+			autobahn.infoTextPrefab = prefabs.infoText;
+			return autobahn;
+		}
+
 		static TerrainPart Terrain()
 		{
 			GameObject obj = Obj("Terrain");

@@ -208,17 +208,22 @@ public class PlayerDataTests
     }
   }
 
-  [Fact]
-  public void MergedUnlocksThatOverspendTheBalanceAreRefundedNewestFirst()
+  /// <summary>A first device buys the item and saves: its save, as a cloud save carries it.</summary>
+  static byte[] AnotherDeviceBought(string item, long price)
   {
-    byte[] fromA;
     using (var a = new TestGame())
     {
       a.StartToMenu();
-      Assert.True(Data.UnlockItemWithCoins(Red, 300));
+      Assert.True(Data.UnlockItemWithCoins(item, price));
       Data.Synchronize();
-      fromA = SavedData();
+      return SavedData();
     }
+  }
+
+  [Fact]
+  public void MergedUnlocksThatOverspendTheBalanceAreRefundedNewestFirst()
+  {
+    byte[] fromA = AnotherDeviceBought(Red, 300);
     using (var b = new TestGame())
     {
       b.StartToMenu();
@@ -238,14 +243,7 @@ public class PlayerDataTests
   [Fact]
   public void AnItemBoughtOnBothDevicesIsKeptOnceAndPaidOnce()
   {
-    byte[] fromA;
-    using (var a = new TestGame())
-    {
-      a.StartToMenu();
-      Assert.True(Data.UnlockItemWithCoins(Red, 300));
-      Data.Synchronize();
-      fromA = SavedData();
-    }
+    byte[] fromA = AnotherDeviceBought(Red, 300);
     using (var b = new TestGame())
     {
       b.StartToMenu();

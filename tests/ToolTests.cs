@@ -231,18 +231,7 @@ public class ToolTests
     tiles.scenePath = "Assets/Scenes/WorldTiles.unity";
     tiles.isStaticScene = true;
 
-    Autobahn autobahn = Build.Obj("Autobahn").AddComponent<Autobahn>();
-    autobahn.partBase = prefabs.partBase;
-    autobahn.partBaseStretched = prefabs.partBaseStretched;
-    autobahn.partOpen = prefabs.partOpen;
-    autobahn.partOpenToBase = prefabs.partOpenToBase;
-    autobahn.partBaseToOpen = prefabs.partBaseToOpen;
-    autobahn.partBridge = prefabs.partBridge;
-    autobahn.partCurve15 = prefabs.partCurve15;
-    autobahn.partCurveOpen15 = prefabs.partCurveOpen15;
-    autobahn.collectables = new List<Collectable> { prefabs.coin };
-    autobahn.conePrefab = prefabs.cone;
-    autobahn.infoTextPrefab = prefabs.infoText;
+    Autobahn autobahn = Scenes.Road(prefabs);
     autobahn.worldTileLoader = tiles;
 
     AutobahnCamera camera = Build.Obj("AutobahnCamera").AddComponent<AutobahnCamera>();
