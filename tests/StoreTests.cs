@@ -309,4 +309,23 @@ public class StoreTests
       Assert.True(Tiles()[0].GetComponent<Button>().interactable);
     }
   }
+
+  [Fact]
+  public void ACancelledPurchaseShowsNoErrorAndTheTileReportsCancelled()
+  {
+    using (var game = new TestGame())
+    {
+      game.StartToMenu();
+      StorePanelItem[] items = OpenStore();
+      StandInStore.CancelNextPurchase();
+      Click(items[0].buyButton);
+      EngineHost.Frames(5);
+      Assert.Null(NativeDialogs.Instance.PendingDialog);
+
+      StandInStore.CancelNextPurchase();
+      Click(Tiles()[1]);
+      Assert.Equal("Cancelled", StoreError());
+      Assert.Equal(500, Coins);
+    }
+  }
 }

@@ -18,6 +18,7 @@ namespace UnityEngine.Purchasing
     static string sApprovedProductId;
     static string sApprovedReceipt;
     static int sNextTransaction = 1;
+    static bool sCancelNext;
 
     /// <summary>
     /// TEST ONLY. Arms exactly one purchase: the next InitiatePurchase of this product id reaches
@@ -30,6 +31,19 @@ namespace UnityEngine.Purchasing
     {
       sApprovedProductId = productId;
       sApprovedReceipt = receipt;
+    }
+
+    /// <summary>
+    /// TEST ONLY. The player closes the store's payment dialog: the next InitiatePurchase fails with
+    /// UserCancelled instead of PaymentDeclined. Nothing is paid either way.
+    /// </summary>
+    public static void CancelNextPurchase() { sCancelNext = true; }
+
+    internal static PurchaseFailureReason TakeRefusal()
+    {
+      bool cancel = sCancelNext;
+      sCancelNext = false;
+      return cancel ? PurchaseFailureReason.UserCancelled : PurchaseFailureReason.PaymentDeclined;
     }
 
     /// <summary>Price that products with this id get when the store lists them (default 0.99 USD, "$0.99").</summary>
@@ -53,6 +67,7 @@ namespace UnityEngine.Purchasing
       sApprovedProductId = null;
       sApprovedReceipt = null;
       sNextTransaction = 1;
+      sCancelNext = false;
     }
 
     internal static ProductMetadata MetadataFor(string productId)

@@ -111,10 +111,11 @@ namespace UnityEngine.Purchasing
       string receipt;
       if (!StandInStore.TakeApproval(productId, out receipt))
       {
+        PurchaseFailureReason reason = StandInStore.TakeRefusal();
         StoreCallbackQueue.Post(() =>
         {
           mPurchaseInProgress = false;
-          mListener.OnPurchaseFailed(listed, PurchaseFailureReason.PaymentDeclined);
+          mListener.OnPurchaseFailed(listed, reason);
         });
         return;
       }
