@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -326,9 +325,8 @@ public class GameDataManager : SingletonDataObject<GameDataManager>
 	}
 
 	/// <summary>
-	/// The car takes the power-up, then the top-level parts of the power-up are placed at the
-	/// anchors saved for this car mesh (CarEditorScenePowerUpEditor), matched by name; parts without
-	/// an anchor keep the prefab's transform.
+	/// The car takes the power-up; Car.ReplacePowerUp places its parts at the anchors saved for this
+	/// car mesh.
 	/// </summary>
 	private void ApplyPowerUp(PlayerCar playerCar, string powerup)
 	{
@@ -343,43 +341,7 @@ public class GameDataManager : SingletonDataObject<GameDataManager>
 			return;
 		}
 
-		Car car = playerCar.GetComponent<Car>();
-		car.ReplacePowerUp(info, playerCar);
-
-		if (info.anchorsForModels == null)
-		{
-			return;
-		}
-
-		string modelId = GetCarMesh(playerCar).name.Replace("(Clone)", string.Empty);
-		PowerUpInfo.AnchorListForModel modelAnchors = info.anchorsForModels.Where(l => l.modelId == modelId).FirstOrDefault();
-		if (modelAnchors == null || modelAnchors.anchors == null)
-		{
-			return;
-		}
-
-		foreach (IPowerUp powerUp in playerCar.GetComponentsInChildren<IPowerUp>(true))
-		{
-			Component component = powerUp as Component;
-			// A power-up on the car's own object has no parts of its own to place.
-			if (component == null || component.gameObject == playerCar.gameObject)
-			{
-				continue;
-			}
-
-			Transform root = component.transform;
-			for (int i = 0; i < root.childCount; ++i)
-			{
-				Transform child = root.GetChild(i);
-				PowerUpInfo.Anchor anchor = modelAnchors.anchors.Where(a => a.name == child.name).FirstOrDefault();
-				if (anchor != null)
-				{
-					child.localPosition = anchor.position;
-					child.localRotation = anchor.rotation;
-					child.localScale = anchor.scale;
-				}
-			}
-		}
+		playerCar.GetComponent<Car>().ReplacePowerUp(info, playerCar);
 	}
 
 	private static Transform GetCarMesh(PlayerCar playerCar)

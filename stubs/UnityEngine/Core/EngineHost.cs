@@ -444,7 +444,7 @@ namespace UnityEngine
       {
         if (mb.mDestroyed || !mb.mOnEnableCalled || (startedOnly && !mb.mStarted)) continue;
         if (!mb.isActiveAndEnabled) continue;
-        if (Messages.Has(mb, message)) Messages.Call(mb, message, null, false);
+        Messages.Call(mb, message, null, false);
       }
     }
 

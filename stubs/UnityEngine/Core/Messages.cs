@@ -31,7 +31,6 @@ namespace UnityEngine
       }
     }
 
-    public static bool Has(object target, string name) { return Find(target.GetType(), name).Length > 0; }
 
     static MethodInfo Pick(MethodInfo[] methods, object arg, bool hasArg)
     {
