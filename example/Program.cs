@@ -15,7 +15,7 @@ namespace Example
 	/// Prints the game's log and once a second of game time the state and what the HUD shows. On Q
 	/// or at the end of input the app goes to the background and quits, which saves.
 	///
-	///   dotnet run --project example -- [data-folder]      (default: ./data)
+	///   dotnet run --project example -- [data-folder [scene]]      (default: ./data, scene 0)
 	/// </summary>
 	public static class Program
 	{
@@ -29,12 +29,11 @@ namespace Example
 
 		public static int Main(string[] args)
 		{
-			if (args.Length > 1 || (args.Length == 1 && args[0].StartsWith("-")))
+			if (args.Length > 2 || (args.Length >= 1 && args[0].StartsWith("-")))
 			{
-				Console.Error.WriteLine("usage: dotnet run --project example -- [data-folder]   (keys: see README, section Start)");
-				return 2;
+				return Usage();
 			}
-			string dataFolder = Path.GetFullPath(args.Length == 1 ? args[0] : "data");
+			string dataFolder = Path.GetFullPath(args.Length >= 1 ? args[0] : "data");
 			Directory.CreateDirectory(dataFolder);
 
 			UnityEngine.Debug.Output = Console.WriteLine;
@@ -45,7 +44,19 @@ namespace Example
 				UnityEngine.Random.InitState(1);
 			}
 			ExampleGame.Register();
-			EngineHost.LoadFirstScene(0);
+			if (args.Length == 2)
+			{
+				// A scene that a developer starts directly, as the editor plays the open scene.
+				if (!UnityEngine.Application.CanStreamedLevelBeLoaded(args[1]))
+				{
+					return Usage();
+				}
+				EngineHost.LoadFirstScene(args[1]);
+			}
+			else
+			{
+				EngineHost.LoadFirstScene(0);
+			}
 			Console.WriteLine("[host] data folder " + dataFolder + ", coins " + PlayerData.Instance.Coins.TotalValue);
 
 			if (Console.IsInputRedirected)
@@ -61,6 +72,12 @@ namespace Example
 			EngineHost.Quit();
 			Console.WriteLine("[host] saved, coins " + PlayerData.Instance.Coins.TotalValue + ", script exceptions " + EngineHost.Exceptions.Count);
 			return 0;
+		}
+
+		static int Usage()
+		{
+			Console.Error.WriteLine("usage: dotnet run --project example -- [data-folder [scene]]   (scene: one of the build's scenes by name, e.g. GameReset or Benchmark; keys: see README, section Start)");
+			return 2;
 		}
 
 		// ------------------------------------------------------------ frames

@@ -10,20 +10,27 @@ namespace Example
 	/// <summary>
 	/// The build's scenes as code that creates their objects and sets what the scene file holds:
 	/// the bootstrap scene (build index 0) with the persistent managers, the menu (1), the run
-	/// ("Game", loaded by name through GameDataManager.LaunchGame) and "GameReset" (progress reset).
+	/// ("Game", loaded by name through GameDataManager.LaunchGame), and those a developer starts
+	/// directly: "GameReset" (progress reset) and "Benchmark" (over the "WorldTiles").
 	/// </summary>
 	public static class Scenes
 	{
 		public const string Bootstrap = "Bootstrap";
 		public const string Menu = "Menu";
 		public const string Game = "Game";
+		public const string WorldTiles = "WorldTiles";
+		public const string Benchmark = "Benchmark";
 
 		public static void Register(GameAssets assets)
 		{
 			EngineHost.RegisterScene(Bootstrap, 0, () => BuildBootstrap(assets));
 			EngineHost.RegisterScene(Menu, 1, () => BuildMenu(assets));
 			EngineHost.RegisterScene(Game, 2, () => BuildGame(assets));
-			EngineHost.RegisterScene(GameResetScene.kSceneName, 3, BuildGameReset);
+			EngineHost.RegisterScene(GameResetScene.kSceneName, 3, () => BuildGameReset(assets));
+
+			// Started directly by a developer: the benchmark over the world tiles.
+			EngineHost.RegisterScene(WorldTiles, 4, BuildWorldTiles);
+			EngineHost.RegisterScene(Benchmark, 5, () => BuildBenchmark(assets));
 		}
 
 		// ------------------------------------------------------------ bootstrap (0)
@@ -34,9 +41,7 @@ namespace Example
 			Obj("GameSession").AddComponent<GameSession>();
 			Obj("SocialManagerLegacy").AddComponent<SocialManagerLegacy>();
 
-			GameDataLoader loader = Obj("GameDataLoader").AddComponent<GameDataLoader>();
-			Set(loader, "m_GameData", assets.gameData);
-			Set(loader, "m_SpawnPools", true);
+			DataLoader(assets);
 
 			Canvas fade = Canvas("TransitionManager");
 			TransitionManager transitionManager = fade.gameObject.AddComponent<TransitionManager>();
@@ -224,9 +229,67 @@ namespace Example
 		/// <summary>
 		/// "Reset progress": wipes the player data, then goes on to the menu.
 		/// </summary>
-		static void BuildGameReset()
+		static void BuildGameReset(GameAssets assets)
 		{
+			DataLoader(assets);
 			Obj("GameResetScene").AddComponent<GameResetScene>();
+		}
+
+		/// <summary>
+		/// The game's data and the persistent pools; in a scene started directly too (a second loader
+		/// finds them made).
+		/// </summary>
+		static void DataLoader(GameAssets assets)
+		{
+			GameDataLoader loader = Obj("GameDataLoader").AddComponent<GameDataLoader>();
+			Set(loader, "m_GameData", assets.gameData);
+			Set(loader, "m_SpawnPools", true);
+		}
+
+		// ------------------------------------------------------------ benchmark
+
+		/// <summary>
+		/// The static scene of world tiles: 20 straights, and 5 straights, a 15 degree bend, 5 straights.
+		/// </summary>
+		static void BuildWorldTiles()
+		{
+			Obj("Straight").AddComponent<RoadSystem.WorldTile>().tileInfo.roadPartInfo.AddRange(
+				Enumerable.Range(0, 20).Select(i => new RoadSystem.RoadPartInfo()));
+			Obj("Bend").AddComponent<RoadSystem.WorldTile>().tileInfo.roadPartInfo.AddRange(
+				Enumerable.Range(0, 11).Select(i => i == 5 ? new RoadSystem.RoadPartInfo { curved = true, curveDegree = 15.0f, length = 74.0f }
+					: new RoadSystem.RoadPartInfo()));
+		}
+
+		/// <summary>
+		/// A camera that drives the road, the Autobahn laying it from the world tiles, the benchmark's
+		/// controls: ten times the time, half the LOD bias, no traffic; the frame-rate meter.
+		/// </summary>
+		static void BuildBenchmark(GameAssets assets)
+		{
+			DataLoader(assets);
+			SceneLoader tiles = Obj("WorldTileLoader").AddComponent<SceneLoader>();
+			tiles.scenePath = "Assets/Scenes/" + WorldTiles + ".unity";
+			tiles.isStaticScene = true;
+
+			Autobahn autobahn = Road(assets.prefabs);
+			autobahn.worldTileLoader = tiles;
+
+			AutobahnCamera camera = Obj("AutobahnCamera").AddComponent<AutobahnCamera>();
+			Set(camera, "m_Autobahn", autobahn);
+			camera.cameraTransform = Obj("Camera", null, new Vector3(0.0f, 5.0f, 0.0f)).transform;
+			camera.cameraTransform.gameObject.AddComponent<Camera>();
+			autobahn.autobahnCamera = camera;
+			autobahn.cameraObj = camera.cameraTransform.gameObject;
+
+			BenchmarkControl control = Obj("BenchmarkControl").AddComponent<BenchmarkControl>();
+			control.autobahnCamera = camera;
+			control.timeScale = 10.0f;
+			control.lodBias = 0.5f;
+			control.spawnTraffic = false;
+
+			GameObject fps = Obj("FPS");
+			fps.AddComponent<GUIText>();
+			fps.AddComponent<FPS>();
 		}
 
 		static GameObject ScreenPanel(string name, Transform parent)

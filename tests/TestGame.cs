@@ -44,6 +44,7 @@ public sealed class TestGame : IDisposable
     Reset(typeof(GameVars), "msUserId", null);
     Reset(typeof(AdsManager), "msActiveNetworks", null, "msForceInMobi", false, "msMayShowInterstital", false, "msNextAdDenied", false, "mShowNextAdAfter", 0f);
     Reset(typeof(SocialManagerLegacy), "msLastSyncTime", 0f);
+    Reset(typeof(Bootstrap), "msCreatedOnDemand", false);
     for (int i = 0; i < sRewardFields.Length; ++i) sRewardFields[i].SetValue(null, sRewardDefaults[i]);
     Localize.setLanguageCode("none");
     PlayerVault.Load();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Example;
-using RoadSystem;
 using STool;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -178,10 +177,15 @@ public class ToolTests
   /// </summary>
   static float[] Averages(GUIText fps)
   {
+    return Averages(() => fps.SendMessage("PrintFrameStats"));
+  }
+
+  static float[] Averages(Action logging)
+  {
     var log = new List<string>();
     Action<string> output = Debug.Output;
     Debug.Output = log.Add;
-    fps.SendMessage("PrintFrameStats");
+    logging();
     Debug.Output = output;
     return log.Single(l => l.StartsWith("[FPS] Average FPS")).Split(' ').Last().Split('/').Select(float.Parse).ToArray();
   }
@@ -191,20 +195,9 @@ public class ToolTests
   {
     using (var game = new TestGame())
     {
-      game.StartToMenu();
-      // The static scene of world tiles: 20 straights, and 5 straights, a 15 degree bend, 5 straights.
-      EngineHost.RegisterScene("WorldTiles", 10, () =>
-      {
-        Build.Obj("Straight").AddComponent<WorldTile>().tileInfo.roadPartInfo.AddRange(
-          Enumerable.Range(0, 20).Select(i => new RoadPartInfo()));
-        Build.Obj("Bend").AddComponent<WorldTile>().tileInfo.roadPartInfo.AddRange(
-          Enumerable.Range(0, 11).Select(i => i == 5 ? new RoadPartInfo { curved = true, curveDegree = 15f, length = 74f }
-            : new RoadPartInfo()));
-      });
-      EngineHost.RegisterScene("Benchmark", 11, BuildBenchmark);
-      Bootstrap.Instance.LoadScene("WorldTiles", LoadSceneMode.Additive, true);
-      EngineHost.Frames(2);
-      SceneManager.LoadScene("Benchmark");
+      // Started directly, as the example does with "-- data Benchmark". Its world tiles: 20
+      // straights, and 5 straights, a 15 degree bend, 5 straights.
+      EngineHost.LoadFirstScene(Scenes.Benchmark);
       EngineHost.Frames(60);
 
       BenchmarkControl control = Object.FindObjectOfType<BenchmarkControl>();
@@ -216,36 +209,9 @@ public class ToolTests
       Assert.NotNull(Autobahn.Instance.GetPart(camera.bahnPosition + 100f));
       Assert.Empty(Object.FindObjectsOfType<Car>());
       Assert.Empty(EngineHost.Exceptions);
-      QualitySettings.lodBias = 1f;
+      // Quitting destroys the frame-rate meter, which logs its averages.
+      Assert.Equal(4, Averages(EngineHost.Quit).Length);
     }
-  }
-
-  /// <summary>
-  /// A camera that drives the road, the Autobahn laying it from the world tiles, the benchmark's
-  /// controls: ten times the time, half the LOD bias, no traffic.
-  /// </summary>
-  static void BuildBenchmark()
-  {
-    Prefabs prefabs = ExampleGame.Prefabs;
-    SceneLoader tiles = Build.Obj("WorldTileLoader").AddComponent<SceneLoader>();
-    tiles.scenePath = "Assets/Scenes/WorldTiles.unity";
-    tiles.isStaticScene = true;
-
-    Autobahn autobahn = Scenes.Road(prefabs);
-    autobahn.worldTileLoader = tiles;
-
-    AutobahnCamera camera = Build.Obj("AutobahnCamera").AddComponent<AutobahnCamera>();
-    Build.Set(camera, "m_Autobahn", autobahn);
-    camera.cameraTransform = Build.Obj("Camera", null, new Vector3(0f, 5f, 0f)).transform;
-    camera.cameraTransform.gameObject.AddComponent<Camera>();
-    autobahn.autobahnCamera = camera;
-    autobahn.cameraObj = camera.cameraTransform.gameObject;
-
-    BenchmarkControl control = Build.Obj("BenchmarkControl").AddComponent<BenchmarkControl>();
-    control.autobahnCamera = camera;
-    control.timeScale = 10f;
-    control.lodBias = 0.5f;
-    control.spawnTraffic = false;
   }
 
   [Fact]

@@ -47,6 +47,12 @@ namespace UnityEngine
     }
 
     public static void Quit() { isQuitting = true; }
+    /// <summary>True for a scene the host registered under that name.</summary>
+    public static bool CanStreamedLevelBeLoaded(string levelName)
+    {
+      try { SceneManagement.SceneRegistry.Find(levelName); return true; }
+      catch (ArgumentException) { return false; }
+    }
     public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
 
     /// <summary>The renderer is not rebuilt: the capture is a blank PNG of the screen size times superSize.</summary>

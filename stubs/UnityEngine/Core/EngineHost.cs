@@ -42,10 +42,8 @@ namespace UnityEngine
     /// <summary>Ends everything and starts again empty: objects, scenes, time, input, prefs cache.</summary>
     public static void Reset(string persistentDataPath = null)
     {
-      // what is still alive ends as it would when the app closes (OnDisable, OnDestroy)
       sScopes.Clear();
-      foreach (GameObject go in sObjects.ToArray()) if (!go.mDestroyed && go.mTransform.mParent == null) DestroyTree(go);
-      foreach (ScriptableObject so in sScriptables.ToArray()) if (!so.mDestroyed) DestroyNow(so);
+      DestroyAll();
       sObjects.Clear();
       sScriptables.Clear();
       sBehaviours.Clear();
@@ -401,6 +399,12 @@ namespace UnityEngine
       SceneRegistry.LoadNow(SceneRegistry.Find(buildIndex), LoadSceneMode.Single, null);
     }
 
+    /// <summary>Loads a registered scene by name at once, as the editor plays the open scene.</summary>
+    public static void LoadFirstScene(string name)
+    {
+      SceneRegistry.LoadNow(SceneRegistry.Find(name), LoadSceneMode.Single, null);
+    }
+
     internal static void LoadSceneObjects(SceneData scene, Action build)
     {
       var scope = new BuildScope { scene = scene };
@@ -493,14 +497,22 @@ namespace UnityEngine
       }
     }
 
-    /// <summary>The app quits: OnApplicationQuit, then prefs are written, as the engine does.</summary>
+    /// <summary>The app quits: OnApplicationQuit, every loaded object is destroyed, then prefs are written, as the engine does.</summary>
     public static void Quit()
     {
       foreach (MonoBehaviour mb in sBehaviours.ToArray())
       {
         if (!mb.mDestroyed && mb.mAwoken) Messages.Call(mb, "OnApplicationQuit", null, false);
       }
+      DestroyAll();
       PlayerPrefs.Save();
+    }
+
+    /// <summary>What is still alive ends as it does when the app closes (OnDisable, OnDestroy).</summary>
+    static void DestroyAll()
+    {
+      foreach (GameObject go in sObjects.ToArray()) if (!go.mDestroyed && go.mTransform.mParent == null) DestroyTree(go);
+      foreach (ScriptableObject so in sScriptables.ToArray()) if (!so.mDestroyed) DestroyNow(so);
     }
   }
 }
