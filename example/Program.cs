@@ -87,8 +87,6 @@ namespace Example
 
 		static void Frame()
 		{
-			// The video ad service always has a rewarded video ready, which plays to the end.
-			UnityEngine.Advertisements.StandInAds.SetNextResult(UnityEngine.Advertisements.ShowResult.Finished);
 			EngineHost.Frame();
 			if (!msRemoteConfigChecked && GameSession.InitializationCompleted)
 			{

@@ -139,6 +139,7 @@ public class AdsTests
     using (var game = SecondStart(true))
     {
       string ownCar = game.StartRun().modelName;
+      StandInAds.SetNextResult(ShowResult.Failed);
       CrashToGameOver();
       Assert.True(GameOverScreenShown);
 
@@ -160,6 +161,7 @@ public class AdsTests
       Assert.Equal(model, PlayerCar.active.modelName);
 
       // The video denied the next interstitial: back in the menu, none is shown.
+      StandInAds.SetNextResult(ShowResult.Failed);
       CrashToGameOver();
       Assert.True(GameOverScreenShown);
       Click(GameOverMenu.Active.canvas.transform, "Content/Back");
@@ -341,6 +343,7 @@ public class AdsTests
       Assert.Equal(coins, PlayerData.Instance.Coins.TotalValue);
 
       // Offered again (the sample has no offer cool-down); declined.
+      StandInAds.SetNextResult(ShowResult.Failed);
       Assert.True(PlayAgain());
       StandInAds.SetNextResult(ShowResult.Finished);
       CrashToGameOver();

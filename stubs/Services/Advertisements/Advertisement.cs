@@ -30,15 +30,14 @@ namespace UnityEngine.Advertisements
       StandInAds.RecordInitialize(gameId, testMode);
     }
 
-    /// <summary>False unless a test armed an ad with StandInAds.SetNextResult.</summary>
+    /// <summary>True unless a test set the next result to Failed (StandInAds.SetNextResult).</summary>
     public static bool IsReady(string placementId)
     {
       return StandInAds.HasAd;
     }
 
     /// <summary>
-    /// Reports the armed result through options.resultCallback at once (and disarms it), or Failed
-    /// when no ad is ready.
+    /// Reports the result through options.resultCallback at once: Finished, or what a test chose.
     /// </summary>
     public static void Show(string placementId, ShowOptions options)
     {

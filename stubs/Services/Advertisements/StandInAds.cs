@@ -1,18 +1,19 @@
-// Host side of the stand-in ad service (not part of Unity Ads): a test arms one ad and chooses how it ends.
+// Host side of the stand-in ad service (not part of Unity Ads): a video is always ready and plays to its end;
+// a test may choose how the next one ends.
 using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
   public static class StandInAds
   {
-    static bool sHasAd;
-    static ShowResult sNextResult;
+    static bool sHasAd = true;
+    static ShowResult sNextResult = ShowResult.Finished;
     static readonly List<string> sShown = new List<string>();
 
-    /// <summary>TEST ONLY. Makes one ad ready; the next Show reports this result and disarms it.</summary>
+    /// <summary>TEST ONLY. The next Show reports this result (Failed: no ad is ready); then the videos play to their end again.</summary>
     public static void SetNextResult(ShowResult result)
     {
-      sHasAd = true;
+      sHasAd = result != ShowResult.Failed;
       sNextResult = result;
     }
 
@@ -22,14 +23,14 @@ namespace UnityEngine.Advertisements
     /// <summary>testMode given to Advertisement.Initialize.</summary>
     public static bool TestMode { get; private set; }
 
-    /// <summary>Placements of the ads that ran (Show with an armed ad), in order.</summary>
+    /// <summary>Placements of the ads that ran (Show with a ready ad), in order.</summary>
     public static IReadOnlyList<string> Shown { get { return sShown; } }
 
-    /// <summary>Forgets the initialization, the armed ad and the shown list.</summary>
+    /// <summary>Forgets the initialization, the chosen result and the shown list.</summary>
     public static void Reset()
     {
-      sHasAd = false;
-      sNextResult = ShowResult.Failed;
+      sHasAd = true;
+      sNextResult = ShowResult.Finished;
       sShown.Clear();
       GameId = null;
       TestMode = false;
@@ -49,13 +50,14 @@ namespace UnityEngine.Advertisements
 
     internal static ShowResult TakeResult(string placementId)
     {
-      if (!sHasAd)
+      ShowResult result = sHasAd ? sNextResult : ShowResult.Failed;
+      if (sHasAd)
       {
-        return ShowResult.Failed;
+        sShown.Add(placementId);
       }
-      sHasAd = false;
-      sShown.Add(placementId);
-      return sNextResult;
+      sHasAd = true;
+      sNextResult = ShowResult.Finished;
+      return result;
     }
   }
 }
