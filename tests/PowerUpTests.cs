@@ -328,31 +328,38 @@ public class PowerUpTests
       Tank tank = player.GetComponent<Tank>();
       AudioSource shot = tank.shotAudioSource;
 
+      // The shell hits the car ahead, which explodes for score.
+      Car target = Spawn("Liga", 30.0f, 3);
       Press(KeyCode.Space);
       Assert.True(shot.isPlaying);
       Assert.True(player.car.meshTransform.GetComponentInChildren<Light>().enabled, "muzzle flash");
       Assert.Equal(1, PlayerPrefs.GetInt("ShootTooltip"));
+      Assert.True(target.HasCrashed);
+      Assert.True(player.damageCaused.Value > 0.0f);
       shot.Stop();
       EngineHost.Frames(60);
       Press(KeyCode.Space);
       Assert.False(shot.isPlaying, "reloading");
       EngineHost.Frames(15);
-      Press(KeyCode.Space);
-      Assert.True(shot.isPlaying, "reloaded after 2.5 s");
 
-      // Shells hitting just ahead: each does the most damage a hit can, 10000 of 50000.
-      Vector3 ahead = player.transform.position + player.transform.forward * 4.0f;
-      for (int i = 0; i < 3; ++i) tank.tankHit.ExplodeAt(ahead, 1.0f);
-      EngineHost.Frame();
-      Assert.False(player.car.HasCrashed);
-      Assert.True(tank.engineSmoke.activeSelf);
-      Assert.InRange(tank.smokeIntensity, 0.19f, 0.21f);
-      int effects = Effects().Length;
-      for (int i = 0; i < 2; ++i) tank.tankHit.ExplodeAt(ahead, 1.0f);
-      EngineHost.Frames(2);
+      // Shells hitting a car just ahead: the blast reaches the tank, each time with the most damage
+      // a hit can do, 10000 of 50000.
+      for (int i = 0; i < 5; ++i)
+      {
+        Spawn("Liga", 8.0f, 3);
+        Press(KeyCode.Space);
+        Assert.True(shot.isPlaying, "reloaded after 2.5 s");
+        shot.Stop();
+        if (i == 2)
+        {
+          Assert.False(player.car.HasCrashed);
+          Assert.True(tank.engineSmoke.activeSelf);
+          Assert.InRange(tank.smokeIntensity, 0.19f, 0.21f);
+        }
+        EngineHost.Frames(75);
+      }
       Assert.True(player.car.HasCrashed);
       Assert.Equal(1.0f, tank.smokeIntensity);
-      Assert.Equal(effects + 3, Effects().Length);
     }
   }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics and RaycastHit: nothing collides, rays hit nothing; OverlapSphere is a plain geometric query.
+// Stand-in for UnityEngine.Physics and RaycastHit: nothing collides; rays (against the colliders' bounds) and OverlapSphere are plain geometric queries.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -35,38 +35,40 @@ namespace UnityEngine
 
     static (int, int) Pair(int a, int b) { return a < b ? (a, b) : (b, a); }
 
-    // ------------------------------------------------------------ rays: there is no world to hit
+    // ------------------------------------------------------------ rays
 
-    public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-    {
-      return false;
-    }
-
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+    /// <summary>The nearest of RaycastAll's hits.</summary>
+    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
     {
       hitInfo = default(RaycastHit);
-      return false;
+      foreach (RaycastHit hit in RaycastAll(origin, direction, maxDistance, layerMask))
+      {
+        if (hitInfo.collider == null || hit.distance < hitInfo.distance) hitInfo = hit;
+      }
+      return hitInfo.collider != null;
     }
 
-    public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-    {
-      return false;
-    }
-
-    public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-    {
-      hitInfo = default(RaycastHit);
-      return false;
-    }
-
+    /// <summary>
+    /// The enabled colliders of active objects on the mask's layers whose bounds the ray enters within
+    /// maxDistance, in no set order; triggers too while queriesHitTriggers is set. A collider the ray
+    /// starts in is not hit.
+    /// </summary>
     public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
     {
-      return new RaycastHit[0];
-    }
-
-    public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-    {
-      return new RaycastHit[0];
+      var ray = new Ray(origin, direction);
+      var found = new List<RaycastHit>();
+      foreach (Object o in Object.FindObjectsOfType(typeof(Collider)))
+      {
+        var c = (Collider)o;
+        if (!c.enabled || (c.isTrigger && !queriesHitTriggers)) continue;
+        if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
+        float distance;
+        if (c.bounds.IntersectRay(ray, out distance) && distance >= 0f && distance <= maxDistance)
+        {
+          found.Add(new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = c });
+        }
+      }
+      return found.ToArray();
     }
 
     // ------------------------------------------------------------ overlap
