@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using static Example.Build;
 
@@ -43,13 +42,9 @@ namespace Example
 				prefabs.PlayerCarPrefab(CarInfo("IceTruck", 5000), 10.0f, 80.0f),
 				prefabs.PlayerCarPrefab(CarInfo("Hackervan", 6000), 12.0f, 90.0f, prefabs.HackervanParts),
 				prefabs.PlayerCarPrefab(CarInfo("Hovercraft", 8000), 13.0f, 95.0f),
+				prefabs.PlayerCarPrefab(CarInfo("Tank", 10000), 8.0f, 60.0f, prefabs.TankParts),
 			});
 			prefabs.playerCars.AddRange(Get<PlayerCar[]>(playerCars, "m_Prefabs"));
-			// The tank is the secret car (its best crash is kept apart): a car a configuration can
-			// choose, not one the car menu sells.
-			Set(playerCars, "m_Prefabs", Get<PlayerCar[]>(playerCars, "m_Prefabs").Concat(new[] {
-				prefabs.PlayerCarPrefab(CarInfo("Tank", 10000), 8.0f, 60.0f, prefabs.TankParts),
-			}).ToArray());
 
 			cars = Asset<CarsPrefabCollection>("Cars");
 			Set(cars, "m_Prefabs", prefabs.traffic.ToArray());

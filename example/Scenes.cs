@@ -21,7 +21,7 @@ namespace Example
 		public static void Register(GameAssets assets)
 		{
 			EngineHost.RegisterScene(Bootstrap, 0, () => BuildBootstrap(assets));
-			EngineHost.RegisterScene(Menu, 1, () => BuildMenu(assets));
+			EngineHost.RegisterScene(Menu, 1, BuildMenu);
 			EngineHost.RegisterScene(Game, 2, () => BuildGame(assets));
 			EngineHost.RegisterScene(GameResetScene.kSceneName, 3, BuildGameReset);
 		}
@@ -75,7 +75,7 @@ namespace Example
 
 		// ------------------------------------------------------------ menu (1)
 
-		static void BuildMenu(GameAssets assets)
+		static void BuildMenu()
 		{
 			Obj("MenuSceneManager").AddComponent<MenuSceneManager>();
 			MainMenu mainMenu = Obj("MainMenu").AddComponent<MainMenu>();
@@ -108,7 +108,7 @@ namespace Example
 			}
 			mainMenu.storePanel = canvas.transform.Find("Store").gameObject;
 			mainMenu.achievementsPanel = canvas.transform.Find("Achievements").gameObject;
-			CarMenu(canvas.transform.Find("CarMenu"), assets);
+			CarMenu(canvas.transform.Find("CarMenu"), mainMenu);
 			Store(canvas.transform.Find("Store"), MenuObject());
 
 			// The menu's own event system starts with Play selected, for keys and controllers.
@@ -119,9 +119,9 @@ namespace Example
 
 		/// <summary>
 		/// The cars and power-ups for coins, four a page: a slot selects its item, the price button
-		/// buys it. Use makes an owned car the player's car, or puts a power-up on the player's car.
+		/// buys it. The main menu lists them and Use applies the choice (MainMenu.UseCarMenuItem).
 		/// </summary>
-		static void CarMenu(Transform panel, GameAssets assets)
+		static void CarMenu(Transform panel, MainMenu mainMenu)
 		{
 			UnlockPanel unlocks = Panel("Unlocks", panel).AddComponent<UnlockPanel>();
 			unlocks.grid = Panel("Grid", unlocks.transform).GetComponent<RectTransform>();
@@ -139,25 +139,8 @@ namespace Example
 			unlocks.multiPageIndicator = Panel("Pages", unlocks.transform).AddComponent<MultiPageIndicator>();
 			unlocks.multiPageIndicator.selectedPrefab = EngineHost.Prefab("PageSelected", go => go.AddComponent<Image>());
 			unlocks.multiPageIndicator.unselectedPrefab = EngineHost.Prefab("Page", go => go.AddComponent<Image>());
-			unlocks.Items = assets.prefabs.playerCars.Select(car => (IUnlockable)car.unlockable).Concat(assets.powerUps.GetObjects()).ToArray();
-			unlocks.SelectItemOrFirst(null);
-			Button("Use", panel, () => UseItem(unlocks.SelectedItem));
-		}
-
-		static void UseItem(IUnlockable item)
-		{
-			UnlockableCarInfo car = item as UnlockableCarInfo;
-			if (car != null)
-			{
-				if (Unlockable.IsUnlocked(car))
-				{
-					PlayerData.Instance.CarModel.Value = car.modelName;
-				}
-				return;
-			}
-			CarConfiguration config = new CarConfiguration();
-			config.powerup = item.key;
-			ExampleGame.GameData.SelectedCar.ApplyConfiguration(ref config);
+			mainMenu.carMenu = unlocks;
+			Button("Use", panel, mainMenu.UseCarMenuItem);
 		}
 
 		/// <summary>

@@ -123,12 +123,13 @@ public class StoreTests
       Assert.True(game.GameData.PlayerCars.FindObject("Coupe").IsUnlocked);
       Assert.False(price.gameObject.activeSelf, "owned: no price");
 
-      // Seven cars and six power-ups: four pages.
-      Select(unlocks, "boost");
-      Assert.Equal(new[] { "IceTruck", "Hackervan", "Hovercraft", "boost" }, Slots(unlocks).Select(s => s.item.Value.key));
-      Assert.Equal("1500", price.text);
+      // Eight cars, the Tank last, and six power-ups: four pages.
+      Select(unlocks, "Tank");
+      Assert.Equal(new[] { "IceTruck", "Hackervan", "Hovercraft", "Tank" }, Slots(unlocks).Select(s => s.item.Value.key));
+      Assert.Equal("10000", price.text);
       Select(unlocks, "hijack");
-      Assert.Single(Slots(unlocks));
+      Assert.Equal(new[] { "explosive", "hijack" }, Slots(unlocks).Select(s => s.item.Value.key));
+      Assert.Equal("5000", price.text);
       Assert.False(unlocks.buttonRight.interactable);
       Assert.Equal(3, unlocks.multiPageIndicator.indicatedPage.Value);
       Assert.Empty(EngineHost.Exceptions);
@@ -136,20 +137,28 @@ public class StoreTests
   }
 
   [Fact]
-  public void ThePowerUpChosenForTheCarIsKeptAndTheRunSpawnsTheCarWithIt()
+  public void TheCarAndPowerUpChosenAreKeptAndTheRunSpawnsTheCarWithIt()
   {
     using (var game = new TestGame())
     {
       game.StartToMenu();
-      PlayerData.Instance.Coins.CreditAmount(3000);
+      PlayerData.Instance.Coins.CreditAmount(5000);
       UnlockPanel unlocks = OpenCarMenu();
+      Transform use = unlocks.transform.parent.Find("Use");
+      Select(unlocks, "Coupe");
+      Click(unlocks.pricePanel.button);
+      Click(use);
+      Assert.Equal("Coupe", PlayerData.Instance.CarModel.Value);
+      Select(unlocks, "Hackervan");
+      Click(use);
+      Assert.Equal("Coupe", PlayerData.Instance.CarModel.Value);
       Select(unlocks, "magnet");
       Click(unlocks.pricePanel.button);
-      Click(unlocks.transform.parent.Find("Use"));
-      Assert.Equal("magnet", JsonUtility.FromJson<CarConfiguration>(PlayerPrefs.GetString("cars.cubara.config")).powerup);
+      Click(use);
+      Assert.Equal("magnet", JsonUtility.FromJson<CarConfiguration>(PlayerPrefs.GetString("cars.coupe.config")).powerup);
 
       PlayerCar car = Play(unlocks.transform.parent);
-      Assert.Equal("Cubara", car.modelName);
+      Assert.Equal("Coupe", car.modelName);
       Assert.NotNull(car.GetComponentInChildren<PowerUpMagnet>());
     }
   }

@@ -1,11 +1,12 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
 using Solvaro;
 
 /// <summary>
 /// The menu scene's controller: starts a game, opens the achievements, knows the player car
-/// prefabs and which part of the menu is showing, and shows the interstitial queued by the game
-/// over screen.
+/// prefabs and which part of the menu is showing, lists the cars and power-ups in the car menu and
+/// uses the one chosen there, and shows the interstitial queued by the game over screen.
 /// </summary>
 public class MainMenu : MonoBehaviour
 {
@@ -47,6 +48,10 @@ public class MainMenu : MonoBehaviour
 	//---------------------------------------------------------------------
 	public GameObject storePanel;
 	public GameObject achievementsPanel;
+	/// <summary>
+	/// The car menu: the player cars, then the power-ups.
+	/// </summary>
+	public UnlockPanel carMenu;
 
 	public MenuMode mode
 	{
@@ -83,6 +88,19 @@ public class MainMenu : MonoBehaviour
 	void Start()
 	{
 		hasTestDrive = !string.IsNullOrEmpty(PlayerData.Instance.TestDrive.Value);
+
+		if (carMenu != null)
+		{
+			GameDataManager gameData = SingletonDataObject<GameDataManager>.Active;
+			List<IUnlockable> items = new List<IUnlockable>();
+			for (int i = 0; i < gameData.PlayerCars.NumberOfPrefabs; ++i)
+			{
+				items.Add(gameData.PlayerCars.GetObject(i).unlockable);
+			}
+			items.AddRange(gameData.PowerUps.GetObjects());
+			carMenu.Items = items.ToArray();
+			carMenu.SelectItemOrFirst(null);
+		}
 
 		if (AdQueued)
 		{
@@ -137,6 +155,27 @@ public class MainMenu : MonoBehaviour
 				launchGame.AfterFirstFrame().Subscribe(_ => transition.Continue());
 			}
 		});
+	}
+
+	/// <summary>
+	/// Use button of the car menu: an owned car becomes the player's car, an owned power-up goes on
+	/// the selected car. A locked item changes nothing.
+	/// </summary>
+	public void UseCarMenuItem()
+	{
+		IUnlockable item = carMenu.SelectedItem;
+		UnlockableCarInfo car = item as UnlockableCarInfo;
+		if (car != null)
+		{
+			if (Unlockable.IsUnlocked(car))
+			{
+				PlayerData.Instance.CarModel.Value = car.modelName;
+			}
+			return;
+		}
+		CarConfiguration config = new CarConfiguration();
+		config.powerup = item.key;
+		SingletonDataObject<GameDataManager>.Active.SelectedCar.ApplyConfiguration(ref config);
 	}
 
 	public void OnAchievementPressed()
