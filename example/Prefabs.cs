@@ -65,16 +65,17 @@ namespace Example
 			traffic.Add(TrafficCar("Atilog", 1.0f, 1100.0f));
 			traffic.Add(TrafficCar("Cubara", 1.0f, 1300.0f));
 			traffic.Add(TrafficCar("Liga", 0.8f, 1000.0f));
-			traffic.Add(TruckPrefab("WoodTruck", 0.4f));
-			// The cars whose abilities the hijack takes. Spawn fact 0: no share of the random traffic,
-			// so a seeded run's traffic stays as it was; a test puts them on the road (CreateCar).
-			traffic.Add(TrafficCar("CopCar", 0.0f, 1400.0f, CopCarParts));
-			traffic.Add(TrafficCar("CandyCopCar", 0.0f, 1400.0f, car =>
+			// The cars whose abilities the hijack and the Hackervan take.
+			traffic.Add(TrafficCar("CopCar", 0.3f, 1400.0f, CopCarParts));
+			traffic.Add(TrafficCar("CandyCopCar", 0.2f, 1400.0f, car =>
 			{
 				car.gameObject.AddComponent<CandyCopCar>();
 				car.bodyProperties.drag = 0.3f;
 			}));
-			traffic.Add(TrafficCar("Pickup", 0.0f, 1600.0f));
+			traffic.Add(TrafficCar("Pickup", 0.4f, 1600.0f));
+			// Trucks last: Autobahn keeps them out of the lanes beside the median by leaving their
+			// share off the end of the sum.
+			traffic.Add(TruckPrefab("WoodTruck", 0.4f));
 
 			hackingParticles = EngineHost.Prefab("HackingParticles", go => go.AddComponent<ParticleSystem>());
 			hackingGround = EngineHost.Prefab("HackingGround", go => go.AddComponent<GroundEffect>());

@@ -292,7 +292,8 @@ public class PowerUpTests
       Tap(PlayerHUD_uGUI.Instance.actionButton);
       Assert.True(EngineHost.RunUntil(() => van.GetComponent<Hackervan>().HasHacked, 120), "taken over");
       Assert.StartsWith(model + "Mesh", car.meshTransform.name);
-      Assert.False(target.gameObject.activeSelf);
+      // The target left its lane (its pooled object may already drive again as new traffic).
+      Assert.False(Autobahn.Instance.GetLane(3).HasCarInRange(car.BahnPosition - 5.0f, car.BahnPosition + 45.0f), "the target is gone");
       EngineHost.Frame();
 
       switch (model)

@@ -139,6 +139,8 @@ public class RunTests
         }
       }
       Assert.True(CoinsOnTheRoad() > 0);
+      // Cop cars and pickups have their share of the traffic.
+      Assert.Contains(autobahn.VehiclesPool.GetComponentsInChildren<Car>(), c => c.carType == "CopCar" || c.carType == "Pickup");
 
       // The speed stops at the car's maximum.
       car.speed = player.maxSpeed - 0.01f;
