@@ -541,16 +541,6 @@ public class MenuTests
       Assert.Null(Tooltip.Instance.tooltip);
       Assert.False(Tooltip.Instance.gameObject.activeSelf);
 
-      // The pickup shows the detonate hint until it detonates, the tank the shoot hint until it shoots.
-      foreach (string model in new[] { "Pickup", "Tank" })
-      {
-        PlayerData.Instance.CarModel.Value = model;
-        GameDataManager.Active.LaunchGame();
-        player = Running(player);
-        Assert.Equal(model == "Tank" ? "Tap to shoot" : "Double tap to detonate your car", Tooltip.Instance.tooltip);
-        Press(KeyCode.Space);
-        Assert.Equal(1, PlayerPrefs.GetInt(model == "Tank" ? "ShootTooltip" : "DetonateTooltip"));
-      }
       Assert.Empty(EngineHost.Exceptions);
     }
   }

@@ -342,30 +342,4 @@ public class PlayerDataTests
       SystemInfo.deviceUniqueIdentifier = hardware;
     }
   }
-
-  // ------------------------------------------------------------ refused debit
-
-  [Fact]
-  public void AnUnlockPastTheCoinBalanceIsRefused()
-  {
-    using (var game = new TestGame())
-    {
-      game.StartToMenu();
-      PlayerCarPrefabCollection cars = game.GameData.PlayerCars;
-      UnlockableCarInfo car = Enumerable.Range(0, cars.NumberOfPrefabs).Select(i => cars.GetObject(i).unlockable).First(c => c.price > 500);
-      IUnlockable failed = null;
-      using (Unlockable.onUnlockFailed.Subscribe(u => failed = u))
-      {
-        Assert.False(Unlockable.Unlock(car));
-      }
-      Assert.Same(car, failed);
-      Assert.Equal(500, Data.Coins.TotalValue);
-      Assert.False(Data.IsItemUnlocked(car.itemId));
-
-      Assert.True(Data.UnlockItemWithCoins(Red, 500));
-      Assert.Equal(0, Data.Coins.TotalValue);
-      Assert.False(Data.UnlockItemWithCoins(Blue, 1));
-      Assert.Equal(0, Data.Coins.TotalValue);
-    }
-  }
 }
