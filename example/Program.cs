@@ -272,7 +272,8 @@ namespace Example
 				case Key.Pause:
 				case Key.Escape:
 					// Nothing in the game pauses on a key: in a run the player taps the HUD's pause
-					// button; elsewhere it is the back key (Escape, the controller's B).
+					// button, in a menu panel its Back button; elsewhere it is the back key (Escape,
+					// the controller's B).
 					if (GameSceneManager.Active != null && GameSceneManager.Active.StateMachine.CurrentState == GameState.Playing &&
 						!GameSceneManager.Paused && PlayerHUD_uGUI.Instance != null)
 					{
@@ -280,6 +281,11 @@ namespace Example
 					}
 					else
 					{
+						Animator open = GameSceneManager.Active == null && ScreenManager.Active != null ? Build.Get<Animator>(ScreenManager.Active, "m_Open") : null;
+						if (open != null && open.transform.Find("Back") != null)
+						{
+							Tap(open.transform.Find("Back").gameObject);
+						}
 						UnityEngine.Input.PressKey(KeyCode.Escape);
 						device.Press(InputControlType.Action2);
 					}

@@ -85,9 +85,9 @@ namespace Example
 
 			GameObject main = ScreenPanel("MainMenu", canvas.transform);
 			Button play = Button("Play", main.transform, mainMenu.Play);
-			Button("Cars", main.transform, () => screens.OpenPanel("CarMenu"));
-			Button("Store", main.transform, () => screens.OpenPanel("Store"));
-			Button("Achievements", main.transform, mainMenu.OnAchievementPressed);
+			Button cars = Button("Cars", main.transform, () => screens.OpenPanel("CarMenu"));
+			Button store = Button("Store", main.transform, () => screens.OpenPanel("Store"));
+			Button achievements = Button("Achievements", main.transform, mainMenu.OnAchievementPressed);
 			Label("Coins", main.transform).gameObject.AddComponent<PlayerBalanceLabel>().key = "coins";
 			Label("Dynamite", main.transform).gameObject.AddComponent<PlayerBalanceSubscription>().statsKey = "dynamite";
 			// The sound switch (PlayerPrefsManager.Muted).
@@ -96,10 +96,7 @@ namespace Example
 			Toggle sound = soundObj.AddComponent<Toggle>();
 			soundObj.AddComponent<SoundToggle>();
 			Label("Text", soundObj.transform, "Sound");
-			// Only Play and the sound switch are reached by keys: off a TV, ScreenManager drops the
-			// selection when it opens a panel, so a key user would be left in a panel with nothing
-			// selected.
-			Chain(play, sound);
+			Chain(play, cars, store, achievements, sound);
 
 			foreach (string name in new[] { "CarMenu", "Store", "Achievements" })
 			{
@@ -110,6 +107,11 @@ namespace Example
 			mainMenu.achievementsPanel = canvas.transform.Find("Achievements").gameObject;
 			CarMenu(canvas.transform.Find("CarMenu"), assets);
 			Store(canvas.transform.Find("Store"), MenuObject());
+			// Each panel opens with Back selected (its first button); the arrows lead on through the
+			// car menu's slots, page buttons, price and Use. The store's tiles, Back and Restore
+			// lead to each other by the store's own code.
+			Transform carMenu = canvas.transform.Find("CarMenu");
+			carMenu.gameObject.AddComponent<ChainActive>().parts = new[] { "Back", "Unlocks/Grid", "Unlocks/Left", "Unlocks/Right", "Unlocks/Price", "Use" }.Select(carMenu.Find).ToArray();
 
 			// The menu's own event system starts with Play selected, for keys and controllers.
 			GameObject eventSystem = Obj("MenuEventSystem");
@@ -429,8 +431,9 @@ namespace Example
 			canvas.stampSound = Child<AudioSource>("StampSound", t);
 			canvas.coinSound = Child<AudioSource>("CoinSound", t);
 			canvas.TVOfferTryCar = Panel("TVOfferTryCar", t);
-			// Up from Play leads to the test-drive offer's video button while the offer shows.
-			Chain(TryCarOffer(canvas.TVOfferTryCar), play, back);
+			// Up from Play leads to the test-drive offer's video button while the offer shows; once
+			// the offer closes, Play is selected again.
+			canvas.gameObject.AddComponent<ChainActive>().parts = new[] { TryCarOffer(canvas.TVOfferTryCar).transform, play.transform, back.transform };
 			canvas.TVOfferTryCar.SetActive(false);
 
 			menu.canvas = canvas;

@@ -47,7 +47,7 @@ public class AdsTests
   /// <summary>The game-over screen is up with its Play button selected.</summary>
   static bool GameOverScreenShown
   {
-    get { return EngineHost.RunUntil(() => GameOverMenu.Active.visible && EventSystem.current.currentSelectedGameObject != null, 300); }
+    get { return EngineHost.RunUntil(() => GameOverMenu.Active.visible && EventSystem.current.currentSelectedGameObject == GameOverMenu.Active.firstSelectedButton, 300); }
   }
 
   static void Click(Transform parent, string path)

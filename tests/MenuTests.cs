@@ -263,6 +263,27 @@ public class MenuTests
   }
 
   [Fact]
+  public void APanelOpenedAfterKeysKeepsItsFirstSelectionAndAfterAPointerPressNone()
+  {
+    using (var game = new TestGame())
+    {
+      game.StartToMenu();
+      Press(KeyCode.DownArrow);
+      Press(KeyCode.Return);
+      Assert.True(MenuPanelOpen("CarMenu"));
+      Assert.Equal("Back", Selected.name);
+
+      // A finger presses the car menu's Back button: the main menu opens with nothing selected.
+      Input.PressKey(KeyCode.Mouse0);
+      EngineHost.Frame();
+      Tap(Selected);
+      EngineHost.Frames(3);
+      Assert.True(MenuPanelOpen("MainMenu"));
+      Assert.Null(Selected);
+    }
+  }
+
+  [Fact]
   public void PlayFadesToBlackLoadsTheRunBehindItAndFadesBackOnceItRuns()
   {
     using (var game = new TestGame())
@@ -333,7 +354,7 @@ public class MenuTests
         EngineHost.Frames(10);
         Assert.Equal(1.1f, cube.transform.localScale.x, 3);
         Press(InputControlType.DPadDown);
-        Assert.Equal("Sound", Selected.name);
+        Assert.Equal("Cars", Selected.name);
         EngineHost.Frames(10);
         Assert.Equal(1.0f, cube.transform.localScale.x, 3);
         Press(InputControlType.DPadUp);
@@ -385,8 +406,8 @@ public class MenuTests
     {
       first.StartToMenu();
       Assert.Equal(1.0f, AudioListener.volume);
-      // Down from Play selects the sound switch; Return turns it off.
-      Press(KeyCode.DownArrow);
+      // Down from Play past Cars, Store and Achievements selects the sound switch; Return turns it off.
+      for (int i = 0; i < 4; ++i) Press(KeyCode.DownArrow);
       Toggle sound = Selected.GetComponent<Toggle>();
       Assert.True(sound.isOn);
       Press(KeyCode.Return);

@@ -201,9 +201,9 @@ public class ScreenManager : MonoBehaviour
 		EventSystem.current.SetSelectedGameObject (go);
 		
 		StandaloneInputModule module = EventSystem.current.currentInputModule as StandaloneInputModule;
-		// Selection is kept only for button input (a TV's remote and keys); otherwise it is cleared so
-		// nothing looks highlighted.
-		if (GamePlatform.HasKeyInput || module != null && module.inputMode == StandaloneInputModule.InputMode.Buttons) { return; }
+		// Selection is kept only for button input; otherwise it is cleared so nothing looks
+		// highlighted.
+		if (module != null && module.inputMode == StandaloneInputModule.InputMode.Buttons) { return; }
 		
 		EventSystem.current.SetSelectedGameObject(null);
 	}

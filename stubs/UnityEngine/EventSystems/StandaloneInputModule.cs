@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems.StandaloneInputModule: arrows move the selection, Return/Space submit, Escape cancels; no pointer raycasts.
+// Stand-in for UnityEngine.EventSystems.StandaloneInputModule: arrows move the selection, Return/Space submit, Escape cancels; no pointer raycasts; the input mode follows the last input.
 using System;
 
 namespace UnityEngine.EventSystems
@@ -7,12 +7,13 @@ namespace UnityEngine.EventSystems
   {
     [NonSerialized] Vector2 m_LastMousePosition;
     [NonSerialized] Vector2 m_MousePosition;
+    [NonSerialized] InputMode m_CurrentInputMode = InputMode.Buttons;
 
     protected StandaloneInputModule() { }
 
-    // As in Unity 5.3 and later: the module handles mouse and keys at once and always reports Mouse.
+    // As in Unity before 5.3: Buttons once a key or controller moves, submits or cancels; Mouse once a pointer or touch presses.
     public enum InputMode { Mouse = 0, Buttons = 1 }
-    public InputMode inputMode { get { return InputMode.Mouse; } }
+    public InputMode inputMode { get { return m_CurrentInputMode; } }
 
     public override void UpdateModule()
     {
@@ -56,6 +57,11 @@ namespace UnityEngine.EventSystems
 
     public override void Process()
     {
+      if (Input.GetButtonDown("Submit") || Input.GetButtonDown("Cancel") || !Mathf.Approximately(Input.GetAxisRaw("Horizontal"), 0f)
+        || !Mathf.Approximately(Input.GetAxisRaw("Vertical"), 0f))
+        m_CurrentInputMode = InputMode.Buttons;
+      else if (Input.GetMouseButtonDown(0) || (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began))
+        m_CurrentInputMode = InputMode.Mouse;
       bool usedEvent = SendUpdateEventToSelectedObject();
       if (eventSystem.sendNavigationEvents)
       {
