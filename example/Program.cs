@@ -2,18 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using InControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Example
 {
 	/// <summary>
 	/// Starts the game as the player does: loads scene 0 and runs the frame loop, with keys from the
 	/// terminal (in real time) or from a script on standard input (frame by frame, deterministic).
-	/// Prints the game's log and once a second of game time the state and what the HUD shows. On Q
-	/// or at the end of input the app goes to the background and quits, which saves.
+	/// Prints the game's log and once a second of game time the state and what the HUD and the open
+	/// panel show. On Q or at the end of input the app goes to the background and quits, which saves.
 	///
 	///   dotnet run --project example -- [data-folder]      (default: ./data)
 	/// </summary>
@@ -321,25 +323,62 @@ namespace Example
 				Tooltip hint = Tooltip.Instance;
 				return time + "Game " + state + car + " | score " + hud.scoreLabel.text + " x" + hud.multiplicatorLabel.text +
 					" coins " + hud.coinsLabel.text + " dynamite " + hud.dynamiteLabel.text +
-					(hint != null && hint.tooltiptext != null && hint.tooltiptext.enabled && hint.tooltiptext.gameObject.activeInHierarchy ? " | hint \"" + hint.tooltip + "\"" : "") + Selection();
+					(hint != null && hint.tooltiptext != null && hint.tooltiptext.enabled && hint.tooltiptext.gameObject.activeInHierarchy ? " | hint \"" + hint.tooltip + "\"" : "") +
+					(game.StateMachine.CurrentState == GameState.GameOver ? " | balance " + PlayerData.Instance.Coins.TotalValue : "") + Texts() + Selection();
 			}
 			ScreenManager screens = ScreenManager.Active;
 			if (screens != null && MainMenu.Instance != null)
 			{
 				Animator open = Build.Get<Animator>(screens, "m_Open");
+				UnlockPanel unlocks = open != null ? open.GetComponentInChildren<UnlockPanel>() : null;
+				IUnlockable item = unlocks != null ? unlocks.SelectedItem : null;
 				return time + "Menu panel " + (open != null ? open.name : "-") + " | coins " + PlayerData.Instance.Coins.TotalValue +
-					(GameSettings.Muted ? " | sound off" : "") + Selection();
+					(GameSettings.Muted ? " | sound off" : "") + (item != null ? " | item " + item.key + (Unlockable.IsUnlocked(item) ? " owned" : "") : "") + Texts() + Selection();
 			}
 			return time + "Loading";
 		}
 
 		/// <summary>
-		/// The button that Return (and the arrows) act on, if any.
+		/// The texts of the open panel: the pause or game-over screen, else the one the screen
+		/// manager has open.
+		/// </summary>
+		static string Texts()
+		{
+			PauseMenu pause = UnityEngine.Object.FindObjectOfType<PauseMenu>();
+			Component open = pause != null && pause.canvas != null && pause.canvas.gameObject.activeInHierarchy ? pause.canvas :
+				GameOverMenu.Active != null && GameOverMenu.Active.canvas != null && GameOverMenu.Active.canvas.gameObject.activeInHierarchy ? GameOverMenu.Active.canvas :
+				ScreenManager.Active != null ? Build.Get<Animator>(ScreenManager.Active, "m_Open") : null;
+			return open != null ? Texts(open.GetComponentsInChildren<Text>()) : "";
+		}
+
+		/// <summary>
+		/// What the open panels show: a copy (a store row or tile) as its texts, any other label as
+		/// its name and text; a button's caption only where the game has set it (a price).
+		/// </summary>
+		static string Texts(IEnumerable<Text> texts)
+		{
+			string shown = string.Join(", ", texts.Where(text => text.text != "" && text.text != Name(text.transform.parent))
+				.GroupBy(text => text.transform.parent.name.EndsWith("(Clone)") ? text.transform.parent : text.transform)
+				.Select(group => group.Key == group.First().transform ? Name(group.Key.name == "Text" ? group.Key.parent : group.Key) + " " + group.First().text
+					: string.Join(" ", group.Select(text => text.text))));
+			return shown != "" ? " | " + shown : "";
+		}
+
+		static string Name(Transform t)
+		{
+			return t.name.Replace("(Clone)", "");
+		}
+
+		/// <summary>
+		/// The button that Return (and the arrows) act on, if any: a car menu slot as its item, a
+		/// store tile with its texts.
 		/// </summary>
 		static string Selection()
 		{
 			GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
-			return selected != null && selected.activeInHierarchy ? " | selected " + selected.name : "";
+			UnlockPanelItem slot = selected != null ? selected.GetComponent<UnlockPanelItem>() : null;
+			return selected == null || !selected.activeInHierarchy ? "" : " | selected " + (slot != null && slot.item.Value != null ? "slot " + slot.item.Value.key :
+				Name(selected.transform) + (selected.name.EndsWith("(Clone)") ? Texts(selected.GetComponentsInChildren<Text>()).Replace(" |", "") : ""));
 		}
 	}
 }
