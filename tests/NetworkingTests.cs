@@ -153,6 +153,20 @@ public class NetworkingTests
     WaitFor(() => clientConn.ACK == 2 ? "" : null);
   }
 
+  // The server only reads, so every flush resends the delivered messages ahead of the new one.
+  [Fact]
+  public void ReliableMessagesReachAReaderThatSendsNothing()
+  {
+    int port = FreePort();
+    var (server, serverConn, client, clientConn) = Connect(port, port);
+    bool rel;
+    foreach (var text in new[] { "one", "two", "three" })
+    {
+      Send(clientConn, text, true);
+      Assert.Equal(text, Receive(serverConn, out rel, () => clientConn.Flush()));
+    }
+  }
+
   [Fact]
   public void WriterAndReaderRoundTripAtAnOffset()
   {

@@ -500,14 +500,14 @@ public class GameSocket
             // is queued once and in order.
             if (ack == conn.SEQ)
             {
-              ack++;
-              conn._SetSEQ(ack);
+              conn._SetSEQ(ack + 1);
               conn._QueueMessageReliable(msg, pos, sublen);
             }
             else
             {
               raiseWarning("ignoring message due to non-matching SEQ number");
             }
+            ack++;
           }
           else
           {
