@@ -382,6 +382,20 @@ public class PowerUpTests
     }
   }
 
+  [Fact]
+  public void SpaceOnThePauseScreenOfAPickupRunOnlyResumes()
+  {
+    using (var game = new TestGame())
+    {
+      PlayerCar player = StartWith(game, "Pickup");
+      Tap(PlayerHUD_uGUI.Instance.pauseButton);
+      Assert.True(GameSceneManager.Paused);
+      Press(KeyCode.Space);
+      Assert.True(EngineHost.RunUntil(() => !GameSceneManager.Paused, 60), "resumed");
+      Assert.False(player.car.HasCrashed);
+    }
+  }
+
   // ---------------------------------------------------------------- 9. dynamite
 
   [Fact]

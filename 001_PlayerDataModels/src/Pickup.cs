@@ -56,9 +56,9 @@ public class Pickup : MonoBehaviour {
 
 	void Update()
 	{
-		// Space always works; the other inputs apply only while the game is not paused.
-		if(Input.GetKeyDown(KeyCode.Space) || (GamePlatform.IsTV && InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed
-			|| InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed || InputManager.ActiveControllerDevice.RightTrigger.WasPressed) && !GameSceneManager.Paused)
+		// Space, or the controller's buttons, detonate only while the game is not paused.
+		if((Input.GetKeyDown(KeyCode.Space) || (GamePlatform.IsTV && InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed
+			|| InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed || InputManager.ActiveControllerDevice.RightTrigger.WasPressed)) && !GameSceneManager.Paused)
 		{
 			Explode();
 		}
