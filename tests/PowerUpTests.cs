@@ -306,6 +306,7 @@ public class PowerUpTests
           Assert.NotNull(van.GetComponent<Pickup>());
           Press(KeyCode.Space);
           Assert.True(car.HasCrashed);
+          Assert.Equal(1600.0f, van.GetComponent<Rigidbody>().mass);
           break;
         case "Cubara":
           Assert.True(van.hasAction.Value);

@@ -29,7 +29,7 @@ public class Car : MonoBehaviour
 	}
 
 	/// <summary>
-	/// What the car's body gets when it turns into a free body on a crash.
+	/// What the car's rigidbody gets when the car is put on the road; it keeps them as a free body.
 	/// </summary>
 	[System.Serializable]
 	public class BodyProperties
@@ -338,7 +338,7 @@ public class Car : MonoBehaviour
 
 	private bool IsPlayer { get { return playerCar != null; } }
 	private float Direction { get { return mReversed ? -1.0f : 1.0f; } }
-	private float Mass { get { return bodyProperties != null && bodyProperties.mass > 0.0f ? bodyProperties.mass : 1.0f; } }
+	private float Mass { get { var rb = mTruck == null ? GetComponent<Rigidbody>() : null; return rb != null ? rb.mass : (bodyProperties != null && bodyProperties.mass > 0.0f ? bodyProperties.mass : 1.0f); } }
 
 	private Rigidbody MainBody
 	{
@@ -451,6 +451,11 @@ public class Car : MonoBehaviour
 			}
 			if (rb != null) {
 				rb.isKinematic = !IsPlayer;
+				// A take-over (hijack, Hackervan) later gives the rigidbody the taken car's values; the
+				// crash and its damage keep them.
+				rb.mass = bodyProperties.mass;
+				rb.drag = bodyProperties.drag;
+				rb.angularDrag = bodyProperties.angularDrag;
 				rb.velocity = Vector3.zero;
 				rb.angularVelocity = Vector3.zero;
 			}
@@ -860,9 +865,6 @@ public class Car : MonoBehaviour
 			var rb = GetComponent<Rigidbody>();
 			if (rb != null) {
 				rb.isKinematic = false;
-				rb.mass = bodyProperties.mass;
-				rb.drag = bodyProperties.drag;
-				rb.angularDrag = bodyProperties.angularDrag;
 				rb.velocity = velocity;
 				rb.angularVelocity = Vector3.zero;
 			}
