@@ -125,6 +125,10 @@ namespace GooglePlayGames
       if (!sAchievements.TryGetValue(achievementId, out old) || progress > old)
       {
         sAchievements[achievementId] = progress;
+        if (progress >= 100.0 && old < 100.0)
+        {
+          Debug.Log("[PlayGames] achievement " + achievementId + " unlocked");
+        }
       }
       return true;
     }
@@ -136,6 +140,7 @@ namespace GooglePlayGames
         return false;
       }
       sScores.Add(new ReportedScore(leaderboard, score));
+      Debug.Log("[PlayGames] score " + score + " posted to leaderboard " + leaderboard);
       return true;
     }
 
