@@ -307,6 +307,7 @@ public class PowerUpTests
           Assert.NotNull(van.GetComponent<Pickup>());
           Press(KeyCode.Space);
           Assert.True(car.HasCrashed);
+          Assert.Equal(1600.0f, van.GetComponent<Rigidbody>().mass);
           break;
         case "Cubara":
           Assert.True(van.hasAction.Value);
@@ -387,6 +388,20 @@ public class PowerUpTests
         StartWith(again, "Pickup");
         Assert.NotEqual("DetonateTooltip".l(), Tooltip.Instance.tooltip);
       }
+    }
+  }
+
+  [Fact]
+  public void SpaceOnThePauseScreenOfAPickupRunOnlyResumes()
+  {
+    using (var game = new TestGame())
+    {
+      PlayerCar player = StartWith(game, "Pickup");
+      Tap(PlayerHUD_uGUI.Instance.pauseButton);
+      Assert.True(GameSceneManager.Paused);
+      Press(KeyCode.Space);
+      Assert.True(EngineHost.RunUntil(() => !GameSceneManager.Paused, 60), "resumed");
+      Assert.False(player.car.HasCrashed);
     }
   }
 
