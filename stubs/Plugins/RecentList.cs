@@ -21,8 +21,6 @@ namespace PluginStandIns
       }
     }
 
-    public void Clear() { lock (mItems) mItems.Clear(); }
-
     public T this[int index] { get { lock (mItems) return mItems[index]; } }
     public int Count { get { lock (mItems) return mItems.Count; } }
     public IEnumerator<T> GetEnumerator() { lock (mItems) return new List<T>(mItems).GetEnumerator(); }

@@ -11,23 +11,12 @@ namespace UniRx
     readonly List<IDisposable> mItems = new List<IDisposable>();
     bool mDisposed;
 
-    public int Count { get { return mItems.Count; } }
-
     /// <summary>Adds an item; once this is disposed, an added item is disposed at once.</summary>
     public void Add(IDisposable item)
     {
       if (item == null) throw new ArgumentNullException("item");
       if (mDisposed) item.Dispose();
       else mItems.Add(item);
-    }
-
-    /// <summary>Removes an item and disposes it; false if it was not there.</summary>
-    public bool Remove(IDisposable item)
-    {
-      if (item == null) throw new ArgumentNullException("item");
-      if (!mItems.Remove(item)) return false;
-      item.Dispose();
-      return true;
     }
 
     /// <summary>Disposes and removes every item; the container stays usable.</summary>

@@ -40,16 +40,6 @@ namespace UnityEngine
     /// <summary>The data received (empty while loading or when nothing came).</summary>
     public byte[] bytes { get { return mDone && mBytes != null ? mBytes : new byte[0]; } }
 
-    public string text
-    {
-      get
-      {
-        byte[] data = bytes;
-        int bom = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? 3 : 0;
-        return Encoding.UTF8.GetString(data, bom, data.Length - bom);
-      }
-    }
-
     /// <summary>
     /// A new texture of the data on each call. As in Unity, data that is not an image still gives a
     /// texture (here the blank 2x2 one), never null.

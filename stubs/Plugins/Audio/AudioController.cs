@@ -7,9 +7,6 @@ public static class AudioController
 {
   static readonly RecentList<string> sPlayed = new RecentList<string>(64);
 
-  /// <summary>Host side: the latest audio ids played, oldest first.</summary>
-  public static IReadOnlyList<string> Played { get { return sPlayed; } }
-
   public static void Play(string audioID) { sPlayed.Add(audioID); }
   public static void Play(string audioID, Vector3 worldPosition) { sPlayed.Add(audioID); }
   public static void Play(string audioID, Vector3 worldPosition, Transform parentObj) { sPlayed.Add(audioID); }

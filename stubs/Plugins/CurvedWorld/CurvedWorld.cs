@@ -13,9 +13,6 @@ namespace VacuumShaders.CurvedWorld
     /// <summary>The controller in the scene (null when there is none).</summary>
     public static CurvedWorld_Controller get { get { return sActive; } }
 
-    /// <summary>Host side: whether the bend is on.</summary>
-    public bool IsBendEnabled { get { return !mBendDisabled; } }
-
     void Awake() { sActive = this; }
     void OnDestroy() { if (ReferenceEquals(sActive, this)) sActive = null; }
 

@@ -18,12 +18,8 @@ namespace Fabric.Crashlytics
     static readonly Dictionary<string, string> sKeys = new Dictionary<string, string>();
     static readonly RecentList<Report> sReports = new RecentList<Report>(256);
 
-    /// <summary>Host side: the keys set so far.</summary>
-    public static IReadOnlyDictionary<string, string> Keys { get { return sKeys; } }
     /// <summary>Host side: the user id set last (null before).</summary>
     public static string UserIdentifier { get; private set; }
-    /// <summary>Host side: the latest custom exceptions, oldest first.</summary>
-    public static IReadOnlyList<Report> Reports { get { return sReports; } }
 
     public static void SetKeyValue(string key, string value)
     {

@@ -31,14 +31,6 @@ namespace InControl
 
     public static implicit operator bool(InputControl control) { return control != null && control.IsPressed; }
 
-    // ------------------------------------------------ host side (through InputDevice)
-
-    internal void Hold(float value)
-    {
-      Refresh();
-      mToHold = value;
-    }
-
     internal void PressOneFrame()
     {
       Refresh();

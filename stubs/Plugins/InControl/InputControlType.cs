@@ -3,7 +3,6 @@ namespace InControl
 {
   public enum InputControlType
   {
-    None = 0,
     LeftStickUp,
     LeftStickDown,
     LeftStickLeft,

@@ -44,24 +44,7 @@ namespace InControl
       }
     }
 
-    // ------------------------------------------------ host side
-
-    /// <summary>From the next frame on the control is held (true) or released (false).</summary>
-    public void SetControl(InputControlType controlType, bool held) { GetControl(controlType).Hold(held ? 1f : 0f); }
-
-    /// <summary>From the next frame on the control has this value (axes, triggers).</summary>
-    public void SetControl(InputControlType controlType, float value) { GetControl(controlType).Hold(value); }
-
     /// <summary>The control is down for the next frame only, and up the frame after.</summary>
     public void Press(InputControlType controlType) { GetControl(controlType).PressOneFrame(); }
-
-    /// <summary>From the next frame on the left stick points this way (x: right positive, y: up positive).</summary>
-    public void SetLeftStick(Vector2 value)
-    {
-      SetControl(InputControlType.LeftStickRight, Mathf.Max(0f, value.x));
-      SetControl(InputControlType.LeftStickLeft, Mathf.Max(0f, -value.x));
-      SetControl(InputControlType.LeftStickUp, Mathf.Max(0f, value.y));
-      SetControl(InputControlType.LeftStickDown, Mathf.Max(0f, -value.y));
-    }
   }
 }

@@ -51,7 +51,6 @@ public class LTDescr
 
   public LTDescr setOnUpdate(Action<float> onUpdate) { mOnUpdate = onUpdate; return this; }
   public LTDescr setIgnoreTimeScale(bool useUnScaledTime) { mIgnoreTimeScale = useUnScaledTime; return this; }
-  public LTDescr setOnComplete(Action onComplete) { mOnComplete = onComplete; return this; }
   public LTDescr setOnComplete(Action<object> onComplete) { mOnCompleteWithParam = onComplete; return this; }
 
   /// <summary>Advances one frame; false when the tween is over.</summary>

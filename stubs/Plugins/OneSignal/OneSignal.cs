@@ -29,9 +29,6 @@ public static class OneSignal
   static readonly List<IdsAvailableCallback> sIdsCallbacks = new List<IdsAvailableCallback>();
   static string sPlayerId, sPushToken;
 
-  /// <summary>Host side: the app id given to the last finished initialisation (null before).</summary>
-  public static string AppId { get { return sInitialized?.mAppId; } }
-
   public static UnityBuilder StartInit(string appID)
   {
     return new UnityBuilder { mAppId = appID };
@@ -49,27 +46,6 @@ public static class OneSignal
     if (inIdsAvailableDelegate == null) return;
     if (sPlayerId != null) Call(() => inIdsAvailableDelegate(sPlayerId, sPushToken));
     else sIdsCallbacks.Add(inIdsAvailableDelegate);
-  }
-
-  // ------------------------------------------------ host side
-
-  /// <summary>Hands in the device ids, as the service would after registering; waiting callbacks get them.</summary>
-  public static void ReportIds(string playerID, string pushToken)
-  {
-    sPlayerId = playerID;
-    sPushToken = pushToken;
-    IdsAvailableCallback[] waiting = sIdsCallbacks.ToArray();
-    sIdsCallbacks.Clear();
-    foreach (IdsAvailableCallback callback in waiting) Call(() => callback(playerID, pushToken));
-  }
-
-  /// <summary>Hands in a notification; false if no handler was set by a finished initialisation.</summary>
-  public static bool ReceiveNotification(OSNotification notification)
-  {
-    NotificationReceived handler = sInitialized?.mReceived;
-    if (handler == null) return false;
-    Call(() => handler(notification));
-    return true;
   }
 
   static void Call(Action action)

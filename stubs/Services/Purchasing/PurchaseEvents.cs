@@ -13,7 +13,6 @@ namespace UnityEngine.Purchasing
 
   public enum PurchaseProcessingResult
   {
-    Complete = 0,
     Pending = 1
   }
 
@@ -26,13 +25,10 @@ namespace UnityEngine.Purchasing
     UserCancelled = 4,
     PaymentDeclined = 5,
     DuplicateTransaction = 6,
-    Unknown = 7
   }
 
   public enum InitializationFailureReason
   {
-    PurchasingUnavailable = 0,
     NoProductsAvailable = 1,
-    AppNotKnown = 2
   }
 }

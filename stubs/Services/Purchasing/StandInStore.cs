@@ -46,12 +46,6 @@ namespace UnityEngine.Purchasing
       return cancel ? PurchaseFailureReason.UserCancelled : PurchaseFailureReason.PaymentDeclined;
     }
 
-    /// <summary>Price that products with this id get when the store lists them (default 0.99 USD, "$0.99").</summary>
-    public static void SetPrice(string productId, decimal price, string isoCurrencyCode, string localizedPriceString)
-    {
-      sPrices[productId] = new Price { amount = price, currency = isoCurrencyCode, text = localizedPriceString };
-    }
-
     /// <summary>Product ids passed to InitiatePurchase, in order.</summary>
     public static IReadOnlyList<string> PurchaseRequests { get { return sPurchaseRequests; } }
 

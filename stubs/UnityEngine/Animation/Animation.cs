@@ -22,19 +22,6 @@ namespace UnityEngine
     [NonSerialized] string mPlaying;
     [NonSerialized] float mStart;
 
-    /// <summary>True after Play until Stop or until the clip's length (in scaled time) has passed.</summary>
-    public bool isPlaying
-    {
-      get
-      {
-        if (mPlaying == null) return false;
-        float length = clip != null && clip.name == mPlaying ? clip.length : 1f;
-        return Time.time - mStart < length;
-      }
-    }
-
-    public bool IsPlaying(string name) { return isPlaying && mPlaying == name; }
-
     public bool Play()
     {
       if (clip == null) return false;

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-  public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+  public enum AnimatorUpdateMode { Normal = 0, UnscaledTime = 2 }
 
   public struct AnimatorStateInfo
   {
@@ -15,11 +15,8 @@ namespace UnityEngine
     internal float mSpeed;
 
     public int fullPathHash { get { return mFullPathHash; } }
-    public int shortNameHash { get { return mShortNameHash; } }
     /// <summary>Time since the state began, in clip lengths (1 = played through once).</summary>
     public float normalizedTime { get { return mNormalizedTime; } }
-    public float length { get { return 1f; } }
-    public float speed { get { return mSpeed; } }
 
     /// <summary>True for the state's name, or its "Layer.Name" path.</summary>
     public bool IsName(string name)
@@ -51,8 +48,6 @@ namespace UnityEngine
 
     float Clock { get { return m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time; } }
 
-    Dictionary<int, float> Floats { get { return mFloats ?? (mFloats = new Dictionary<int, float>()); } }
-    Dictionary<int, int> Ints { get { return mInts ?? (mInts = new Dictionary<int, int>()); } }
     Dictionary<int, bool> Bools { get { return mBools ?? (mBools = new Dictionary<int, bool>()); } }
     HashSet<int> Triggers { get { return mTriggers ?? (mTriggers = new HashSet<int>()); } }
 
@@ -117,24 +112,6 @@ namespace UnityEngine
       return (mBools != null && mBools.TryGetValue(id, out b) && b) || (mTriggers != null && mTriggers.Contains(id));
     }
 
-    public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-    public void SetFloat(int id, float value) { Floats[id] = value; }
-    public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-    public float GetFloat(int id)
-    {
-      float f;
-      return mFloats != null && mFloats.TryGetValue(id, out f) ? f : 0f;
-    }
-
-    public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-    public void SetInteger(int id, int value) { Ints[id] = value; }
-    public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-    public int GetInteger(int id)
-    {
-      int i;
-      return mInts != null && mInts.TryGetValue(id, out i) ? i : 0;
-    }
-
     /// <summary>A trigger stays set until a state is played or it is reset.</summary>
     public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
     public void SetTrigger(int id) { Triggers.Add(id); }
@@ -167,17 +144,6 @@ namespace UnityEngine
       s.fullHash = fullHash;
       s.elapsed = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
       s.mark = Clock;
-    }
-
-    /// <summary>Goes to the state at once (there is no blending here).</summary>
-    public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = float.NegativeInfinity)
-    {
-      Play(stateName, layer, normalizedTime);
-    }
-
-    public void CrossFade(int stateNameHash, float transitionDuration, int layer = -1, float normalizedTime = float.NegativeInfinity)
-    {
-      Play(stateNameHash, layer, normalizedTime);
     }
 
     static int FullPath(int layer, string stateName)
@@ -216,7 +182,6 @@ namespace UnityEngine
   public abstract class StateMachineBehaviour : ScriptableObject
   {
     public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-    public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
   }
 }

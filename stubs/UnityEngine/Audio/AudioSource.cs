@@ -19,9 +19,6 @@ namespace UnityEngine
     }
 
     public float length { get { return mSamples / (float)mFrequency; } }
-    public int samples { get { return mSamples; } }
-    public int channels { get { return mChannels; } }
-    public int frequency { get { return mFrequency; } }
   }
 
   /// <summary>The listener: global volume and pause. Audio runs on unscaled time; pause holds it.</summary>
@@ -55,9 +52,7 @@ namespace UnityEngine
     public AudioClip clip;
     public float volume = 1f;
     public bool loop;
-    public bool mute;
     public bool playOnAwake = true;
-    public float spatialBlend;
     public bool ignoreListenerVolume;
     public bool ignoreListenerPause;
     [SerializeField] float m_Pitch = 1f;
@@ -73,17 +68,6 @@ namespace UnityEngine
     float Rate { get { return Mathf.Max(Mathf.Abs(m_Pitch), 1e-6f); } }
     float Position { get { return mPaused ? mPausedAt : (Clock - mStart) * Rate; } }
 
-    public float pitch
-    {
-      get { return m_Pitch; }
-      set
-      {
-        float pos = Position;
-        m_Pitch = value;
-        if (!mPaused) mStart = Clock - pos / Rate;
-      }
-    }
-
     /// <summary>True after Play until Stop, or until the clip has played through when not looping.</summary>
     public bool isPlaying
     {
@@ -92,24 +76,6 @@ namespace UnityEngine
         if (Clock < mOneShotsUntil) return true;
         if (!mPlaying || mPaused || clip == null) return false;
         return loop || Position < clip.length;
-      }
-    }
-
-    /// <summary>The playback position in seconds (negative while a PlayDelayed waits).</summary>
-    public float time
-    {
-      get
-      {
-        if (!mPlaying || clip == null) return 0f;
-        float pos = Position;
-        if (pos < 0f) return 0f;
-        if (loop && clip.length > 0f) return pos % clip.length;
-        return Mathf.Min(pos, clip.length);
-      }
-      set
-      {
-        if (mPaused) mPausedAt = value;
-        else mStart = Clock - value / Rate;
       }
     }
 
@@ -139,21 +105,6 @@ namespace UnityEngine
       if (!mPlaying || mPaused) return;
       mPausedAt = Position;
       mPaused = true;
-    }
-
-    public void UnPause()
-    {
-      if (!mPaused) return;
-      mPaused = false;
-      mStart = Clock - mPausedAt / Rate;
-    }
-
-    /// <summary>Plays the clip once beside the source's own clip; isPlaying is true until it ends.</summary>
-    public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-    public void PlayOneShot(AudioClip clip, float volumeScale)
-    {
-      if (clip == null || !isActiveAndEnabled) return;
-      mOneShotsUntil = Mathf.Max(mOneShotsUntil, Clock + clip.length / Rate);
     }
 
     internal override void EngineActivated()

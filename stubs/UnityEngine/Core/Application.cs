@@ -25,18 +25,10 @@ namespace UnityEngine
     public static bool isEditor { get; set; }
     public static bool isPlaying { get; set; } = true;
     public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-    public static bool isFocused { get; set; } = true;
     public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
     public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
     public static int targetFrameRate { get; set; } = -1;
-    public static bool runInBackground { get; set; }
     public static string bundleIdentifier { get; set; } = "com.example.autobahn";
-    public static string identifier { get { return bundleIdentifier; } }
-    public static string version { get; set; } = "1.0";
-    public static string productName { get; set; } = "Autobahn";
-    public static string companyName { get; set; } = "";
-    public static string unityVersion { get { return "5.6.0f3"; } }
-    public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
     public static bool isQuitting { get; private set; }
     public static string lastOpenedURL { get; private set; }
 
@@ -46,7 +38,6 @@ namespace UnityEngine
       platform = RuntimePlatform.Android; isEditor = false; systemLanguage = SystemLanguage.English;
     }
 
-    public static void Quit() { isQuitting = true; }
     /// <summary>True for a scene the host registered under that name.</summary>
     public static bool CanStreamedLevelBeLoaded(string levelName)
     {
@@ -55,8 +46,6 @@ namespace UnityEngine
     }
     public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
 
-    /// <summary>The renderer is not rebuilt: the capture is a blank PNG of the screen size times superSize.</summary>
-    public static void CaptureScreenshot(string filename) { CaptureScreenshot(filename, 1); }
     public static void CaptureScreenshot(string filename, int superSize)
     {
       if (superSize < 1) superSize = 1;
@@ -69,23 +58,18 @@ namespace UnityEngine
 
   public enum RuntimePlatform
   {
-    OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-    LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, tvOS = 31
+    OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11,
   }
-
-  public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 
   public enum SystemLanguage
   {
     Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7, Danish = 8,
     Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15, Greek = 16, Hebrew = 17,
-    Hugarian = 18, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23, Latvian = 24, Lithuanian = 25,
+    Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23, Latvian = 24, Lithuanian = 25,
     Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29, Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33,
-    Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40,
-    ChineseTraditional = 41, Unknown = 42, Hungarian = 18
+    Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37, Ukrainian = 38, Vietnamese = 39,
+    Unknown = 42, Hungarian = 18
   }
-
-  public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
 
   public static class SleepTimeout
   {
@@ -97,15 +81,12 @@ namespace UnityEngine
   {
     public static int width { get; set; } = 1280;
     public static int height { get; set; } = 720;
-    public static float dpi { get; set; } = 320f;
     public static bool fullScreen { get; set; } = true;
     public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-    public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
     public static Resolution currentResolution
     {
       get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
     }
-    public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
     public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
     public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
     {
@@ -113,20 +94,9 @@ namespace UnityEngine
     }
   }
 
-  public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-
   public static class SystemInfo
   {
     public static string deviceUniqueIdentifier { get; set; } = "stand-in-device-0001";
-    public static string deviceModel { get; set; } = "Stand-in device";
-    public static string deviceName { get; set; } = "stand-in";
-    public static DeviceType deviceType { get; set; } = DeviceType.Handheld;
-    public static string operatingSystem { get; set; } = "Android OS 7.0 / API-24";
     public static int processorCount { get; set; } = Environment.ProcessorCount;
-    public static int systemMemorySize { get; set; } = 2048;
-    public static int graphicsMemorySize { get; set; } = 512;
-    public static string graphicsDeviceName { get; set; } = "Stand-in GPU";
-    public static int graphicsShaderLevel { get; set; } = 30;
-    public static bool supportsImageEffects { get; set; } = true;
   }
 }

@@ -14,15 +14,12 @@ namespace UnityEngine
   {
     public Type m_Type0, m_Type1, m_Type2;
     public RequireComponentAttribute(Type requiredComponent) { m_Type0 = requiredComponent; }
-    public RequireComponentAttribute(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-    public RequireComponentAttribute(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
   }
 
   [AttributeUsage(AttributeTargets.Class)]
   public sealed class AddComponentMenu : Attribute
   {
     public AddComponentMenu(string menuName) { }
-    public AddComponentMenu(string menuName, int order) { }
   }
 
   public abstract class PropertyAttribute : Attribute { }
@@ -34,18 +31,8 @@ namespace UnityEngine
     public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
   }
 
-  [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-  public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
   [AttributeUsage(AttributeTargets.Field)]
-  public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-  [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-  public class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-  [AttributeUsage(AttributeTargets.Field)]
-  public class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-  [AttributeUsage(AttributeTargets.Field)]
-  public class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-  [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-  public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+  public class TooltipAttribute : PropertyAttribute { }
 }
 
 namespace UnityEngine.Serialization

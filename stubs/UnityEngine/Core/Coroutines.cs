@@ -45,27 +45,11 @@ namespace UnityEngine
     public override bool keepWaiting { get { return Time.realtimeSinceStartup < mUntil; } }
   }
 
-  public sealed class WaitUntil : CustomYieldInstruction
-  {
-    readonly Func<bool> mPredicate;
-    public WaitUntil(Func<bool> predicate) { mPredicate = predicate; }
-    public override bool keepWaiting { get { return !mPredicate(); } }
-  }
-
-  public sealed class WaitWhile : CustomYieldInstruction
-  {
-    readonly Func<bool> mPredicate;
-    public WaitWhile(Func<bool> predicate) { mPredicate = predicate; }
-    public override bool keepWaiting { get { return mPredicate(); } }
-  }
-
   public class AsyncOperation : YieldInstruction
   {
     internal bool mDone;
-    internal Action mOnActivate;
     public bool isDone { get { return mDone; } }
     public float progress { get { return mDone ? 1f : (allowSceneActivation ? 0f : 0.9f); } }
-    public int priority { get; set; }
     public bool allowSceneActivation { get; set; } = true;
     public event Action<AsyncOperation> completed;
     internal void Complete() { mDone = true; completed?.Invoke(this); }
@@ -185,19 +169,9 @@ namespace UnityEngine
       if (phase == Wait.NextFrame) RunInvokes();
     }
 
-    public static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-    {
-      sInvokes.Add(new Invocation { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-    }
-
     public static void CancelInvoke(MonoBehaviour owner, string method)
     {
       sInvokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-    }
-
-    public static bool IsInvoking(MonoBehaviour owner, string method)
-    {
-      return sInvokes.Exists(i => i.owner == (object)owner && (method == null || i.method == method));
     }
 
     static void RunInvokes()

@@ -247,12 +247,6 @@ namespace UnityEngine
       foreach (Transform c in go.mTransform.mChildren) SetScene(c.mGameObject, scene);
     }
 
-    internal static int RootIndex(Transform t)
-    {
-      SceneData s = t.mGameObject.mScene;
-      return s == null ? 0 : s.roots.IndexOf(t.mGameObject);
-    }
-
     internal static void ClonedTree(GameObject root)
     {
       bool unparented = root.mTransform.mParent == null;

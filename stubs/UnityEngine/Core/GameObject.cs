@@ -43,7 +43,6 @@ namespace UnityEngine
     public bool CompareTag(string tag) { return mTag == tag; }
 
     public bool activeSelf { get { return mActiveSelf; } }
-    public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
     public bool activeInHierarchy
     {
       get
@@ -84,8 +83,6 @@ namespace UnityEngine
       return null;
     }
     public T[] GetComponents<T>() { return mComponents.Where(c => !c.mDestroyed).OfType<T>().ToArray(); }
-    public Component[] GetComponents(Type type) { return mComponents.Where(c => !c.mDestroyed && type.IsInstanceOfType(c)).ToArray(); }
-    public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
     public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
     public T GetComponentInChildren<T>(bool includeInactive)
@@ -93,7 +90,6 @@ namespace UnityEngine
       foreach (T t in GetComponentsInChildren<T>(includeInactive)) return t;
       return default(T);
     }
-    public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
     public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
     public T[] GetComponentsInChildren<T>(bool includeInactive)
     {
@@ -101,35 +97,12 @@ namespace UnityEngine
       CollectChildren(this, includeInactive, list);
       return list.ToArray();
     }
-    public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-    public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-    public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-    {
-      return GetComponentsInChildren<Component>(includeInactive).Where(type.IsInstanceOfType).ToArray();
-    }
 
     static void CollectChildren<T>(GameObject go, bool includeInactive, List<T> list)
     {
       if (!includeInactive && !go.activeInHierarchy) return;
       foreach (Component c in go.mComponents) if (!c.mDestroyed && c is T t) list.Add(t);
       foreach (Transform child in go.mTransform.mChildren.ToArray()) CollectChildren(child.mGameObject, includeInactive, list);
-    }
-
-    public T GetComponentInParent<T>()
-    {
-      foreach (T t in GetComponentsInParent<T>(false)) return t;
-      return default(T);
-    }
-    public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-    public T[] GetComponentsInParent<T>(bool includeInactive)
-    {
-      var list = new List<T>();
-      for (Transform t = mTransform; t != null; t = t.mParent)
-      {
-        if (!includeInactive && !t.mGameObject.activeInHierarchy) continue;
-        foreach (Component c in t.mGameObject.mComponents) if (!c.mDestroyed && c is T x) list.Add(x);
-      }
-      return list.ToArray();
     }
 
     public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
@@ -143,7 +116,6 @@ namespace UnityEngine
     }
 
     public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-    public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
     public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
     public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
     {
@@ -161,7 +133,6 @@ namespace UnityEngine
     }
 
     public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-    public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
     public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
     public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
     {
@@ -184,12 +155,6 @@ namespace UnityEngine
         return null;
       }
       return EngineHost.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-    }
-    public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-    public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-    public static GameObject[] FindGameObjectsWithTag(string tag)
-    {
-      return EngineHost.LiveObjects().Where(g => g.mTag == tag && g.activeInHierarchy).ToArray();
     }
 
     // for the UniRx stand-in: AddTo(component) disposes when the object is destroyed

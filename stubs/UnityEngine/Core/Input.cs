@@ -17,9 +17,7 @@ namespace UnityEngine
 
     public static Vector3 mousePosition { get; set; }
     public static bool touchSupported { get; set; } = true;
-    public static bool multiTouchEnabled { get; set; } = true;
     public static bool mousePresent { get; set; }
-    public static Vector3 acceleration { get; set; }
 
     internal static void Reset()
     {
@@ -32,8 +30,6 @@ namespace UnityEngine
 
     /// <summary>The key is down for the next frame only (GetKeyDown, GetKey), and up the frame after.</summary>
     public static void PressKey(KeyCode key) { sToPress.Add(key); }
-    /// <summary>From the next frame on the key is held (true) or released (false).</summary>
-    public static void SetKey(KeyCode key, bool held) { if (held) sToHold.Add(key); else sToRelease.Add(key); }
     /// <summary>The touches that the next frames see, until set again.</summary>
     public static void SetTouches(params Touch[] touches) { sTouches = touches ?? new Touch[0]; }
 
@@ -55,26 +51,6 @@ namespace UnityEngine
     public static bool GetKey(KeyCode key) { return sHeld.Contains(key); }
     public static bool GetKeyDown(KeyCode key) { return sDown.Contains(key); }
     public static bool GetKeyUp(KeyCode key) { return sUp.Contains(key); }
-    public static bool GetKey(string name) { return GetKey(KeyByName(name)); }
-    public static bool GetKeyDown(string name) { return GetKeyDown(KeyByName(name)); }
-    public static bool GetKeyUp(string name) { return GetKeyUp(KeyByName(name)); }
-    public static bool anyKey { get { return sHeld.Count > 0; } }
-    public static bool anyKeyDown { get { return sDown.Count > 0; } }
-
-    static KeyCode KeyByName(string name)
-    {
-      switch (name)
-      {
-        case "up": return KeyCode.UpArrow;
-        case "down": return KeyCode.DownArrow;
-        case "left": return KeyCode.LeftArrow;
-        case "right": return KeyCode.RightArrow;
-        case "space": return KeyCode.Space;
-        case "return": case "enter": return KeyCode.Return;
-        case "escape": return KeyCode.Escape;
-      }
-      return Enum.TryParse(name, true, out KeyCode k) ? k : KeyCode.None;
-    }
 
     public static float GetAxisRaw(string axisName)
     {
@@ -87,9 +63,7 @@ namespace UnityEngine
     }
     public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 
-    public static bool GetButton(string buttonName) { return ButtonKeys(buttonName, GetKey); }
     public static bool GetButtonDown(string buttonName) { return ButtonKeys(buttonName, GetKeyDown); }
-    public static bool GetButtonUp(string buttonName) { return ButtonKeys(buttonName, GetKeyUp); }
     static bool ButtonKeys(string name, Func<KeyCode, bool> test)
     {
       switch (name)
@@ -104,22 +78,18 @@ namespace UnityEngine
 
     public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
     public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-    public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
     public static Touch[] touches { get { return (Touch[])sTouches.Clone(); } }
     public static int touchCount { get { return sTouches.Length; } }
     public static Touch GetTouch(int index) { return sTouches[index]; }
   }
 
-  public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+  public enum TouchPhase { Began = 0, Moved = 1, Ended = 3, Canceled = 4 }
 
   public struct Touch
   {
     public int fingerId { get; set; }
     public Vector2 position { get; set; }
-    public Vector2 rawPosition { get; set; }
-    public Vector2 deltaPosition { get; set; }
-    public float deltaTime { get; set; }
     public int tapCount { get; set; }
     public TouchPhase phase { get; set; }
   }

@@ -15,8 +15,6 @@ namespace UnityEngine
 
     public virtual string name { get { return mName; } set { mName = value ?? ""; } }
 
-    public int GetInstanceID() { return mInstanceId; }
-
     public override string ToString() { return name + " (" + GetType().FullName + ")"; }
     public override bool Equals(object other) { return other is Object o ? this == o : (other == null && IsNull(this)); }
     public override int GetHashCode() { return mInstanceId; }
@@ -45,7 +43,6 @@ namespace UnityEngine
       EngineHost.DestroyNow(obj);
     }
     public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-    public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 
     public static void DontDestroyOnLoad(Object target)
     {
@@ -56,12 +53,10 @@ namespace UnityEngine
 
     public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null, false, null, null); }
     public static Object Instantiate(Object original, Transform parent) { return Cloner.Instantiate(original, parent, false, null, null); }
-    public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null); }
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Cloner.Instantiate(original, null, true, position, rotation); }
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Cloner.Instantiate(original, parent, true, position, rotation); }
     public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
     public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
@@ -90,8 +85,8 @@ namespace UnityEngine
 
   public enum HideFlags
   {
-    None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-    DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+    NotEditable = 8,
+    HideAndDontSave = 61
   }
 
   public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }

@@ -41,13 +41,10 @@ namespace UnityEngine
     public static void SetString(string key, string value) { Remove(key); Data.strings[key] = value ?? ""; }
     public static int GetInt(string key) { return GetInt(key, 0); }
     public static int GetInt(string key, int defaultValue) { return Data.ints.TryGetValue(key, out int v) ? v : defaultValue; }
-    public static float GetFloat(string key) { return GetFloat(key, 0f); }
     public static float GetFloat(string key, float defaultValue) { return Data.floats.TryGetValue(key, out float v) ? v : defaultValue; }
     public static string GetString(string key) { return GetString(key, ""); }
     public static string GetString(string key, string defaultValue) { return Data.strings.TryGetValue(key, out string v) ? v : defaultValue; }
     public static bool HasKey(string key) { return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key); }
-    public static void DeleteKey(string key) { Remove(key); }
-    public static void DeleteAll() { sStore = new Store(); }
 
     public static void Save()
     {

@@ -30,7 +30,6 @@ namespace UnityEngine
     }
 
     public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-    public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
     public static Object[] LoadAll(string path, Type systemTypeInstance)
     {
       string prefix = string.IsNullOrEmpty(path) ? "" : path.TrimEnd('/') + "/";
@@ -65,9 +64,6 @@ namespace UnityEngine
       sTextCache[path] = asset;
       return asset;
     }
-
-    public static void UnloadAsset(Object assetToUnload) { }
-    public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
   }
 
   public class TextAsset : Object
@@ -84,7 +80,6 @@ namespace UnityEngine
         return System.Text.Encoding.UTF8.GetString(mBytes, start, mBytes.Length - start);
       }
     }
-    public byte[] bytes { get { return mBytes; } }
     public override string ToString() { return text; }
   }
 }

@@ -8,15 +8,6 @@ namespace UnityEngine
     [NonSerialized] internal bool mEnabled;
 
     public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-    public static ScriptableObject CreateInstance(string className)
-    {
-      foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-      {
-        Type t = asm.GetType(className);
-        if (t != null) return CreateInstance(t);
-      }
-      return null;
-    }
     public static ScriptableObject CreateInstance(Type type)
     {
       var so = (ScriptableObject)Activator.CreateInstance(type, true);

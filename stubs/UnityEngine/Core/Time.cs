@@ -10,19 +10,14 @@ namespace UnityEngine
     public static float timeScale = 1f;
     public static float fixedDeltaTime = 0.02f;
     public static float maximumDeltaTime = 0.3333333f;
-    public static int captureFramerate;
 
     public static float time { get { return sInFixedStep ? sFixedTime : sTime; } }
     public static float deltaTime { get { return sInFixedStep ? fixedDeltaTime : sDeltaTime; } }
     public static float smoothDeltaTime { get { return sDeltaTime; } }
     public static float unscaledTime { get { return sUnscaledTime; } }
     public static float unscaledDeltaTime { get { return sUnscaledDelta; } }
-    public static float fixedTime { get { return sFixedTime; } }
-    public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
     public static float realtimeSinceStartup { get { return sRealtime; } }
-    public static float timeSinceLevelLoad { get { return sTime - sLevelLoadTime; } }
     public static int frameCount { get { return sFrameCount; } }
-    public static bool inFixedTimeStep { get { return sInFixedStep; } }
 
     internal static void Reset()
     {
@@ -52,6 +47,5 @@ namespace UnityEngine
     }
 
     internal static void EndFixedSteps() { sInFixedStep = false; }
-    internal static void LevelLoaded() { sLevelLoadTime = sTime; }
   }
 }

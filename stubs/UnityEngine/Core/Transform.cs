@@ -19,7 +19,6 @@ namespace UnityEngine
     public Vector3 localPosition { get { return mLocalPosition; } set { mLocalPosition = value; hasChanged = true; } }
     public Quaternion localRotation { get { return mLocalRotation; } set { mLocalRotation = value; hasChanged = true; } }
     public Vector3 localScale { get { return mLocalScale; } set { mLocalScale = value; hasChanged = true; } }
-    public Vector3 localEulerAngles { get { return mLocalRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
     public Vector3 position
     {
@@ -31,15 +30,12 @@ namespace UnityEngine
       get { return mParent == null ? mLocalRotation : mParent.rotation * mLocalRotation; }
       set { localRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
     }
-    public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
     public Vector3 lossyScale
     {
       get { return mParent == null ? mLocalScale : Vector3.Scale(mParent.lossyScale, mLocalScale); }
     }
 
     public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-    public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-    public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
 
     public Matrix4x4 localToWorldMatrix
     {
@@ -72,10 +68,6 @@ namespace UnityEngine
     }
     static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
-    public void DetachChildren() { foreach (Transform c in mChildren.ToArray()) c.SetParent(null); }
-    public bool IsChildOf(Transform parent) { for (Transform t = this; t != null; t = t.mParent) if (t == parent) return true; return false; }
-
-    public int GetSiblingIndex() { return mParent != null ? mParent.mChildren.IndexOf(this) : EngineHost.RootIndex(this); }
     public void SetSiblingIndex(int index)
     {
       List<Transform> list = mParent != null ? mParent.mChildren : null;
@@ -103,54 +95,25 @@ namespace UnityEngine
     public Transform FindChild(string name) { return Find(name); }
 
     public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
-    public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
     public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-    public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
     public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-    public Vector3 TransformVector(float x, float y, float z) { return TransformVector(new Vector3(x, y, z)); }
     public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-    public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-    public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-    public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
-    public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
-    public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
     public void Translate(Vector3 translation, Space relativeTo)
     {
       position += relativeTo == Space.World ? translation : TransformDirection(translation);
     }
     public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-    public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-    public void Translate(Vector3 translation, Transform relativeTo)
-    {
-      position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
-    }
 
-    public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
     public void Rotate(Vector3 eulers, Space relativeTo)
     {
       Quaternion q = Quaternion.Euler(eulers);
       if (relativeTo == Space.Self) localRotation = mLocalRotation * q;
       else rotation = q * rotation;
     }
-    public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-    public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
-    public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-    public void Rotate(Vector3 axis, float angle, Space relativeTo)
-    {
-      if (relativeTo == Space.Self) localRotation = mLocalRotation * Quaternion.AngleAxis(angle, axis);
-      else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-    }
-    public void RotateAround(Vector3 point, Vector3 axis, float angle)
-    {
-      Quaternion q = Quaternion.AngleAxis(angle, axis);
-      position = point + q * (position - point);
-      rotation = q * rotation;
-    }
 
     public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
     public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-    public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
     public void LookAt(Vector3 worldPosition, Vector3 worldUp)
     {
       Vector3 dir = worldPosition - position;
@@ -172,7 +135,6 @@ namespace UnityEngine
       get { return new Vector2(localPosition.x, localPosition.y); }
       set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
     }
-    public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 
     public Rect rect
     {
@@ -190,37 +152,6 @@ namespace UnityEngine
         }
         return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
       }
-    }
-
-    public Vector2 offsetMin
-    {
-      get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-      set { Vector2 d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
-    }
-    public Vector2 offsetMax
-    {
-      get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
-      set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
-    }
-
-    public enum Axis { Horizontal = 0, Vertical = 1 }
-    public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
-    public void SetSizeWithCurrentAnchors(Axis axis, float size)
-    {
-      Vector2 s = sizeDelta;
-      float parentSize = rect.size[(int)axis] - s[(int)axis];
-      s[(int)axis] = size - parentSize;
-      sizeDelta = s;
-    }
-
-    public void GetWorldCorners(Vector3[] corners)
-    {
-      Rect r = rect;
-      corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-      corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-      corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-      corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
     }
   }
 }

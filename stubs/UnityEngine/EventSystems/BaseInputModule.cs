@@ -29,8 +29,6 @@ namespace UnityEngine.EventSystems
 
     public abstract void Process();
 
-    protected static MoveDirection DetermineMoveDirection(float x, float y) { return DetermineMoveDirection(x, y, 0.6f); }
-
     protected static MoveDirection DetermineMoveDirection(float x, float y, float deadZone)
     {
       if (new Vector2(x, y).sqrMagnitude < deadZone * deadZone) return MoveDirection.None;
@@ -54,7 +52,6 @@ namespace UnityEngine.EventSystems
       return m_BaseEventData;
     }
 
-    public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
     public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
     public virtual void DeactivateModule() { }
     public virtual void ActivateModule() { }

@@ -18,8 +18,6 @@ namespace UnityEngine.EventSystems
 
     public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
 
-    public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
-
     public GameObject selectedObject
     {
       get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
@@ -41,11 +39,8 @@ namespace UnityEngine.EventSystems
 
   public class PointerEventData : BaseEventData
   {
-    public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+    public enum InputButton { Left = 0 }
 
-    public GameObject pointerEnter { get; set; }
-    public GameObject pointerPress { get; set; }
-    public GameObject rawPointerPress { get; set; }
     public bool eligibleForClick { get; set; }
     public int pointerId { get; set; }
     public Vector2 position { get; set; }

@@ -53,7 +53,6 @@ namespace UnityEngine.EventSystems
     public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
     public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
     public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
-    public bool alreadySelecting { get { return m_SelectionGuard; } }
 
     List<BaseInputModule> Modules { get { return m_SystemInputModules ?? (m_SystemInputModules = new List<BaseInputModule>()); } }
 
@@ -92,10 +91,6 @@ namespace UnityEngine.EventSystems
         m_SelectionGuard = false;
       }
     }
-
-    // Nothing is raycast in the stand-in, so the pointer is over no UI object.
-    public bool IsPointerOverGameObject() { return false; }
-    public bool IsPointerOverGameObject(int pointerId) { return false; }
 
     protected override void OnEnable()
     {

@@ -15,10 +15,6 @@ namespace UnityEngine.EventSystems
       return t;
     }
 
-    static readonly EventFunction<IPointerEnterHandler> s_PointerEnterHandler = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-    static readonly EventFunction<IPointerExitHandler> s_PointerExitHandler = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
-    static readonly EventFunction<IPointerDownHandler> s_PointerDownHandler = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-    static readonly EventFunction<IPointerUpHandler> s_PointerUpHandler = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
     static readonly EventFunction<IPointerClickHandler> s_PointerClickHandler = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
     static readonly EventFunction<ISelectHandler> s_SelectHandler = (h, d) => h.OnSelect(d);
     static readonly EventFunction<IDeselectHandler> s_DeselectHandler = (h, d) => h.OnDeselect(d);
@@ -27,10 +23,6 @@ namespace UnityEngine.EventSystems
     static readonly EventFunction<ISubmitHandler> s_SubmitHandler = (h, d) => h.OnSubmit(d);
     static readonly EventFunction<ICancelHandler> s_CancelHandler = (h, d) => h.OnCancel(d);
 
-    public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get { return s_PointerEnterHandler; } }
-    public static EventFunction<IPointerExitHandler> pointerExitHandler { get { return s_PointerExitHandler; } }
-    public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return s_PointerDownHandler; } }
-    public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return s_PointerUpHandler; } }
     public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return s_PointerClickHandler; } }
     public static EventFunction<ISelectHandler> selectHandler { get { return s_SelectHandler; } }
     public static EventFunction<IDeselectHandler> deselectHandler { get { return s_DeselectHandler; } }
@@ -69,32 +61,6 @@ namespace UnityEngine.EventSystems
         }
       }
       return handlers.Count > 0;
-    }
-
-    /// <summary>Executes on root or the first of its parents that handles T; returns the object that did.</summary>
-    public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-    {
-      if (root == null) return null;
-      for (Transform t = root.transform; t != null; t = t.parent)
-      {
-        if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-      }
-      return null;
-    }
-
-    public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-    {
-      return GetEventList<T>(go).Count > 0;
-    }
-
-    public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-    {
-      if (root == null) return null;
-      for (Transform t = root.transform; t != null; t = t.parent)
-      {
-        if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-      }
-      return null;
     }
   }
 }

@@ -27,22 +27,6 @@ namespace UnityEngine
       center = min + extents;
     }
 
-    public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
-
-    public void Encapsulate(Bounds bounds)
-    {
-      Encapsulate(bounds.center - bounds.extents);
-      Encapsulate(bounds.center + bounds.extents);
-    }
-
-    public void Expand(float amount)
-    {
-      amount *= .5F;
-      extents += new Vector3(amount, amount, amount);
-    }
-
-    public void Expand(Vector3 amount) { extents += amount * .5F; }
-
     public bool Intersects(Bounds bounds)
     {
       return (min.x <= bounds.max.x) && (max.x >= bounds.min.x)
@@ -116,9 +100,6 @@ namespace UnityEngine
       distance = tMin;
       return true;
     }
-
-    public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
-    public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
 
     public override bool Equals(object other)
     {

@@ -7,43 +7,19 @@ namespace UnityEngine
   {
     public const float PI = (float)Math.PI;
     public const float Infinity = float.PositiveInfinity;
-    public const float NegativeInfinity = float.NegativeInfinity;
     public const float Deg2Rad = PI * 2F / 360F;
     public const float Rad2Deg = 1F / Deg2Rad;
     public static readonly float Epsilon = float.Epsilon;
 
     public static float Sin(float f) { return (float)Math.Sin(f); }
     public static float Cos(float f) { return (float)Math.Cos(f); }
-    public static float Tan(float f) { return (float)Math.Tan(f); }
     public static float Asin(float f) { return (float)Math.Asin(f); }
-    public static float Acos(float f) { return (float)Math.Acos(f); }
-    public static float Atan(float f) { return (float)Math.Atan(f); }
     public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
     public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
     public static float Abs(float f) { return Math.Abs(f); }
     public static int Abs(int value) { return Math.Abs(value); }
 
     public static float Min(float a, float b) { return a < b ? a : b; }
-
-    public static float Min(params float[] values)
-    {
-      int len = values.Length;
-      if (len == 0)
-      {
-        return 0;
-      }
-
-      float m = values[0];
-      for (int i = 1; i < len; i++)
-      {
-        if (values[i] < m)
-        {
-          m = values[i];
-        }
-      }
-
-      return m;
-    }
 
     public static int Min(int a, int b) { return a < b ? a : b; }
 
@@ -69,26 +45,6 @@ namespace UnityEngine
 
     public static float Max(float a, float b) { return a > b ? a : b; }
 
-    public static float Max(params float[] values)
-    {
-      int len = values.Length;
-      if (len == 0)
-      {
-        return 0;
-      }
-
-      float m = values[0];
-      for (int i = 1; i < len; i++)
-      {
-        if (values[i] > m)
-        {
-          m = values[i];
-        }
-      }
-
-      return m;
-    }
-
     public static int Max(int a, int b) { return a > b ? a : b; }
 
     public static int Max(params int[] values)
@@ -112,15 +68,8 @@ namespace UnityEngine
     }
 
     public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-    public static float Exp(float power) { return (float)Math.Exp(power); }
-    public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-    public static float Log(float f) { return (float)Math.Log(f); }
-    public static float Log10(float f) { return (float)Math.Log10(f); }
     public static float Ceil(float f) { return (float)Math.Ceiling(f); }
     public static float Floor(float f) { return (float)Math.Floor(f); }
-    public static float Round(float f) { return (float)Math.Round(f); }
-    public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-    public static int FloorToInt(float f) { return (int)Math.Floor(f); }
     public static int RoundToInt(float f) { return (int)Math.Round(f); }
 
     public static float Sign(float f) { return f >= 0F ? 1F : -1F; }
@@ -169,28 +118,6 @@ namespace UnityEngine
     }
 
     public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-    public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-
-    public static float LerpAngle(float a, float b, float t)
-    {
-      float delta = Repeat(b - a, 360);
-      if (delta > 180)
-      {
-        delta -= 360;
-      }
-
-      return a + delta * Clamp01(t);
-    }
-
-    public static float InverseLerp(float a, float b, float value)
-    {
-      if (a != b)
-      {
-        return Clamp01((value - a) / (b - a));
-      }
-
-      return 0.0F;
-    }
 
     public static float MoveTowards(float current, float target, float maxDelta)
     {
@@ -202,29 +129,6 @@ namespace UnityEngine
       return current + Sign(target - current) * maxDelta;
     }
 
-    public static float MoveTowardsAngle(float current, float target, float maxDelta)
-    {
-      float deltaAngle = DeltaAngle(current, target);
-      if (-maxDelta < deltaAngle && deltaAngle < maxDelta)
-      {
-        return target;
-      }
-
-      target = current + deltaAngle;
-      return MoveTowards(current, target, maxDelta);
-    }
-
-    public static float DeltaAngle(float current, float target)
-    {
-      float delta = Repeat(target - current, 360.0F);
-      if (delta > 180.0F)
-      {
-        delta -= 360.0F;
-      }
-
-      return delta;
-    }
-
     public static float SmoothStep(float from, float to, float t)
     {
       t = Clamp01(t);
@@ -232,156 +136,11 @@ namespace UnityEngine
       return to * t + from * (1F - t);
     }
 
-    public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
-    {
-      return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-    }
-
-    public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-    {
-      return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-    }
-
-    public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-    {
-      smoothTime = Max(0.0001F, smoothTime);
-      float omega = 2F / smoothTime;
-
-      float x = omega * deltaTime;
-      float exp = 1F / (1F + x + 0.48F * x * x + 0.235F * x * x * x);
-      float change = current - target;
-      float originalTo = target;
-
-      float maxChange = maxSpeed * smoothTime;
-      change = Clamp(change, -maxChange, maxChange);
-      target = current - change;
-
-      float temp = (currentVelocity + omega * change) * deltaTime;
-      currentVelocity = (currentVelocity - omega * temp) * exp;
-      float output = target + (change + temp) * exp;
-
-      if (originalTo - current > 0.0F == output > originalTo)
-      {
-        output = originalTo;
-        currentVelocity = (output - originalTo) / deltaTime;
-      }
-
-      return output;
-    }
-
-    public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime)
-    {
-      return SmoothDampAngle(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-    }
-
-    public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-    {
-      return SmoothDampAngle(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-    }
-
-    public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-    {
-      target = current + DeltaAngle(current, target);
-      return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
-    }
-
     public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0.0F, length); }
-
-    public static float PingPong(float t, float length)
-    {
-      t = Repeat(t, length * 2F);
-      return length - Math.Abs(t - length);
-    }
 
     public static bool Approximately(float a, float b)
     {
       return Math.Abs(b - a) < Math.Max(0.000001F * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8);
-    }
-
-    public static bool IsPowerOfTwo(int value) { return (value & (value - 1)) == 0; }
-
-    public static int NextPowerOfTwo(int value)
-    {
-      uint v = (uint)value;
-      v -= 1;
-      v |= v >> 16;
-      v |= v >> 8;
-      v |= v >> 4;
-      v |= v >> 2;
-      v |= v >> 1;
-      return (int)(v + 1);
-    }
-
-    public static int ClosestPowerOfTwo(int value)
-    {
-      int nextPower = NextPowerOfTwo(value);
-      int prevPower = nextPower >> 1;
-      if (value - prevPower < nextPower - value)
-      {
-        return prevPower;
-      }
-
-      return nextPower;
-    }
-
-    // Ken Perlin's improved noise in 2D, rescaled the way Unity does (mostly 0..1, may slightly overshoot like Unity).
-    public static float PerlinNoise(float x, float y)
-    {
-      float fx = (float)Math.Floor(x);
-      float fy = (float)Math.Floor(y);
-      int xi = (int)fx & 255;
-      int yi = (int)fy & 255;
-      x -= fx;
-      y -= fy;
-      float u = Fade(x);
-      float v = Fade(y);
-      int a = sPerm[xi] + yi;
-      int aa = sPerm[a];
-      int ab = sPerm[a + 1];
-      int b = sPerm[xi + 1] + yi;
-      int ba = sPerm[b];
-      int bb = sPerm[b + 1];
-      float res = LerpUnclamped(
-        LerpUnclamped(Grad(sPerm[aa], x, y), Grad(sPerm[ba], x - 1, y), u),
-        LerpUnclamped(Grad(sPerm[ab], x, y - 1), Grad(sPerm[bb], x - 1, y - 1), u),
-        v);
-      return (res + 0.69F) / (0.793F + 0.69F);
-    }
-
-    static float Fade(float t) { return t * t * t * (t * (t * 6 - 15) + 10); }
-
-    static float Grad(int hash, float x, float y)
-    {
-      int h = hash & 15;
-      float u = h < 8 ? x : y;
-      float v = h < 4 ? y : (h == 12 || h == 14 ? x : 0F);
-      return ((h & 1) == 0 ? u : -u) + ((h & 2) == 0 ? v : -v);
-    }
-
-    static readonly int[] sPerm = BuildPermutation();
-
-    static int[] BuildPermutation()
-    {
-      int[] p =
-      {
-        151, 160, 137, 91, 90, 15, 131, 13, 201, 95, 96, 53, 194, 233, 7, 225, 140, 36, 103, 30, 69, 142, 8, 99, 37, 240, 21, 10, 23,
-        190, 6, 148, 247, 120, 234, 75, 0, 26, 197, 62, 94, 252, 219, 203, 117, 35, 11, 32, 57, 177, 33, 88, 237, 149, 56, 87, 174, 20,
-        125, 136, 171, 168, 68, 175, 74, 165, 71, 134, 139, 48, 27, 166, 77, 146, 158, 231, 83, 111, 229, 122, 60, 211, 133, 230, 220,
-        105, 92, 41, 55, 46, 245, 40, 244, 102, 143, 54, 65, 25, 63, 161, 1, 216, 80, 73, 209, 76, 132, 187, 208, 89, 18, 169, 200,
-        196, 135, 130, 116, 188, 159, 86, 164, 100, 109, 198, 173, 186, 3, 64, 52, 217, 226, 250, 124, 123, 5, 202, 38, 147, 118, 126,
-        255, 82, 85, 212, 207, 206, 59, 227, 47, 16, 58, 17, 182, 189, 28, 42, 223, 183, 170, 213, 119, 248, 152, 2, 44, 154, 163, 70,
-        221, 153, 101, 155, 167, 43, 172, 9, 129, 22, 39, 253, 19, 98, 108, 110, 79, 113, 224, 232, 178, 185, 112, 104, 218, 246, 97,
-        228, 251, 34, 242, 193, 238, 210, 144, 12, 191, 179, 162, 241, 81, 51, 145, 235, 249, 14, 239, 107, 49, 192, 214, 31, 181,
-        199, 106, 157, 184, 84, 204, 176, 115, 121, 50, 45, 127, 4, 150, 254, 138, 236, 205, 93, 222, 114, 67, 29, 24, 72, 243, 141,
-        128, 195, 78, 66, 215, 61, 156, 180
-      };
-      int[] perm = new int[512];
-      for (int i = 0; i < 512; i++)
-      {
-        perm[i] = p[i & 255];
-      }
-
-      return perm;
     }
   }
 }

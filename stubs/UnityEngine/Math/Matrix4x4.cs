@@ -98,8 +98,6 @@ namespace UnityEngine
       get { return new Matrix4x4(new Vector4(1F, 0F, 0F, 0F), new Vector4(0F, 1F, 0F, 0F), new Vector4(0F, 0F, 1F, 0F), new Vector4(0F, 0F, 0F, 1F)); }
     }
 
-    public bool isIdentity { get { return this == identity; } }
-
     public Vector4 GetColumn(int index)
     {
       switch (index)
@@ -122,22 +120,6 @@ namespace UnityEngine
         case 3: return new Vector4(m30, m31, m32, m33);
         default: throw new IndexOutOfRangeException("Invalid row index!");
       }
-    }
-
-    public void SetColumn(int index, Vector4 column)
-    {
-      this[0, index] = column.x;
-      this[1, index] = column.y;
-      this[2, index] = column.z;
-      this[3, index] = column.w;
-    }
-
-    public void SetRow(int index, Vector4 row)
-    {
-      this[index, 0] = row.x;
-      this[index, 1] = row.y;
-      this[index, 2] = row.z;
-      this[index, 3] = row.w;
     }
 
     public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
@@ -207,15 +189,6 @@ namespace UnityEngine
       return res;
     }
 
-    public static Matrix4x4 Translate(Vector3 vector)
-    {
-      Matrix4x4 m = identity;
-      m.m03 = vector.x;
-      m.m13 = vector.y;
-      m.m23 = vector.z;
-      return m;
-    }
-
     public static Matrix4x4 Scale(Vector3 vector)
     {
       Matrix4x4 m = zero;
@@ -262,8 +235,6 @@ namespace UnityEngine
       return m;
     }
 
-    public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
     public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
     {
       Matrix4x4 m = identity;
@@ -290,32 +261,6 @@ namespace UnityEngine
       m.m23 = 2.0F * zNear * zFar / deltaZ;
       m.m32 = -1.0F;
       return m;
-    }
-
-    public Matrix4x4 transpose { get { return Transpose(this); } }
-
-    public static Matrix4x4 Transpose(Matrix4x4 m)
-    {
-      return new Matrix4x4(m.GetRow(0), m.GetRow(1), m.GetRow(2), m.GetRow(3));
-    }
-
-    public float determinant { get { return Determinant(this); } }
-
-    public static float Determinant(Matrix4x4 m)
-    {
-      double s0 = (double)m.m00 * m.m11 - (double)m.m10 * m.m01;
-      double s1 = (double)m.m00 * m.m12 - (double)m.m10 * m.m02;
-      double s2 = (double)m.m00 * m.m13 - (double)m.m10 * m.m03;
-      double s3 = (double)m.m01 * m.m12 - (double)m.m11 * m.m02;
-      double s4 = (double)m.m01 * m.m13 - (double)m.m11 * m.m03;
-      double s5 = (double)m.m02 * m.m13 - (double)m.m12 * m.m03;
-      double c5 = (double)m.m22 * m.m33 - (double)m.m32 * m.m23;
-      double c4 = (double)m.m21 * m.m33 - (double)m.m31 * m.m23;
-      double c3 = (double)m.m21 * m.m32 - (double)m.m31 * m.m22;
-      double c2 = (double)m.m20 * m.m33 - (double)m.m30 * m.m23;
-      double c1 = (double)m.m20 * m.m32 - (double)m.m30 * m.m22;
-      double c0 = (double)m.m20 * m.m31 - (double)m.m30 * m.m21;
-      return (float)(s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0);
     }
 
     public Matrix4x4 inverse { get { return Inverse(this); } }
@@ -365,16 +310,6 @@ namespace UnityEngine
       r.m33 = (float)((m.m20 * s3 - m.m21 * s1 + m.m22 * s0) * inv);
       return r;
     }
-
-    public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
-    {
-      return lhs.GetColumn(0) == rhs.GetColumn(0)
-        && lhs.GetColumn(1) == rhs.GetColumn(1)
-        && lhs.GetColumn(2) == rhs.GetColumn(2)
-        && lhs.GetColumn(3) == rhs.GetColumn(3);
-    }
-
-    public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
 
     public override bool Equals(object other)
     {

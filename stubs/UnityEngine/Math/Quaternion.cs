@@ -6,8 +6,6 @@ namespace UnityEngine
 {
   public struct Quaternion : IEquatable<Quaternion>, IFormattable
   {
-    public const float kEpsilon = 0.000001F;
-
     public float x;
     public float y;
     public float z;
@@ -48,14 +46,6 @@ namespace UnityEngine
     }
 
     public static Quaternion identity { get { return new Quaternion(0F, 0F, 0F, 1F); } }
-
-    public void Set(float newX, float newY, float newZ, float newW)
-    {
-      x = newX;
-      y = newY;
-      z = newZ;
-      w = newW;
-    }
 
     // Unity's convention: rotate around Z, then X, then Y (q = qy * qx * qz), angles in degrees.
     public static Quaternion Euler(float x, float y, float z)
@@ -137,22 +127,6 @@ namespace UnityEngine
       return identity;
     }
 
-    public void ToAngleAxis(out float angle, out Vector3 axis)
-    {
-      float cw = Mathf.Clamp(w, -1F, 1F);
-      angle = 2.0F * (float)Math.Acos(cw);
-      if (Mathf.Approximately(angle, 0.0F))
-      {
-        angle = 0F;
-        axis = Vector3.right;
-        return;
-      }
-
-      float div = 1.0F / (float)Math.Sqrt(1.0F - cw * cw);
-      axis = new Vector3(x * div, y * div, z * div);
-      angle *= Mathf.Rad2Deg;
-    }
-
     public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
     // Left-handed like Unity: +Z is forward, the result's +Y is as close to upwards as possible.
@@ -179,10 +153,6 @@ namespace UnityEngine
         xAxis.y, yAxis.y, zAxis.y,
         xAxis.z, yAxis.z, zAxis.z);
     }
-
-    public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-    public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-    public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
 
     // Same algorithm as Unity (Moller-Hughes from-to rotation matrix, then to quaternion).
     public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
@@ -295,14 +265,6 @@ namespace UnityEngine
 
     public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
-    static bool IsEqualUsingDot(float dot) { return dot > 1.0F - kEpsilon; }
-
-    public static float Angle(Quaternion a, Quaternion b)
-    {
-      float dot = Math.Min(Math.Abs(Dot(a, b)), 1.0F);
-      return IsEqualUsingDot(dot) ? 0.0F : (float)Math.Acos(dot) * 2.0F * Mathf.Rad2Deg;
-    }
-
     public static Quaternion Normalize(Quaternion q)
     {
       float mag = (float)Math.Sqrt(Dot(q, q));
@@ -313,9 +275,6 @@ namespace UnityEngine
 
       return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
     }
-
-    public void Normalize() { this = Normalize(this); }
-    public Quaternion normalized { get { return Normalize(this); } }
 
     public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
@@ -344,8 +303,6 @@ namespace UnityEngine
       return LerpUnclamped(a, b, t);
     }
 
-    public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-
     public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
     {
       Quaternion r;
@@ -359,17 +316,6 @@ namespace UnityEngine
       }
 
       return Normalize(r);
-    }
-
-    public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-    {
-      float angle = Angle(from, to);
-      if (angle == 0.0F)
-      {
-        return to;
-      }
-
-      return SlerpUnclamped(from, to, Math.Min(1.0F, maxDegreesDelta / angle));
     }
 
     public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
@@ -402,9 +348,6 @@ namespace UnityEngine
       res.z = (xz - wy) * point.x + (yz + wx) * point.y + (1F - (xx + yy)) * point.z;
       return res;
     }
-
-    public static bool operator ==(Quaternion lhs, Quaternion rhs) { return IsEqualUsingDot(Dot(lhs, rhs)); }
-    public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
 
     public override bool Equals(object other)
     {

@@ -18,12 +18,6 @@ namespace UnityEngine
       }
     }
 
-    public static int seed
-    {
-      get { return sSeed; }
-      set { InitState(value); }
-    }
-
     // Uniform in [0, 1], both ends included like Unity.
     static float Next01()
     {
@@ -59,91 +53,6 @@ namespace UnityEngine
       }
 
       return minInclusive < maxExclusive ? (int)(minInclusive + r) : (int)(minInclusive - r);
-    }
-
-    public static Vector3 insideUnitSphere
-    {
-      get
-      {
-        while (true)
-        {
-          Vector3 v = new Vector3(Range(-1F, 1F), Range(-1F, 1F), Range(-1F, 1F));
-          if (v.sqrMagnitude <= 1F)
-          {
-            return v;
-          }
-        }
-      }
-    }
-
-    public static Vector2 insideUnitCircle
-    {
-      get
-      {
-        while (true)
-        {
-          Vector2 v = new Vector2(Range(-1F, 1F), Range(-1F, 1F));
-          if (v.sqrMagnitude <= 1F)
-          {
-            return v;
-          }
-        }
-      }
-    }
-
-    public static Vector3 onUnitSphere
-    {
-      get
-      {
-        while (true)
-        {
-          Vector3 v = insideUnitSphere;
-          float sqr = v.sqrMagnitude;
-          if (sqr > 1e-6F)
-          {
-            return v / (float)Math.Sqrt(sqr);
-          }
-        }
-      }
-    }
-
-    // Uniformly distributed rotation (Shoemake's method).
-    public static Quaternion rotation
-    {
-      get
-      {
-        double u1 = Next01();
-        double u2 = Next01() * Math.PI * 2.0;
-        double u3 = Next01() * Math.PI * 2.0;
-        double a = Math.Sqrt(1.0 - u1);
-        double b = Math.Sqrt(u1);
-        return Quaternion.Normalize(new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3))));
-      }
-    }
-
-    public static Quaternion rotationUniform { get { return rotation; } }
-
-    public static Color ColorHSV() { return ColorHSV(0F, 1F, 0F, 1F, 0F, 1F, 1F, 1F); }
-    public static Color ColorHSV(float hueMin, float hueMax) { return ColorHSV(hueMin, hueMax, 0F, 1F, 0F, 1F, 1F, 1F); }
-
-    public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-    {
-      return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0F, 1F, 1F, 1F);
-    }
-
-    public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
-    {
-      return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1F, 1F);
-    }
-
-    public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-    {
-      float h = Mathf.Lerp(hueMin, hueMax, value);
-      float s = Mathf.Lerp(saturationMin, saturationMax, value);
-      float v = Mathf.Lerp(valueMin, valueMax, value);
-      Color result = Color.HSVToRGB(h, s, v, true);
-      result.a = Mathf.Lerp(alphaMin, alphaMax, value);
-      return result;
     }
   }
 }

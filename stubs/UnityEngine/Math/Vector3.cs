@@ -7,7 +7,6 @@ namespace UnityEngine
   public struct Vector3 : IEquatable<Vector3>, IFormattable
   {
     public const float kEpsilon = 0.00001F;
-    public const float kEpsilonNormalSqrt = 1e-15F;
 
     public float x;
     public float y;
@@ -18,13 +17,6 @@ namespace UnityEngine
       this.x = x;
       this.y = y;
       this.z = z;
-    }
-
-    public Vector3(float x, float y)
-    {
-      this.x = x;
-      this.y = y;
-      z = 0F;
     }
 
     public float this[int index]
@@ -59,22 +51,10 @@ namespace UnityEngine
     public static Vector3 right { get { return new Vector3(1F, 0F, 0F); } }
     public static Vector3 forward { get { return new Vector3(0F, 0F, 1F); } }
     public static Vector3 back { get { return new Vector3(0F, 0F, -1F); } }
-    public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-    public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
-
-    public void Set(float newX, float newY, float newZ)
-    {
-      x = newX;
-      y = newY;
-      z = newZ;
-    }
 
     public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
     public float sqrMagnitude { get { return x * x + y * y + z * z; } }
     public Vector3 normalized { get { return Normalize(this); } }
-
-    public static float Magnitude(Vector3 vector) { return vector.magnitude; }
-    public static float SqrMagnitude(Vector3 vector) { return vector.sqrMagnitude; }
 
     public static Vector3 Normalize(Vector3 value)
     {
@@ -88,14 +68,6 @@ namespace UnityEngine
     }
 
     public void Normalize() { this = Normalize(this); }
-
-    public static float Distance(Vector3 a, Vector3 b)
-    {
-      float dx = a.x - b.x;
-      float dy = a.y - b.y;
-      float dz = a.z - b.z;
-      return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
-    }
 
     public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
 
@@ -113,178 +85,7 @@ namespace UnityEngine
       return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
     }
 
-    public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
-    {
-      return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-    }
-
-    public static Vector3 Slerp(Vector3 a, Vector3 b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
-
-    // Same algorithm as Unity's native Slerp: the direction turns by the angle, the length is interpolated.
-    public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-    {
-      float aMag = a.magnitude;
-      float bMag = b.magnitude;
-      if (aMag < kEpsilon || bMag < kEpsilon)
-      {
-        return LerpUnclamped(a, b, t);
-      }
-
-      float lerpedMagnitude = aMag + (bMag - aMag) * t;
-      float dot = Dot(a, b) / (aMag * bMag);
-      if (dot > 1F - kEpsilon)
-      {
-        return LerpUnclamped(a, b, t);
-      }
-
-      Vector3 aNorm = a / aMag;
-      if (dot < -1F + kEpsilon)
-      {
-        Vector3 axis = OrthoNormalVectorFast(aNorm);
-        return RotateAroundAxis(aNorm, axis, Mathf.PI * t) * lerpedMagnitude;
-      }
-
-      Vector3 normalAxis = Normalize(Cross(a, b));
-      float angle = (float)Math.Acos(dot) * t;
-      return RotateAroundAxis(aNorm, normalAxis, angle) * lerpedMagnitude;
-    }
-
-    public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-    {
-      float curMag = current.magnitude;
-      float tarMag = target.magnitude;
-      if (curMag > kEpsilon && tarMag > kEpsilon)
-      {
-        Vector3 curNorm = current / curMag;
-        Vector3 tarNorm = target / tarMag;
-        float dot = Dot(curNorm, tarNorm);
-        if (dot > 1F - kEpsilon)
-        {
-          return MoveTowards(current, target, maxMagnitudeDelta);
-        }
-
-        if (dot < -1F + kEpsilon)
-        {
-          Vector3 axis = OrthoNormalVectorFast(curNorm);
-          return RotateAroundAxis(curNorm, axis, maxRadiansDelta) * ClampedMove(curMag, tarMag, maxMagnitudeDelta);
-        }
-
-        float angle = (float)Math.Acos(dot);
-        Vector3 normalAxis = Normalize(Cross(curNorm, tarNorm));
-        return RotateAroundAxis(curNorm, normalAxis, Math.Min(maxRadiansDelta, angle)) * ClampedMove(curMag, tarMag, maxMagnitudeDelta);
-      }
-
-      return MoveTowards(current, target, maxMagnitudeDelta);
-    }
-
-    static float ClampedMove(float lhs, float rhs, float clampedDelta)
-    {
-      float delta = rhs - lhs;
-      if (delta > 0F)
-      {
-        return lhs + Math.Min(delta, clampedDelta);
-      }
-
-      return lhs - Math.Min(-delta, clampedDelta);
-    }
-
-    // Rodrigues rotation of v around the unit axis by angle radians (same result as a Quaternion.AngleAxis rotation).
-    static Vector3 RotateAroundAxis(Vector3 v, Vector3 axis, float angle)
-    {
-      float c = (float)Math.Cos(angle);
-      float s = (float)Math.Sin(angle);
-      return v * c + Cross(axis, v) * s + axis * (Dot(axis, v) * (1F - c));
-    }
-
-    static Vector3 OrthoNormalVectorFast(Vector3 n)
-    {
-      if (Math.Abs(n.z) > 0.70710678F)
-      {
-        float k = 1F / (float)Math.Sqrt(n.y * n.y + n.z * n.z);
-        return new Vector3(0F, -n.z * k, n.y * k);
-      }
-      else
-      {
-        float k = 1F / (float)Math.Sqrt(n.x * n.x + n.y * n.y);
-        return new Vector3(-n.y * k, n.x * k, 0F);
-      }
-    }
-
-    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-    {
-      float toX = target.x - current.x;
-      float toY = target.y - current.y;
-      float toZ = target.z - current.z;
-      float sqDist = toX * toX + toY * toY + toZ * toZ;
-      if (sqDist == 0 || (maxDistanceDelta >= 0 && sqDist <= maxDistanceDelta * maxDistanceDelta))
-      {
-        return target;
-      }
-
-      float dist = (float)Math.Sqrt(sqDist);
-      return new Vector3(current.x + toX / dist * maxDistanceDelta, current.y + toY / dist * maxDistanceDelta, current.z + toZ / dist * maxDistanceDelta);
-    }
-
     public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-
-    public void Scale(Vector3 scale)
-    {
-      x *= scale.x;
-      y *= scale.y;
-      z *= scale.z;
-    }
-
-    public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-    {
-      float sqrMag = Dot(onNormal, onNormal);
-      if (sqrMag < Mathf.Epsilon)
-      {
-        return zero;
-      }
-
-      float dot = Dot(vector, onNormal);
-      return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
-    }
-
-    public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-    {
-      float sqrMag = Dot(planeNormal, planeNormal);
-      if (sqrMag < Mathf.Epsilon)
-      {
-        return vector;
-      }
-
-      float dot = Dot(vector, planeNormal);
-      return new Vector3(vector.x - planeNormal.x * dot / sqrMag, vector.y - planeNormal.y * dot / sqrMag, vector.z - planeNormal.z * dot / sqrMag);
-    }
-
-    public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-    {
-      float factor = -2F * Dot(inNormal, inDirection);
-      return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
-    }
-
-    public static float Angle(Vector3 from, Vector3 to)
-    {
-      float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-      if (denominator < kEpsilonNormalSqrt)
-      {
-        return 0F;
-      }
-
-      float dot = Mathf.Clamp(Dot(from, to) / denominator, -1F, 1F);
-      return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-    }
-
-    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-    {
-      float unsignedAngle = Angle(from, to);
-      float crossX = from.y * to.z - from.z * to.y;
-      float crossY = from.z * to.x - from.x * to.z;
-      float crossZ = from.x * to.y - from.y * to.x;
-      float sign = Mathf.Sign(axis.x * crossX + axis.y * crossY + axis.z * crossZ);
-      return unsignedAngle * sign;
-    }
 
     public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
     {
@@ -298,94 +99,12 @@ namespace UnityEngine
       return vector;
     }
 
-    public static Vector3 Min(Vector3 lhs, Vector3 rhs) { return new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z)); }
-    public static Vector3 Max(Vector3 lhs, Vector3 rhs) { return new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z)); }
-
-    public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-    {
-      return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-    }
-
-    public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-    {
-      return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-    }
-
-    public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-    {
-      smoothTime = Mathf.Max(0.0001F, smoothTime);
-      float omega = 2F / smoothTime;
-      float x = omega * deltaTime;
-      float exp = 1F / (1F + x + 0.48F * x * x + 0.235F * x * x * x);
-
-      float changeX = current.x - target.x;
-      float changeY = current.y - target.y;
-      float changeZ = current.z - target.z;
-      Vector3 originalTo = target;
-
-      float maxChange = maxSpeed * smoothTime;
-      float maxChangeSq = maxChange * maxChange;
-      float sqrMag = changeX * changeX + changeY * changeY + changeZ * changeZ;
-      if (sqrMag > maxChangeSq)
-      {
-        float mag = (float)Math.Sqrt(sqrMag);
-        changeX = changeX / mag * maxChange;
-        changeY = changeY / mag * maxChange;
-        changeZ = changeZ / mag * maxChange;
-      }
-
-      target.x = current.x - changeX;
-      target.y = current.y - changeY;
-      target.z = current.z - changeZ;
-
-      float tempX = (currentVelocity.x + omega * changeX) * deltaTime;
-      float tempY = (currentVelocity.y + omega * changeY) * deltaTime;
-      float tempZ = (currentVelocity.z + omega * changeZ) * deltaTime;
-
-      currentVelocity.x = (currentVelocity.x - omega * tempX) * exp;
-      currentVelocity.y = (currentVelocity.y - omega * tempY) * exp;
-      currentVelocity.z = (currentVelocity.z - omega * tempZ) * exp;
-
-      float outputX = target.x + (changeX + tempX) * exp;
-      float outputY = target.y + (changeY + tempY) * exp;
-      float outputZ = target.z + (changeZ + tempZ) * exp;
-
-      float origMinusCurrentX = originalTo.x - current.x;
-      float origMinusCurrentY = originalTo.y - current.y;
-      float origMinusCurrentZ = originalTo.z - current.z;
-      float outMinusOrigX = outputX - originalTo.x;
-      float outMinusOrigY = outputY - originalTo.y;
-      float outMinusOrigZ = outputZ - originalTo.z;
-
-      if (origMinusCurrentX * outMinusOrigX + origMinusCurrentY * outMinusOrigY + origMinusCurrentZ * outMinusOrigZ > 0)
-      {
-        outputX = originalTo.x;
-        outputY = originalTo.y;
-        outputZ = originalTo.z;
-        currentVelocity.x = (outputX - originalTo.x) / deltaTime;
-        currentVelocity.y = (outputY - originalTo.y) / deltaTime;
-        currentVelocity.z = (outputZ - originalTo.z) / deltaTime;
-      }
-
-      return new Vector3(outputX, outputY, outputZ);
-    }
-
     public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
     public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
     public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
     public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
     public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
     public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-
-    public static bool operator ==(Vector3 lhs, Vector3 rhs)
-    {
-      float dx = lhs.x - rhs.x;
-      float dy = lhs.y - rhs.y;
-      float dz = lhs.z - rhs.z;
-      return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
-    }
-
-    public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
 
     public override bool Equals(object other)
     {

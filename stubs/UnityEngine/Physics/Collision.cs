@@ -5,20 +5,9 @@ namespace UnityEngine
 {
   public struct ContactPoint
   {
-    public ContactPoint(Vector3 point, Vector3 normal, Collider thisCollider, Collider otherCollider, float separation = 0f)
-    {
-      this.point = point;
-      this.normal = normal;
-      this.thisCollider = thisCollider;
-      this.otherCollider = otherCollider;
-      this.separation = separation;
-    }
-
     public Vector3 point { get; set; }
     public Vector3 normal { get; set; }
     public Collider thisCollider { get; set; }
-    public Collider otherCollider { get; set; }
-    public float separation { get; set; }
   }
 
   /// <summary>What the receiving object hit: the other collider, its body and the contacts.</summary>
@@ -30,16 +19,8 @@ namespace UnityEngine
 
     public Collision() { }
 
-    public Collision(Collider collider, ContactPoint[] contacts, Vector3 relativeVelocity)
-    {
-      this.collider = collider;
-      this.contacts = contacts;
-      this.relativeVelocity = relativeVelocity;
-    }
-
     public Collider collider { get; set; }
     public Vector3 relativeVelocity { get; set; }
-    public Vector3 impulse { get; set; }
     public ContactPoint[] contacts { get { return mContacts; } set { mContacts = value ?? new ContactPoint[0]; } }
 
     /// <summary>The other body: the collider's attached Rigidbody unless set.</summary>

@@ -3,11 +3,6 @@ namespace UnityEngine
 {
   public struct JointLimits
   {
-    public float min { get; set; }
-    public float max { get; set; }
-    public float bounciness { get; set; }
-    public float bounceMinVelocity { get; set; }
-    public float contactDistance { get; set; }
   }
 
   public class Joint : Component

@@ -6,19 +6,9 @@ namespace UnityEngine
   public struct RaycastHit
   {
     public Vector3 point { get; set; }
-    public Vector3 normal { get; set; }
     public float distance { get; set; }
     public Collider collider { get; set; }
     public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-    public Transform transform
-    {
-      get
-      {
-        Rigidbody body = rigidbody;
-        if (body != null) return body.transform;
-        return collider != null ? collider.transform : null;
-      }
-    }
   }
 
   public class Physics
@@ -27,13 +17,7 @@ namespace UnityEngine
     public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
     public const int AllLayers = ~0;
 
-    public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
     public static bool queriesHitTriggers = true;
-
-    static readonly HashSet<(int, int)> sIgnoredColliders = new HashSet<(int, int)>();
-    static readonly HashSet<(int, int)> sIgnoredLayers = new HashSet<(int, int)>();
-
-    static (int, int) Pair(int a, int b) { return a < b ? (a, b) : (b, a); }
 
     // ------------------------------------------------------------ rays
 
@@ -97,26 +81,5 @@ namespace UnityEngine
       }
       return found.ToArray();
     }
-
-    // ------------------------------------------------------------ collision settings (kept)
-
-    public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-    {
-      var key = Pair(collider1.GetInstanceID(), collider2.GetInstanceID());
-      if (ignore) sIgnoredColliders.Add(key); else sIgnoredColliders.Remove(key);
-    }
-
-    public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-    {
-      return sIgnoredColliders.Contains(Pair(collider1.GetInstanceID(), collider2.GetInstanceID()));
-    }
-
-    public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-    {
-      var key = Pair(layer1, layer2);
-      if (ignore) sIgnoredLayers.Add(key); else sIgnoredLayers.Remove(key);
-    }
-
-    public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return sIgnoredLayers.Contains(Pair(layer1, layer2)); }
   }
 }

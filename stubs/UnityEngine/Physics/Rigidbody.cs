@@ -3,11 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-  public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+  public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
-  public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
+  public enum RigidbodyInterpolation { Interpolate = 1 }
 
-  public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2 }
+  public enum CollisionDetectionMode { Continuous = 1 }
 
   [Flags]
   public enum RigidbodyConstraints
@@ -15,7 +15,7 @@ namespace UnityEngine
     None = 0,
     FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
     FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-    FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    FreezeAll = 126
   }
 
   public class Rigidbody : Component
@@ -24,7 +24,6 @@ namespace UnityEngine
     public float drag;
     public float angularDrag = 0.05f;
     public bool isKinematic;
-    public bool useGravity = true;
     public RigidbodyConstraints constraints;
     public CollisionDetectionMode collisionDetectionMode;
     public RigidbodyInterpolation interpolation;
@@ -54,8 +53,6 @@ namespace UnityEngine
     public void MovePosition(Vector3 position) { transform.position = position; }
     public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 
-    public void Sleep() { mSleeping = true; mVelocity = Vector3.zero; mAngularVelocity = Vector3.zero; }
-    public void WakeUp() { mSleeping = false; }
     public bool IsSleeping() { return mSleeping; }
 
     // Change of velocity for a force: Force and Acceleration act over one fixed step,
@@ -82,9 +79,6 @@ namespace UnityEngine
       velocity = mVelocity + dv;
     }
 
-    public void AddRelativeForce(Vector3 force) { AddForce(transform.TransformDirection(force), ForceMode.Force); }
-    public void AddRelativeForce(Vector3 force, ForceMode mode) { AddForce(transform.TransformDirection(force), mode); }
-
     /// <summary>The inertia is taken as the mass on every axis (Unity derives it from the colliders).</summary>
     public void AddTorque(Vector3 torque) { AddTorque(torque, ForceMode.Force); }
     public void AddTorque(Vector3 torque, ForceMode mode)
@@ -104,11 +98,6 @@ namespace UnityEngine
       AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
     }
 
-    /// <summary>
-    /// Pushes away from the explosion (moved down by upwardsModifier), falling off linearly to
-    /// nothing at radius (no fall-off for radius 0); a body beyond the radius is not pushed.
-    /// </summary>
-    public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) { AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force); }
     public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier) { AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force); }
     public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
     {

@@ -13,14 +13,9 @@ namespace UnityEngine
   {
     public Vector3 center;
     public float radius = 0.5f;
-    public float suspensionDistance = 0.3f;
     public float mass = 20f;
     public float steerAngle;
-    public float motorTorque;
     public float brakeTorque;
-
-    /// <summary>False: there is no ground contact without a physics engine.</summary>
-    public bool isGrounded { get { return false; } }
 
     /// <summary>The turn rate of a wheel rolling at the attached body's speed along the wheel's forward axis.</summary>
     public float rpm

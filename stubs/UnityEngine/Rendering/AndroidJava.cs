@@ -13,14 +13,9 @@ namespace UnityEngine
 
     public AndroidJavaObject(string className, params object[] args) { mClassName = className; }
 
-    public void Call(string methodName, params object[] args) { }
     public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(methodName); }
-    public void CallStatic(string methodName, params object[] args) { }
     public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(methodName); }
-    public FieldType Get<FieldType>(string fieldName) { return Result<FieldType>(fieldName); }
     public FieldType GetStatic<FieldType>(string fieldName) { return Result<FieldType>(fieldName); }
-    public void Set<FieldType>(string fieldName, FieldType val) { }
-    public void SetStatic<FieldType>(string fieldName, FieldType val) { }
 
     static T Result<T>(string member)
     {

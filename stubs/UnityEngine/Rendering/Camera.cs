@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-  public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+  public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
 
   public class Camera : Behaviour
   {
@@ -19,24 +19,10 @@ namespace UnityEngine
     public float depth;
     public RenderTexture targetTexture;
     public bool useOcclusionCulling = true;
-    public bool layerCullSpherical;
     public Rect rect = new Rect(0f, 0f, 1f, 1f);
     [SerializeField] float[] m_LayerCullDistances = new float[32];
     [SerializeField] bool m_AspectSet;
     [SerializeField] float m_Aspect;
-
-    /// <summary>The camera being rendered (set only inside Render()).</summary>
-    public static Camera current { get; private set; }
-
-    /// <summary>The first enabled camera tagged "MainCamera".</summary>
-    public static Camera main
-    {
-      get
-      {
-        foreach (Camera c in allCameras) if (c.CompareTag("MainCamera")) return c;
-        return null;
-      }
-    }
 
     /// <summary>The enabled cameras of active objects, ordered by depth.</summary>
     public static Camera[] allCameras
@@ -53,7 +39,6 @@ namespace UnityEngine
         return list.ToArray();
       }
     }
-    public static int allCamerasCount { get { return allCameras.Length; } }
 
     /// <summary>A copy of the 32 per-layer cull distances (0 = the far plane).</summary>
     public float[] layerCullDistances
@@ -71,7 +56,6 @@ namespace UnityEngine
       get { return m_AspectSet ? m_Aspect : (pixelHeight > 0 ? pixelWidth / (float)pixelHeight : 1f); }
       set { m_Aspect = value; m_AspectSet = true; }
     }
-    public void ResetAspect() { m_AspectSet = false; }
 
     public Rect pixelRect
     {
@@ -90,7 +74,6 @@ namespace UnityEngine
     {
       get { return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
     }
-    public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
     public Matrix4x4 projectionMatrix
     {
@@ -116,54 +99,10 @@ namespace UnityEngine
 
     public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 
-    public Vector3 ViewportToWorldPoint(Vector3 position)
-    {
-      Matrix4x4 p = projectionMatrix;
-      float ze = -position.z;
-      float zc = p.m22 * ze + p.m23;
-      float wc = p.m32 * ze + p.m33;
-      var ndc = new Vector3(position.x * 2f - 1f, position.y * 2f - 1f, wc != 0f ? zc / wc : 0f);
-      return (p * worldToCameraMatrix).inverse.MultiplyPoint(ndc);
-    }
-
-    public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
-    public Vector3 ScreenToViewportPoint(Vector3 position)
-    {
-      Rect r = pixelRect;
-      return new Vector3(r.width != 0f ? (position.x - r.x) / r.width : 0f, r.height != 0f ? (position.y - r.y) / r.height : 0f, position.z);
-    }
-
     public Vector3 ViewportToScreenPoint(Vector3 position)
     {
       Rect r = pixelRect;
       return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
-    }
-
-    public Ray ViewportPointToRay(Vector3 position)
-    {
-      Vector3 a = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-      Vector3 b = ViewportToWorldPoint(new Vector3(position.x, position.y, farClipPlane));
-      return new Ray(a, b - a);
-    }
-
-    public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
-
-    /// <summary>Draws nothing; the camera's scripts get OnPreCull, OnPreRender and OnPostRender as in a real render.</summary>
-    public void Render()
-    {
-      Camera previous = current;
-      current = this;
-      try
-      {
-        Messages.SendToObject(gameObject, "OnPreCull", null);
-        Messages.SendToObject(gameObject, "OnPreRender", null);
-        Messages.SendToObject(gameObject, "OnPostRender", null);
-      }
-      finally
-      {
-        current = previous;
-      }
     }
   }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
     public static string LastLabel { get; private set; }
 
     public static void Label(Rect position, string text) { LastLabel = text; }
-    public static void Box(Rect position, string text) { LastLabel = text; }
 
     public static bool Button(Rect position, string text)
     {

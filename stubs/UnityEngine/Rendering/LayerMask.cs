@@ -19,35 +19,11 @@ namespace UnityEngine
       return names;
     }
 
-    int m_Mask;
-
-    public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-    public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-    public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
     /// <summary>The index of a named layer, -1 for a name that is not in the table.</summary>
     public static int NameToLayer(string layerName)
     {
       for (int i = 0; i < sNames.Length; i++) if (sNames[i] != null && sNames[i] == layerName) return i;
       return -1;
-    }
-
-    public static string LayerToName(int layer)
-    {
-      if (layer < 0 || layer >= sNames.Length) return "";
-      return sNames[layer] ?? "";
-    }
-
-    public static int GetMask(params string[] layerNames)
-    {
-      int mask = 0;
-      foreach (string n in layerNames)
-      {
-        int l = NameToLayer(n);
-        if (l != -1) mask |= 1 << l;
-      }
-      return mask;
     }
   }
 }

@@ -4,6 +4,5 @@ namespace UnityEngine
   public sealed class Light : Behaviour
   {
     public float intensity = 1f;
-    public Color color = Color.white;
   }
 }

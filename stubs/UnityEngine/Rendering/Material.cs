@@ -29,8 +29,6 @@ namespace UnityEngine
       mKeywords = new HashSet<string>(source.mKeywords);
     }
 
-    public Shader shader { get { return mShader; } set { mShader = value; } }
-
     /// <summary>"_Color"; white until set, as the usual shaders declare it.</summary>
     public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
     public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -43,29 +41,12 @@ namespace UnityEngine
       return name == "_Color" ? Color.white : new Color(0f, 0f, 0f, 0f);
     }
 
-    public void SetFloat(string name, float value) { mFloats[name] = value; }
-    public float GetFloat(string name)
-    {
-      float f;
-      return mFloats.TryGetValue(name, out f) ? f : 0f;
-    }
-
     public void SetTexture(string name, Texture value) { mTextures[name] = value; }
     public Texture GetTexture(string name)
     {
       Texture t;
       return mTextures.TryGetValue(name, out t) ? t : null;
     }
-
-    /// <summary>True for a property that was set, and for "_Color" and "_MainTex".</summary>
-    public bool HasProperty(string name)
-    {
-      return name == "_Color" || name == "_MainTex" || mColors.ContainsKey(name) || mFloats.ContainsKey(name) || mTextures.ContainsKey(name);
-    }
-
-    public void EnableKeyword(string keyword) { mKeywords.Add(keyword); }
-    public void DisableKeyword(string keyword) { mKeywords.Remove(keyword); }
-    public bool IsKeywordEnabled(string keyword) { return mKeywords.Contains(keyword); }
   }
 
   public sealed class Shader : Object
@@ -73,7 +54,6 @@ namespace UnityEngine
     static readonly Dictionary<string, Shader> sShaders = new Dictionary<string, Shader>();
     static readonly HashSet<string> sKeywords = new HashSet<string>();
     static readonly Dictionary<string, float> sFloats = new Dictionary<string, float>();
-    static readonly Dictionary<string, Color> sColors = new Dictionary<string, Color>();
 
     Shader() { }
 
@@ -92,25 +72,10 @@ namespace UnityEngine
       }
     }
 
-    public bool isSupported { get { return true; } }
-
     public static void EnableKeyword(string keyword) { sKeywords.Add(keyword); }
     public static void DisableKeyword(string keyword) { sKeywords.Remove(keyword); }
-    public static bool IsKeywordEnabled(string keyword) { return sKeywords.Contains(keyword); }
 
     public static void SetGlobalFloat(string name, float value) { sFloats[name] = value; }
-    public static float GetGlobalFloat(string name)
-    {
-      float f;
-      return sFloats.TryGetValue(name, out f) ? f : 0f;
-    }
-
-    public static void SetGlobalColor(string name, Color value) { sColors[name] = value; }
-    public static Color GetGlobalColor(string name)
-    {
-      Color c;
-      return sColors.TryGetValue(name, out c) ? c : new Color(0f, 0f, 0f, 0f);
-    }
   }
 
   public sealed class ShaderVariantCollection : Object

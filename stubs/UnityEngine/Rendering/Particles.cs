@@ -27,8 +27,6 @@ namespace UnityEngine
         return true;
       }
     }
-    public bool isPaused { get { return mPlaying && mPaused; } }
-    public bool isStopped { get { return !isPlaying && !isPaused && !ParticlesAlive(); } }
 
     public void Play() { Play(true); }
     public void Play(bool withChildren)
@@ -57,13 +55,6 @@ namespace UnityEngine
     {
       if (mPlaying) mPaused = true;
       if (withChildren) foreach (ParticleSystem c in Children()) c.Pause(false);
-    }
-
-    public void Clear() { Clear(true); }
-    public void Clear(bool withChildren)
-    {
-      mAliveUntil = float.NegativeInfinity;
-      if (withChildren) foreach (ParticleSystem c in Children()) c.Clear(false);
     }
 
     /// <summary>Emits count particles at once; they live startLifetime seconds.</summary>
@@ -118,6 +109,5 @@ namespace UnityEngine
     public bool emit = true;
 
     public void Emit() { }
-    public void ClearParticles() { }
   }
 }

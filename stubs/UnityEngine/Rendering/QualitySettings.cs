@@ -8,8 +8,6 @@ namespace UnityEngine
 
     QualitySettings() { }
 
-    public static string[] names { get { return (string[])sNames.Clone(); } }
-
     public static float lodBias = 1f;
 
     public static int GetQualityLevel() { return sLevel; }

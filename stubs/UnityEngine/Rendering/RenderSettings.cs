@@ -1,12 +1,12 @@
 // Stand-in for UnityEngine.RenderSettings (fog and ambient light): values kept for the scene, nothing rendered.
 namespace UnityEngine.Rendering
 {
-  public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
+  public enum AmbientMode { Skybox = 0, Flat = 3 }
 }
 
 namespace UnityEngine
 {
-  public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+  public enum FogMode { Linear = 1, ExponentialSquared = 3 }
 
   public sealed class RenderSettings : Object
   {
@@ -14,14 +14,10 @@ namespace UnityEngine
 
     public static bool fog;
     public static FogMode fogMode = FogMode.ExponentialSquared;
-    public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
     public static float fogStartDistance = 0f;
     public static float fogEndDistance = 300f;
 
     public static Rendering.AmbientMode ambientMode = Rendering.AmbientMode.Skybox;
     public static Color ambientSkyColor = new Color(0.212f, 0.227f, 0.259f, 1f);
-
-    /// <summary>The flat ambient colour: the same value as ambientSkyColor.</summary>
-    public static Color ambientLight { get { return ambientSkyColor; } set { ambientSkyColor = value; } }
   }
 }

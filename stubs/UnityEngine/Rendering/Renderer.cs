@@ -2,11 +2,6 @@
 using System;
 using System.Collections.Generic;
 
-namespace UnityEngine.Rendering
-{
-  public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-}
-
 namespace UnityEngine
 {
   public class Renderer : Component
@@ -14,7 +9,6 @@ namespace UnityEngine
     [SerializeField] bool m_Enabled = true;
     [SerializeField] Material[] m_Materials = new Material[0];
     public bool receiveShadows = true;
-    public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
     // the per-renderer copies made by `material`/`materials` (a copy of this object makes its own)
     [NonSerialized] HashSet<Material> mOwnCopies;
 
@@ -68,17 +62,6 @@ namespace UnityEngine
       mOwnCopies.Add(copy);
       return copy;
     }
-
-    /// <summary>World-space box of the mesh (MeshFilter) under the transform; an empty box at the position otherwise.</summary>
-    public Bounds bounds
-    {
-      get
-      {
-        MeshFilter filter = GetComponent<MeshFilter>();
-        if (filter != null && filter.sharedMesh != null) return Mesh.TransformBounds(transform.localToWorldMatrix, filter.sharedMesh.bounds);
-        return new Bounds(transform.position, Vector3.zero);
-      }
-    }
   }
 
   public class MeshRenderer : Renderer
@@ -88,7 +71,5 @@ namespace UnityEngine
   public class TrailRenderer : Renderer
   {
     public float time = 5f;
-
-    public void Clear() { }
   }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
   public sealed class Font : Object
   {
     public Font() { name = ""; }
-    public Font(string name) { this.name = name; }
 
     public Material material;
   }
@@ -12,17 +11,12 @@ namespace UnityEngine
   public sealed class TextMesh : Component
   {
     public string text = "";
-    public Color color = Color.white;
-    public int fontSize;
-    public Font font;
   }
 
   /// <summary>The legacy screen-space text element (a GUIElement in Unity).</summary>
   public sealed class GUIText : Behaviour
   {
     public string text = "";
-    public Color color = Color.white;
-    public int fontSize;
     public Font font;
     [SerializeField] Material m_Material;
 

@@ -67,47 +67,6 @@ namespace UnityEngine
       return mPixels;
     }
 
-    public void SetPixel(int x, int y, Color color)
-    {
-      if (x < 0 || y < 0 || x >= mWidth || y >= mHeight) return;
-      Pixels()[y * mWidth + x] = color;
-    }
-
-    public Color GetPixel(int x, int y)
-    {
-      if (mWidth == 0 || mHeight == 0) return new Color(0f, 0f, 0f, 0f);
-      x = Mathf.Clamp(x, 0, mWidth - 1);
-      y = Mathf.Clamp(y, 0, mHeight - 1);
-      return Pixels()[y * mWidth + x];
-    }
-
-    public Color[] GetPixels() { return (Color[])Pixels().Clone(); }
-
-    public void SetPixels(Color[] colors)
-    {
-      if (colors == null || colors.Length != mWidth * mHeight) throw new ArgumentException("SetPixels needs width * height colors.");
-      mPixels = (Color[])colors.Clone();
-    }
-
-    public void Apply() { }
-    public void Apply(bool updateMipmaps) { }
-
-    /// <summary>Nothing is rendered: the screen area read is blank (all zero).</summary>
-    public void ReadPixels(Rect source, int destX, int destY)
-    {
-      Color[] px = Pixels();
-      int w = (int)source.width, h = (int)source.height;
-      for (int y = 0; y < h; y++)
-      {
-        for (int x = 0; x < w; x++)
-        {
-          int tx = destX + x, ty = destY + y;
-          if (tx >= 0 && ty >= 0 && tx < mWidth && ty < mHeight) px[ty * mWidth + tx] = new Color(0f, 0f, 0f, 0f);
-        }
-      }
-    }
-    public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
-
     static bool IsPng(byte[] d)
     {
       return d.Length >= 24 && d[0] == 137 && d[1] == 80 && d[2] == 78 && d[3] == 71 && d[4] == 13 && d[5] == 10 && d[6] == 26 && d[7] == 10;
@@ -153,15 +112,6 @@ namespace UnityEngine
 
   public class RenderTexture : Texture
   {
-    public int depth;
-
-    public RenderTexture(int width, int height, int depth)
-    {
-      mWidth = width;
-      mHeight = height;
-      this.depth = depth;
-      name = "";
-    }
   }
 
   public sealed class Sprite : Object
@@ -181,9 +131,5 @@ namespace UnityEngine
     }
 
     public Texture2D texture { get { return mTexture; } }
-    public Rect rect { get { return mRect; } }
-    /// <summary>In pixels from the rectangle's lower left corner, as Unity gives it.</summary>
-    public Vector2 pivot { get { return new Vector2(mPivot.x * mRect.width, mPivot.y * mRect.height); } }
-    public float pixelsPerUnit { get { return mPixelsPerUnit; } }
   }
 }

@@ -150,13 +150,9 @@ namespace UnityEngine.SceneManagement
     public string path { get { return Data?.path; } }
     public int buildIndex { get { return Data != null ? Data.buildIndex : -1; } }
     public bool isLoaded { get { return Data != null && Data.isLoaded; } }
-    public int rootCount { get { return Data != null ? Data.roots.Count(g => !g.mDestroyed) : 0; } }
     public bool IsValid() { return Data != null; }
     public GameObject[] GetRootGameObjects() { return Data == null ? new GameObject[0] : Data.roots.Where(g => !g.mDestroyed).ToArray(); }
-    public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 
-    public static bool operator ==(Scene a, Scene b) { return a.mHandle == b.mHandle; }
-    public static bool operator !=(Scene a, Scene b) { return a.mHandle != b.mHandle; }
     public override bool Equals(object other) { return other is Scene s && s.mHandle == mHandle; }
     public override int GetHashCode() { return mHandle; }
   }
@@ -171,7 +167,6 @@ namespace UnityEngine.SceneManagement
     internal static void RaiseLoaded(SceneData s, LoadSceneMode mode) { sceneLoaded?.Invoke(new Scene(s.handle), mode); }
     internal static void RaiseUnloaded(SceneData s) { sceneUnloaded?.Invoke(new Scene(s.handle)); }
 
-    public static int sceneCount { get { return SceneRegistry.Loaded.Count; } }
     public static int sceneCountInBuildSettings { get { return SceneRegistry.BuildCount; } }
 
     public static Scene GetActiveScene() { return new Scene(SceneRegistry.Active.handle); }
@@ -199,28 +194,10 @@ namespace UnityEngine.SceneManagement
       SceneData s = SceneRegistry.Loaded.FirstOrDefault(x => x.path == scenePath || x.name == System.IO.Path.GetFileNameWithoutExtension(scenePath ?? ""));
       return s != null ? new Scene(s.handle) : default(Scene);
     }
-    public static Scene GetSceneByBuildIndex(int buildIndex)
-    {
-      SceneData s = SceneRegistry.Loaded.FirstOrDefault(x => x.buildIndex == buildIndex);
-      return s != null ? new Scene(s.handle) : default(Scene);
-    }
 
-    // As in the engine, a load happens at the start of the next frame.
-    public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
     public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { SceneRegistry.Queue(SceneRegistry.Find(sceneBuildIndex), mode); }
     public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
     public static void LoadScene(string sceneName, LoadSceneMode mode) { SceneRegistry.Queue(SceneRegistry.Find(sceneName), mode); }
-    public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return SceneRegistry.Queue(SceneRegistry.Find(sceneBuildIndex), mode); }
     public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return SceneRegistry.Queue(SceneRegistry.Find(sceneName), mode); }
-
-    public static AsyncOperation UnloadSceneAsync(Scene scene)
-    {
-      var op = new AsyncOperation();
-      SceneData s = SceneRegistry.Get(scene.handle);
-      if (s != null && s.isLoaded) SceneRegistry.Unload(s);
-      op.Complete();
-      return op;
-    }
-    public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
   }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
     public class ScrollEvent : UnityEvent<float> { }
 
     [SerializeField] private float m_Value;
-    [SerializeField] private float m_Size = 0.2f;
     [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
 
     protected Scrollbar() { }
@@ -20,10 +19,6 @@ namespace UnityEngine.UI
       get { return m_Value; }
       set { Set(value); }
     }
-
-    public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-
-    public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
     void Set(float input)
     {

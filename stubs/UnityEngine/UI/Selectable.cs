@@ -9,7 +9,7 @@ namespace UnityEngine.UI
   public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler,
     IPointerExitHandler, ISelectHandler, IDeselectHandler
   {
-    public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+    public enum Transition { ColorTint = 1 }
 
     protected enum SelectionState { Normal = 0, Highlighted = 1, Pressed = 2, Disabled = 3 }
 
@@ -27,9 +27,6 @@ namespace UnityEngine.UI
 
     public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
     public Transition transition { get { return m_Transition; } set { m_Transition = value; OnSetProperty(); } }
-    public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
-    public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; OnSetProperty(); } }
-    public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
     public bool interactable
     {
@@ -212,18 +209,6 @@ namespace UnityEngine.UI
       EvaluateAndTransitionToSelectionState();
     }
 
-    public virtual void OnPointerEnter(PointerEventData eventData)
-    {
-      isPointerInside = true;
-      EvaluateAndTransitionToSelectionState();
-    }
-
-    public virtual void OnPointerExit(PointerEventData eventData)
-    {
-      isPointerInside = false;
-      EvaluateAndTransitionToSelectionState();
-    }
-
     public virtual void OnSelect(BaseEventData eventData)
     {
       hasSelection = true;
@@ -234,12 +219,6 @@ namespace UnityEngine.UI
     {
       hasSelection = false;
       EvaluateAndTransitionToSelectionState();
-    }
-
-    public virtual void Select()
-    {
-      if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-      EventSystem.current.SetSelectedGameObject(gameObject);
     }
   }
 }

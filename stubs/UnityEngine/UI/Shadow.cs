@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Shadow and Outline: keep their effect color and distance (nothing is drawn).
+// Stand-in for UnityEngine.UI.Shadow: keeps its effect color and distance (nothing is drawn).
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -7,13 +7,9 @@ namespace UnityEngine.UI
   {
     private const float kMaxEffectDistance = 600f;
 
-    [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
     [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-    [SerializeField] private bool m_UseGraphicAlpha = true;
 
     protected Shadow() { }
-
-    public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
 
     public Vector2 effectDistance
     {
@@ -25,12 +21,5 @@ namespace UnityEngine.UI
         m_EffectDistance = value;
       }
     }
-
-    public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
-  }
-
-  public class Outline : Shadow
-  {
-    protected Outline() { }
   }
 }

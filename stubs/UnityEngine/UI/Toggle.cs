@@ -16,12 +16,6 @@ namespace UnityEngine.UI
 
     protected Toggle() { }
 
-    public ToggleGroup group
-    {
-      get { return m_Group; }
-      set { SetToggleGroup(value, true); }
-    }
-
     public bool isOn { get { return m_IsOn; } set { Set(value); } }
 
     protected override void OnEnable()

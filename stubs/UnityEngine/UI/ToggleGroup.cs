@@ -34,15 +34,5 @@ namespace UnityEngine.UI
     public void RegisterToggle(Toggle toggle) { if (!Toggles.Contains(toggle)) Toggles.Add(toggle); }
 
     public bool AnyTogglesOn() { return Toggles.Any(t => t != null && t.isOn); }
-
-    public IEnumerable<Toggle> ActiveToggles() { return Toggles.Where(t => t != null && t.isOn).ToArray(); }
-
-    public void SetAllTogglesOff()
-    {
-      bool oldAllowSwitchOff = m_AllowSwitchOff;
-      m_AllowSwitchOff = true;
-      foreach (Toggle t in Toggles.ToArray()) t.isOn = false;
-      m_AllowSwitchOff = oldAllowSwitchOff;
-    }
   }
 }

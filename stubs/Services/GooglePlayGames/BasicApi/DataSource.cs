@@ -4,6 +4,5 @@ namespace GooglePlayGames.BasicApi
   public enum DataSource
   {
     ReadCacheOrNetwork = 0,
-    ReadNetworkOnly = 1
   }
 }

@@ -6,8 +6,6 @@ namespace UnityEngine.Purchasing.Security
   public interface IPurchaseReceipt
   {
     string productID { get; }
-    string transactionID { get; }
-    DateTime purchaseDate { get; }
   }
 
   public class IAPSecurityException : Exception
