@@ -298,7 +298,7 @@ namespace Example
 					}
 					else
 					{
-						Animator open = GameSceneManager.Active == null && ScreenManager.Active != null ? Build.Get<Animator>(ScreenManager.Active, "m_Open") : null;
+						Animator open = GameSceneManager.Active == null ? OpenPanel() : null;
 						if (open != null && open.transform.Find("Back") != null)
 						{
 							Tap(open.transform.Find("Back").gameObject);
@@ -344,7 +344,7 @@ namespace Example
 			ScreenManager screens = ScreenManager.Active;
 			if (screens != null && MainMenu.Instance != null)
 			{
-				Animator open = Build.Get<Animator>(screens, "m_Open");
+				Animator open = OpenPanel();
 				UnlockPanel unlocks = open != null ? open.GetComponentInChildren<UnlockPanel>() : null;
 				IUnlockable item = unlocks != null ? unlocks.SelectedItem : null;
 				return time + "Menu panel " + (open != null ? open.name : "-") + " | coins " + PlayerData.Instance.Coins.TotalValue +
@@ -362,8 +362,14 @@ namespace Example
 			PauseMenu pause = UnityEngine.Object.FindObjectOfType<PauseMenu>();
 			Component open = pause != null && pause.canvas != null && pause.canvas.gameObject.activeInHierarchy ? pause.canvas :
 				GameOverMenu.Active != null && GameOverMenu.Active.canvas != null && GameOverMenu.Active.canvas.gameObject.activeInHierarchy ? GameOverMenu.Active.canvas :
-				ScreenManager.Active != null ? Build.Get<Animator>(ScreenManager.Active, "m_Open") : null;
+				OpenPanel();
 			return open != null ? Texts(open.GetComponentsInChildren<Text>()) : "";
+		}
+
+		/// <summary>The panel the screen manager has open, if any.</summary>
+		static Animator OpenPanel()
+		{
+			return ScreenManager.Active != null ? Build.Get<Animator>(ScreenManager.Active, "m_Open") : null;
 		}
 
 		/// <summary>

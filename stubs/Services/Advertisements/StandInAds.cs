@@ -6,14 +6,12 @@ namespace UnityEngine.Advertisements
 {
   public static class StandInAds
   {
-    static bool sHasAd = true;
     static ShowResult sNextResult = ShowResult.Finished;
     static readonly List<string> sShown = new List<string>();
 
     /// <summary>TEST ONLY. The next Show reports this result (Failed: no ad is ready); then the videos play to their end again.</summary>
     public static void SetNextResult(ShowResult result)
     {
-      sHasAd = result != ShowResult.Failed;
       sNextResult = result;
     }
 
@@ -29,7 +27,6 @@ namespace UnityEngine.Advertisements
     /// <summary>Forgets the initialization, the chosen result and the shown list.</summary>
     public static void Reset()
     {
-      sHasAd = true;
       sNextResult = ShowResult.Finished;
       sShown.Clear();
       GameId = null;
@@ -39,7 +36,7 @@ namespace UnityEngine.Advertisements
 
     internal static bool Initialized { get; private set; }
 
-    internal static bool HasAd { get { return sHasAd; } }
+    internal static bool HasAd { get { return sNextResult != ShowResult.Failed; } }
 
     internal static void RecordInitialize(string gameId, bool testMode)
     {
@@ -50,12 +47,11 @@ namespace UnityEngine.Advertisements
 
     internal static ShowResult TakeResult(string placementId)
     {
-      ShowResult result = sHasAd ? sNextResult : ShowResult.Failed;
-      if (sHasAd)
+      ShowResult result = sNextResult;
+      if (HasAd)
       {
         sShown.Add(placementId);
       }
-      sHasAd = true;
       sNextResult = ShowResult.Finished;
       return result;
     }
