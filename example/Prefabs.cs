@@ -72,7 +72,7 @@ namespace Example
 				car.gameObject.AddComponent<CandyCopCar>();
 				car.bodyProperties.drag = 0.3f;
 			}));
-			traffic.Add(TrafficCar("Pickup", 0.4f, 1600.0f));
+			traffic.Add(TrafficCar("Pickup", 0.4f, 1600.0f, car => car.gameObject.AddComponent<Pickup>().crashExplosion = crashExplosion));
 			// Trucks last: Autobahn keeps them out of the lanes beside the median by leaving their
 			// share off the end of the sum.
 			traffic.Add(TruckPrefab("WoodTruck", 0.4f));

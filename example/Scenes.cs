@@ -477,9 +477,10 @@ namespace Example
 			canvas.stampSound = Child<AudioSource>("StampSound", t);
 			canvas.coinSound = Child<AudioSource>("CoinSound", t);
 			canvas.TVOfferTryCar = Panel("TVOfferTryCar", t);
-			// Up from Play leads to the test-drive offer's video button while the offer shows; once
-			// the offer closes, Play is selected again.
-			canvas.gameObject.AddComponent<ChainActive>().parts = new[] { TryCarOffer(canvas.TVOfferTryCar).transform, play.transform, back.transform };
+			// Up from Play leads to the test-drive offer's buttons while the offer shows; once the
+			// offer closes, Play is selected again.
+			TryCarOffer(canvas.TVOfferTryCar);
+			canvas.gameObject.AddComponent<ChainActive>().parts = new[] { canvas.TVOfferTryCar.transform, play.transform, back.transform };
 			canvas.TVOfferTryCar.SetActive(false);
 
 			menu.canvas = canvas;
@@ -487,10 +488,10 @@ namespace Example
 		}
 
 		/// <summary>
-		/// The pre-game offer to test-drive a car for a video (GameOverMenu opens it on Play); gives
-		/// its video button. Its back button is the back key too.
+		/// The pre-game offer to test-drive a car for a video (GameOverMenu opens it on Play). Its
+		/// back button is the back key too.
 		/// </summary>
-		static Button TryCarOffer(GameObject panel)
+		static void TryCarOffer(GameObject panel)
 		{
 			TVPanelDriveCar offer = panel.AddComponent<TVPanelDriveCar>();
 			offer.blackOutPanel = Image("BlackOut", panel.transform).gameObject;
@@ -502,7 +503,6 @@ namespace Example
 			Button tv = Button("TV", panel.transform, offer.TVPressed);
 			offer.TV = tv.GetComponent<RectTransform>();
 			offer.BackButtonText = Button("Back", panel.transform, offer.BackPressed).GetComponentInChildren<Text>();
-			return tv;
 		}
 
 		/// <summary>
@@ -519,7 +519,9 @@ namespace Example
 			tv.CashEarnedSound = "CashEarned";
 			tv.CoinRewardAnimation = Panel("CoinReward", panel.transform).AddComponent<Animator>();
 			tv.CoinRewardAnimation.gameObject.SetActive(false);
-			Chain(Button("Watch", panel.transform, tv.OnPlayButton), Button("NoThanks", panel.transform, tv.OnExitButton));
+			// Each button closes the panel beside its handler.
+			Chain(Button("Watch", panel.transform, () => { screens.CloseCurrent(); tv.OnPlayButton(); }),
+				Button("NoThanks", panel.transform, () => { screens.CloseCurrent(); tv.OnExitButton(); }));
 			// The panel variants of the pause and game-over screens, which PauseMenu and
 			// GameOverMenu open by name when they have no canvas.
 			PausePanel(screens.transform);

@@ -125,11 +125,14 @@ public class AdsTests
       Assert.False(GameOverMenu.Active.visible);
       long coins = PlayerData.Instance.Coins.TotalValue;
 
+      // Watch closes the panel; the video's result comes once it has played.
       Click(TVPanel, "Watch");
       Assert.Equal(new[] { GameScene.ksRewardedVideoPlacement }, StandInAds.Shown);
-      Assert.Equal(coins + 250, PlayerData.Instance.Coins.TotalValue);
       Assert.True(GameOverScreenShown);
+      Assert.Equal(coins + 250, PlayerData.Instance.Coins.TotalValue);
+      Assert.Equal(new[] { "reward.offered", "reward.shown", "reward.completed" }, StandInAnalytics.Events.Select(e => e.Name).Where(n => n.StartsWith("reward.")));
       Assert.True(Sent("reward.offered", "location", "postgame") && Sent("reward.completed", "type", "coins"));
+      Assert.True(EngineHost.RunUntil(() => !TVPanel.gameObject.activeSelf, 300), "the TV-Panel closes");
     }
   }
 

@@ -165,8 +165,9 @@ public class PowerUpTests
       Assert.Equal(-1, car.Lane);
 
       // An oncoming car 50 m ahead brakes; once the player heads for the next lane, it is knocked
-      // off the road as it comes within 25 m.
+      // off the road as it comes within 25 m. A pickup beside it is spared.
       Car oncoming = Spawn("Liga", 50.0f, -1);
+      Car pickup = Spawn("Pickup", 50.0f, -2);
       EngineHost.Frames(2);
       Assert.True(oncoming.speed < 35.0f, "braked " + oncoming.speed);
       Assert.False(oncoming.HasCrashed);
@@ -174,6 +175,8 @@ public class PowerUpTests
       Assert.True(EngineHost.RunUntil(() => oncoming.HasCrashed, 15), "knocked off");
       Assert.True(oncoming.Rigidbodies[0].velocity.y > 0.0f, "thrown up");
       Assert.True(oncoming.BahnPosition - car.BahnPosition < 25.0f + car.length + oncoming.length);
+      Assert.True(pickup.BahnPosition - car.BahnPosition < 25.0f + car.length + pickup.length);
+      Assert.False(pickup.HasCrashed);
     }
   }
 

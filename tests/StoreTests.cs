@@ -160,6 +160,14 @@ public class StoreTests
       PlayerCar car = Play(unlocks.transform.parent);
       Assert.Equal("Coupe", car.modelName);
       Assert.NotNull(car.GetComponentInChildren<PowerUpMagnet>());
+
+      // The next start opens the car menu on the player's car.
+      EngineHost.Quit();
+      using (var again = new TestGame(game.DataFolder))
+      {
+        again.StartToMenu();
+        Assert.Equal("Coupe", OpenCarMenu().SelectedItem.key);
+      }
     }
   }
 

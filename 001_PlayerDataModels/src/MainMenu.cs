@@ -99,7 +99,7 @@ public class MainMenu : MonoBehaviour
 			}
 			items.AddRange(gameData.PowerUps.GetObjects());
 			carMenu.Items = items.ToArray();
-			carMenu.SelectItemOrFirst(null);
+			carMenu.SelectItemOrFirst(PlayerData.Instance.CarModel.Value);
 		}
 
 		if (AdQueued)

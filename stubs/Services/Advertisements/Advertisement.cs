@@ -1,4 +1,5 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): nothing is shown; an ad is ready only when a test arms one through StandInAds.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): nothing is shown; a video is always ready and reports
+// its result on the next frame, after Show has returned: Finished, or what a test chose through StandInAds.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -37,14 +38,26 @@ namespace UnityEngine.Advertisements
     }
 
     /// <summary>
-    /// Reports the result through options.resultCallback at once: Finished, or what a test chose.
+    /// Reports the result through options.resultCallback on the next frame, once the video has played:
+    /// Finished, or what a test chose.
     /// </summary>
     public static void Show(string placementId, ShowOptions options)
     {
       ShowResult result = StandInAds.TakeResult(placementId);
       if (options != null && options.resultCallback != null)
       {
-        options.resultCallback(result);
+        new GameObject("AdPlayer").AddComponent<AdPlayer>().played = () => options.resultCallback(result);
+      }
+    }
+
+    class AdPlayer : MonoBehaviour
+    {
+      public Action played;
+
+      void Update()
+      {
+        Destroy(gameObject);
+        played();
       }
     }
   }

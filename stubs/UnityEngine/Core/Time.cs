@@ -3,7 +3,8 @@ namespace UnityEngine
 {
   public static class Time
   {
-    static float sTime, sUnscaledTime, sDeltaTime, sUnscaledDelta, sFixedTime, sRealtime, sLevelLoadTime;
+    static float sTime, sUnscaledTime, sDeltaTime, sUnscaledDelta, sFixedTime, sLevelLoadTime;
+    static double sRealtime;
     static int sFrameCount;
     static bool sInFixedStep;
 
@@ -16,12 +17,13 @@ namespace UnityEngine
     public static float smoothDeltaTime { get { return sDeltaTime; } }
     public static float unscaledTime { get { return sUnscaledTime; } }
     public static float unscaledDeltaTime { get { return sUnscaledDelta; } }
-    public static float realtimeSinceStartup { get { return sRealtime; } }
+    public static float realtimeSinceStartup { get { return (float)sRealtime; } }
     public static int frameCount { get { return sFrameCount; } }
 
     internal static void Reset()
     {
-      sTime = sUnscaledTime = sDeltaTime = sUnscaledDelta = sFixedTime = sRealtime = sLevelLoadTime = 0f;
+      sTime = sUnscaledTime = sDeltaTime = sUnscaledDelta = sFixedTime = sLevelLoadTime = 0f;
+      sRealtime = 0.0;
       sFrameCount = 0;
       sInFixedStep = false;
       timeScale = 1f;
