@@ -116,7 +116,6 @@ public class AdsTests
     using (var game = SecondStart(true))
     {
       game.StartRun();
-      StandInAds.SetNextResult(ShowResult.Finished);
       CrashToGameOver();
 
       // RewardedVideoController offers the remote config's coin reward on the TV-Panel.

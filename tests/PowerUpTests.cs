@@ -391,20 +391,6 @@ public class PowerUpTests
     }
   }
 
-  [Fact]
-  public void SpaceOnThePauseScreenOfAPickupRunOnlyResumes()
-  {
-    using (var game = new TestGame())
-    {
-      PlayerCar player = StartWith(game, "Pickup");
-      Tap(PlayerHUD_uGUI.Instance.pauseButton);
-      Assert.True(GameSceneManager.Paused);
-      Press(KeyCode.Space);
-      Assert.True(EngineHost.RunUntil(() => !GameSceneManager.Paused, 60), "resumed");
-      Assert.False(player.car.HasCrashed);
-    }
-  }
-
   // ---------------------------------------------------------------- 9. dynamite
 
   [Fact]
@@ -476,32 +462,35 @@ public class PowerUpTests
     }
   }
 
-  // ---------------------------------------------------------------- the M key and the pause
+  // ---------------------------------------------------------------- the M and Space keys and the pause
 
   [Fact]
-  public void MFiresThePowerUpOnlyWhileTheGameIsNotPaused()
+  public void MOrAPickupsSpaceFiresOnlyWhileTheGameIsNotPaused()
   {
-    var cases = new (string id, Func<PlayerCar, bool> fired)[]
+    var cases = new (string model, string id, KeyCode key, Func<PlayerCar, bool> fired)[]
     {
-      ("boost", p => !p.SpeedControlEnabled),
-      ("jump", p => p.car.spinning),
-      ("explosive", p => p.car.HasCrashed),
-      ("hijack", p => p.GetComponent<PowerUpHijack>().IsHacking),
+      ("Coupe", "boost", KeyCode.M, p => !p.SpeedControlEnabled),
+      ("Coupe", "jump", KeyCode.M, p => p.car.spinning),
+      ("Coupe", "explosive", KeyCode.M, p => p.car.HasCrashed),
+      ("Coupe", "hijack", KeyCode.M, p => p.GetComponent<PowerUpHijack>().IsHacking),
+      ("Pickup", null, KeyCode.Space, p => p.car.HasCrashed),
     };
     foreach (var c in cases)
     {
       using (var game = new TestGame())
       {
-        PlayerCar player = StartWith(game, "Coupe", c.id, tutorial: true);
+        PlayerCar player = StartWith(game, c.model, c.id, tutorial: true);
         Spawn("Liga", 25.0f, 3);
         Tap(PlayerHUD_uGUI.Instance.pauseButton);
         Assert.True(GameSceneManager.Paused);
-        Press(KeyCode.M);
-        Assert.False(c.fired(player), c.id + " fired while paused");
-        GameSceneManager.Active.ResumeGame();
+        Press(c.key);
+        // Space on the pause screen presses its play button: it resumes, and only that.
+        Assert.Equal(c.key == KeyCode.Space, EngineHost.RunUntil(() => !GameSceneManager.Paused, 60));
+        Assert.False(c.fired(player), c.model + " " + c.id + " fired while paused");
+        if (GameSceneManager.Paused) GameSceneManager.Active.ResumeGame();
         EngineHost.Frame();
-        Press(KeyCode.M);
-        Assert.True(c.fired(player), c.id + " fired");
+        Press(c.key);
+        Assert.True(c.fired(player), c.model + " " + c.id + " fired");
       }
     }
   }

@@ -45,6 +45,8 @@ public sealed class TestGame : IDisposable
     Reset(typeof(AdsManager), "msActiveNetworks", null, "msForceInMobi", false, "msMayShowInterstital", false, "msNextAdDenied", false, "mShowNextAdAfter", 0f);
     Reset(typeof(SocialManagerLegacy), "msLastSyncTime", 0f);
     Reset(typeof(Bootstrap), "msCreatedOnDemand", false);
+    // null: the frame-rate meter's counters with nothing recorded
+    Reset(typeof(FPS), "totalFrames", null, "totalMenuFrames", null, "totalGameFrames", null, "totalCrashFrames", null);
     for (int i = 0; i < sRewardFields.Length; ++i) sRewardFields[i].SetValue(null, sRewardDefaults[i]);
     Localize.setLanguageCode("none");
     PlayerVault.Load();

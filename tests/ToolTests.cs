@@ -209,8 +209,14 @@ public class ToolTests
       Assert.NotNull(Autobahn.Instance.GetPart(camera.bahnPosition + 100f));
       Assert.Empty(Object.FindObjectsOfType<Car>());
       Assert.Empty(EngineHost.Exceptions);
-      // Quitting destroys the frame-rate meter, which logs its averages.
-      Assert.Equal(4, Averages(EngineHost.Quit).Length);
+      // Quitting destroys the frame-rate meter, which logs its averages: its 60 frames, none in a
+      // run, took 59 frame steps (its first frame comes with its start).
+      float fps = 60 / (59 * EngineHost.FrameStep);
+      float[] averages = Averages(EngineHost.Quit);
+      Assert.Equal(fps, averages[0], 0.01f);
+      Assert.Equal(fps, averages[1], 0.01f);
+      Assert.Equal(0f, averages[2]);
+      Assert.Equal(0f, averages[3]);
     }
   }
 

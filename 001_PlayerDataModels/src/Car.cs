@@ -338,7 +338,14 @@ public class Car : MonoBehaviour
 
 	private bool IsPlayer { get { return playerCar != null; } }
 	private float Direction { get { return mReversed ? -1.0f : 1.0f; } }
-	private float Mass { get { var rb = mTruck == null ? GetComponent<Rigidbody>() : null; return rb != null ? rb.mass : (bodyProperties != null && bodyProperties.mass > 0.0f ? bodyProperties.mass : 1.0f); } }
+	private float Mass
+	{
+		get {
+			var rb = mTruck == null ? GetComponent<Rigidbody>() : null;
+			if (rb != null) return rb.mass;
+			return bodyProperties != null && bodyProperties.mass > 0.0f ? bodyProperties.mass : 1.0f;
+		}
+	}
 
 	private Rigidbody MainBody
 	{
@@ -451,8 +458,6 @@ public class Car : MonoBehaviour
 			}
 			if (rb != null) {
 				rb.isKinematic = !IsPlayer;
-				// A take-over (hijack, Hackervan) later gives the rigidbody the taken car's values; the
-				// crash and its damage keep them.
 				rb.mass = bodyProperties.mass;
 				rb.drag = bodyProperties.drag;
 				rb.angularDrag = bodyProperties.angularDrag;

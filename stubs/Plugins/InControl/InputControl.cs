@@ -1,4 +1,4 @@
-// Stand-in for InControl.InputControl: one button or axis whose value the host or a test sets;
+// Stand-in for InControl.InputControl: one button or axis that the host or a test presses for one frame;
 // WasPressed/WasReleased compare with the previous frame (UnityEngine.Time.frameCount), computed lazily.
 using UnityEngine;
 
@@ -9,9 +9,7 @@ namespace InControl
     // a value above this counts as pressed (analog axes and triggers)
     const float kPressThreshold = 0.5f;
 
-    // host-set value that holds from the next frame on; a queued one-frame press
-    float mHeld;
-    float? mToHold;
+    // a queued one-frame press
     bool mPressQueued;
 
     // state of frame mFrame and of the frame before it
@@ -45,16 +43,14 @@ namespace InControl
       if (frame == mFrame) return;
       if (frame < mFrame)
       {
-        // the engine was reset: start again with nothing held
-        mHeld = mValue = mPrevValue = 0f;
-        mToHold = null;
+        // the engine was reset: start again with nothing pressed
+        mValue = mPrevValue = 0f;
         mPressQueued = false;
         mFrame = frame;
         return;
       }
-      // the first frame after the last one seen takes the queued changes
-      if (mToHold.HasValue) { mHeld = mToHold.Value; mToHold = null; }
-      float next = mPressQueued ? Mathf.Max(mHeld, 1f) : mHeld;
+      // the first frame after the last one seen takes the queued press
+      float next = mPressQueued ? 1f : 0f;
       mPressQueued = false;
       if (frame == mFrame + 1)
       {
@@ -63,9 +59,9 @@ namespace InControl
       }
       else
       {
-        // frames passed unseen: the one-frame press (if any) lies behind, the held value goes on
-        mPrevValue = frame == mFrame + 2 ? next : mHeld;
-        mValue = mHeld;
+        // frames passed unseen: the one-frame press (if any) lies behind
+        mPrevValue = frame == mFrame + 2 ? next : 0f;
+        mValue = 0f;
       }
       mFrame = frame;
     }

@@ -1,5 +1,5 @@
-// Stand-in for InControl.InputDevice: a device whose controls the host or a test sets
-// (SetControl holds a value from the next frame on, Press is down for the next frame only).
+// Stand-in for InControl.InputDevice: a device whose controls the host or a test presses
+// (Press is down for the next frame only).
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 // Stand-in for the OneSignal push-notification SDK: plain, no push service here. Initialisation is kept;
-// a notification or the device ids arrive only when the host or a test hands them in.
-using System;
+// no notification and no device ids ever arrive.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -27,7 +26,6 @@ public static class OneSignal
 
   static UnityBuilder sInitialized;
   static readonly List<IdsAvailableCallback> sIdsCallbacks = new List<IdsAvailableCallback>();
-  static string sPlayerId, sPushToken;
 
   public static UnityBuilder StartInit(string appID)
   {
@@ -40,18 +38,11 @@ public static class OneSignal
     Debug.Log("[OneSignal] initialised with app id " + builder.mAppId);
   }
 
-  /// <summary>The callback gets the ids when they are known (at once if they already are).</summary>
+  /// <summary>The callback is queued for ids that never come.</summary>
   public static void IdsAvailable(IdsAvailableCallback inIdsAvailableDelegate)
   {
     if (inIdsAvailableDelegate == null) return;
-    if (sPlayerId != null) Call(() => inIdsAvailableDelegate(sPlayerId, sPushToken));
-    else sIdsCallbacks.Add(inIdsAvailableDelegate);
-  }
-
-  static void Call(Action action)
-  {
-    try { action(); }
-    catch (Exception e) { EngineHost.ReportException(e); }
+    sIdsCallbacks.Add(inIdsAvailableDelegate);
   }
 }
 

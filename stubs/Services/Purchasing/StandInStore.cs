@@ -1,18 +1,10 @@
-// Host side of the stand-in billing service (not part of Unity IAP): prices, the one test-armed purchase, and what the game asked for.
+// Host side of the stand-in billing service (not part of Unity IAP): one price for every product, the one test-armed purchase, and what the game asked for.
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
   public static class StandInStore
   {
-    class Price
-    {
-      public decimal amount;
-      public string currency;
-      public string text;
-    }
-
-    static readonly Dictionary<string, Price> sPrices = new Dictionary<string, Price>();
     static readonly List<string> sPurchaseRequests = new List<string>();
     static readonly List<string> sConfirmedPurchases = new List<string>();
     static string sApprovedProductId;
@@ -52,10 +44,9 @@ namespace UnityEngine.Purchasing
     /// <summary>Product ids passed to ConfirmPendingPurchase, in order.</summary>
     public static IReadOnlyList<string> ConfirmedPurchases { get { return sConfirmedPurchases; } }
 
-    /// <summary>Forgets prices, the armed purchase and the recorded requests.</summary>
+    /// <summary>Forgets the armed purchase and the recorded requests.</summary>
     public static void Reset()
     {
-      sPrices.Clear();
       sPurchaseRequests.Clear();
       sConfirmedPurchases.Clear();
       sApprovedProductId = null;
@@ -64,13 +55,8 @@ namespace UnityEngine.Purchasing
       sCancelNext = false;
     }
 
-    internal static ProductMetadata MetadataFor(string productId)
+    internal static ProductMetadata MetadataFor()
     {
-      Price price;
-      if (productId != null && sPrices.TryGetValue(productId, out price))
-      {
-        return new ProductMetadata(price.text, price.currency, price.amount);
-      }
       return new ProductMetadata("$0.99", "USD", 0.99m);
     }
 

@@ -61,7 +61,7 @@ namespace UnityEngine.Purchasing
         {
           continue;
         }
-        mProducts.Add(new Product(new ProductDefinition(definition.id, definition.type), StandInStore.MetadataFor(definition.id), null, null));
+        mProducts.Add(new Product(new ProductDefinition(definition.id, definition.type), StandInStore.MetadataFor(), null, null));
       }
     }
 

@@ -1,6 +1,4 @@
-// Stand-in for the legacy UnityEngine.Animation and AnimationClip: play state kept, nothing is animated.
-using System;
-
+// Stand-in for the legacy UnityEngine.Animation and AnimationClip: a component that holds a clip, nothing is animated.
 namespace UnityEngine
 {
   public sealed class AnimationClip : Object
@@ -17,31 +15,5 @@ namespace UnityEngine
   public sealed class Animation : Behaviour
   {
     public AnimationClip clip;
-    public bool playAutomatically = true;
-
-    [NonSerialized] string mPlaying;
-    [NonSerialized] float mStart;
-
-    public bool Play()
-    {
-      if (clip == null) return false;
-      return Play(clip.name);
-    }
-
-    public bool Play(string animation)
-    {
-      mPlaying = animation ?? "";
-      mStart = Time.time;
-      return true;
-    }
-
-    public void Stop() { mPlaying = null; }
-
-    internal override void EngineActivated()
-    {
-      if (playAutomatically && clip != null) Play();
-    }
-
-    internal override void EngineDeactivated() { Stop(); }
   }
 }

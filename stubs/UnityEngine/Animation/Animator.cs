@@ -40,8 +40,6 @@ namespace UnityEngine
     }
 
     // runtime state: each copy starts from its default state with default parameters
-    [NonSerialized] Dictionary<int, float> mFloats;
-    [NonSerialized] Dictionary<int, int> mInts;
     [NonSerialized] Dictionary<int, bool> mBools;
     [NonSerialized] HashSet<int> mTriggers;
     [NonSerialized] Dictionary<int, LayerState> mLayers;
@@ -170,8 +168,6 @@ namespace UnityEngine
     // An Animator restarts from its default state, with default parameters, when its object becomes active.
     internal override void EngineActivated()
     {
-      mFloats = null;
-      mInts = null;
       mBools = null;
       mTriggers = null;
       mLayers = null;

@@ -6,7 +6,6 @@ namespace UnityEngine
   public sealed class AudioClip : Object
   {
     int mSamples;
-    int mChannels = 1;
     int mFrequency = 44100;
 
     AudioClip() { }
@@ -15,7 +14,7 @@ namespace UnityEngine
     public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
     {
       if (lengthSamples < 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("Invalid clip settings.");
-      return new AudioClip { name = name ?? "", mSamples = lengthSamples, mChannels = channels, mFrequency = frequency };
+      return new AudioClip { name = name ?? "", mSamples = lengthSamples, mFrequency = frequency };
     }
 
     public float length { get { return mSamples / (float)mFrequency; } }

@@ -30,9 +30,6 @@ namespace UnityEngine
     public readonly float min, max;
     public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
   }
-
-  [AttributeUsage(AttributeTargets.Field)]
-  public class TooltipAttribute : PropertyAttribute { }
 }
 
 namespace UnityEngine.Serialization

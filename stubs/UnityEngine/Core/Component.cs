@@ -62,7 +62,7 @@ namespace UnityEngine
     [NonSerialized] internal bool mStarted;
     [NonSerialized] internal bool mStartQueued;
 
-    public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine, null); }
+    public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine); }
     public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, c => c.mRoutine == routine); }
   }
 }

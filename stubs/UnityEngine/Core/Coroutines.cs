@@ -11,7 +11,6 @@ namespace UnityEngine
   {
     internal MonoBehaviour mOwner;
     internal IEnumerator mRoutine;
-    internal string mMethodName;
     internal readonly Stack<IEnumerator> mStack = new Stack<IEnumerator>();
     internal Coroutines.Wait mWait;
     internal object mWaitObject;
@@ -66,7 +65,7 @@ namespace UnityEngine
 
     public static void Clear() { sRunning.Clear(); sInvokes.Clear(); }
 
-    public static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+    public static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
     {
       if (routine == null) return null;
       if (!owner.gameObject.activeInHierarchy)
@@ -74,7 +73,7 @@ namespace UnityEngine
         Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
         return null;
       }
-      var c = new Coroutine { mOwner = owner, mRoutine = routine, mMethodName = methodName };
+      var c = new Coroutine { mOwner = owner, mRoutine = routine };
       c.mStack.Push(routine);
       sRunning.Add(c);
       Step(c);

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
   public static class Time
   {
-    static float sTime, sUnscaledTime, sDeltaTime, sUnscaledDelta, sFixedTime, sRealtime, sLevelLoadTime;
+    static float sTime, sUnscaledTime, sDeltaTime, sUnscaledDelta, sFixedTime, sRealtime;
     static int sFrameCount;
     static bool sInFixedStep;
 
@@ -21,7 +21,7 @@ namespace UnityEngine
 
     internal static void Reset()
     {
-      sTime = sUnscaledTime = sDeltaTime = sUnscaledDelta = sFixedTime = sRealtime = sLevelLoadTime = 0f;
+      sTime = sUnscaledTime = sDeltaTime = sUnscaledDelta = sFixedTime = sRealtime = 0f;
       sFrameCount = 0;
       sInFixedStep = false;
       timeScale = 1f;

@@ -28,9 +28,4 @@ namespace UnityEngine.Events
     public void AddListener(UnityAction<T0> call) { Listeners.Add(call); }
     public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Listeners.ToArray()) a(arg0); }
   }
-
-  [Serializable]
-  public abstract class UnityEvent<T0, T1> : UnityEventBase
-  {
-  }
 }

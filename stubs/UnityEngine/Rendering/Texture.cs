@@ -117,17 +117,13 @@ namespace UnityEngine
   public sealed class Sprite : Object
   {
     Texture2D mTexture;
-    Rect mRect;
-    Vector2 mPivot;
-    float mPixelsPerUnit;
 
     Sprite() { }
 
-    /// <summary>A sprite over a rectangle of the texture; pivot is given 0..1 over the rectangle.</summary>
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+    /// <summary>A sprite of the texture; the rectangle and pivot are not kept.</summary>
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
     {
-      return new Sprite { name = "", mTexture = texture, mRect = rect, mPivot = pivot, mPixelsPerUnit = pixelsPerUnit };
+      return new Sprite { name = "", mTexture = texture };
     }
 
     public Texture2D texture { get { return mTexture; } }
