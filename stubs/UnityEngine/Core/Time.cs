@@ -3,7 +3,7 @@ namespace UnityEngine
 {
   public static class Time
   {
-    static float sTime, sUnscaledTime, sDeltaTime, sUnscaledDelta, sFixedTime, sLevelLoadTime;
+    static float sTime, sUnscaledTime, sDeltaTime, sUnscaledDelta, sFixedTime;
     static double sRealtime;
     static int sFrameCount;
     static bool sInFixedStep;
@@ -22,7 +22,7 @@ namespace UnityEngine
 
     internal static void Reset()
     {
-      sTime = sUnscaledTime = sDeltaTime = sUnscaledDelta = sFixedTime = sLevelLoadTime = 0f;
+      sTime = sUnscaledTime = sDeltaTime = sUnscaledDelta = sFixedTime = 0f;
       sRealtime = 0.0;
       sFrameCount = 0;
       sInFixedStep = false;
