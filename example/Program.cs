@@ -17,7 +17,8 @@ namespace Example
 	/// Prints the game's log and once a second of game time the state and what the HUD and the open
 	/// panel show. On Q or at the end of input the app goes to the background and quits, which saves.
 	///
-	///   dotnet run --project example -- [data-folder [scene]]      (default: ./data, scene 0)
+	///   dotnet run --project example -- [data-folder [scene]]      (default: ./data, scene 0;
+	///   scene: GameReset, loaded once scene 0 has reached the menu, or Benchmark)
 	/// </summary>
 	public static class Program
 	{
@@ -29,9 +30,14 @@ namespace Example
 		const int ksFramesAfterKey = 6;
 		const int ksFramesPerDot = 30;
 
+		/// <summary>
+		/// The scenes a developer starts by name; the game loads the others itself.
+		/// </summary>
+		static readonly string[] msNamedScenes = { GameResetScene.kSceneName, Scenes.Benchmark };
+
 		public static int Main(string[] args)
 		{
-			if (args.Length > 2 || (args.Length >= 1 && args[0].StartsWith("-")))
+			if (args.Length > 2 || (args.Length >= 1 && args[0].StartsWith("-")) || (args.Length == 2 && !msNamedScenes.Contains(args[1])))
 			{
 				return Usage();
 			}
@@ -46,19 +52,7 @@ namespace Example
 				UnityEngine.Random.InitState(1);
 			}
 			ExampleGame.Register();
-			if (args.Length == 2)
-			{
-				// A scene that a developer starts directly, as the editor plays the open scene.
-				if (!UnityEngine.Application.CanStreamedLevelBeLoaded(args[1]))
-				{
-					return Usage();
-				}
-				EngineHost.LoadFirstScene(args[1]);
-			}
-			else
-			{
-				EngineHost.LoadFirstScene(0);
-			}
+			Start(args.Length == 2 ? args[1] : null);
 			Console.WriteLine("[host] data folder " + dataFolder + ", coins " + PlayerData.Instance.Coins.TotalValue);
 
 			if (Console.IsInputRedirected)
@@ -78,8 +72,32 @@ namespace Example
 
 		static int Usage()
 		{
-			Console.Error.WriteLine("usage: dotnet run --project example -- [data-folder [scene]]   (scene: one of the build's scenes by name, e.g. GameReset or Benchmark; keys: see README, section Start)");
+			Console.Error.WriteLine("usage: dotnet run --project example -- [data-folder [scene]]   (scene: GameReset or Benchmark; keys: see README, section Start)");
 			return 2;
+		}
+
+		/// <summary>
+		/// Scene 0, as the player starts the game. GameReset is loaded once the menu is up, as the game
+		/// loads it, with the session's objects from scene 0 in place. The benchmark starts on its own,
+		/// as the editor plays it: it brings its data loader and frame-rate meter, and its road waits
+		/// for the world tiles only while its pools are being made.
+		/// </summary>
+		public static void Start(string scene)
+		{
+			if (scene == Scenes.Benchmark)
+			{
+				EngineHost.LoadFirstScene(scene);
+				return;
+			}
+			EngineHost.LoadFirstScene(0);
+			if (scene != null)
+			{
+				while (MainMenu.Instance == null || OpenPanel() == null)
+				{
+					Frame();
+				}
+				UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+			}
 		}
 
 		// ------------------------------------------------------------ frames
@@ -349,6 +367,12 @@ namespace Example
 				IUnlockable item = unlocks != null ? unlocks.SelectedItem : null;
 				return time + "Menu panel " + (open != null ? open.name : "-") + " | coins " + PlayerData.Instance.Coins.TotalValue +
 					(GameSettings.Muted ? " | sound off" : "") + (item != null ? " | item " + item.key + (Unlockable.IsUnlocked(item) ? " owned" : "") : "") + Texts() + Selection();
+			}
+			BenchmarkControl benchmark = UnityEngine.Object.FindObjectOfType<BenchmarkControl>();
+			FPS fps = UnityEngine.Object.FindObjectOfType<FPS>();
+			if (benchmark != null && fps != null)
+			{
+				return time + string.Format("Benchmark | camera at {0:0} m | {1}", benchmark.autobahnCamera.bahnPosition, fps.GetComponent<GUIText>().text);
 			}
 			return time + "Loading";
 		}

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -270,12 +271,15 @@ public class PlayerDataTests
 
       using (var second = Restart(game.DataFolder))
       {
-        second.StartToMenu();
+        // Started by name as the example starts it: once scene 0 has reached the menu, with the
+        // session's objects in place; the reset runs in the next frame.
+        Example.Program.Start(GameResetScene.kSceneName);
         string installId = Data.InstallId.Value;
         Assert.NotEmpty(installId);
-        SceneManager.LoadScene(GameResetScene.kSceneName);
         ToMenu();
         AssertReset();
+        Assert.NotNull(TransitionManager.Instance);
+        Assert.NotNull(EventSystem.current);
         // The reset clears the vault-backed install id too; reloading the player data restores it.
         Assert.Equal(installId, PlayerVault.GetString("InstallId"));
 

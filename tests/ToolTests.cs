@@ -197,7 +197,7 @@ public class ToolTests
     {
       // Started directly, as the example does with "-- data Benchmark". Its world tiles: 20
       // straights, and 5 straights, a 15 degree bend, 5 straights.
-      EngineHost.LoadFirstScene(Scenes.Benchmark);
+      Program.Start(Scenes.Benchmark);
       EngineHost.Frames(60);
 
       BenchmarkControl control = Object.FindObjectOfType<BenchmarkControl>();

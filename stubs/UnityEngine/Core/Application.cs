@@ -38,12 +38,6 @@ namespace UnityEngine
       platform = RuntimePlatform.Android; isEditor = false; systemLanguage = SystemLanguage.English;
     }
 
-    /// <summary>True for a scene the host registered under that name.</summary>
-    public static bool CanStreamedLevelBeLoaded(string levelName)
-    {
-      try { SceneManagement.SceneRegistry.Find(levelName); return true; }
-      catch (ArgumentException) { return false; }
-    }
     public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
 
     public static void CaptureScreenshot(string filename, int superSize)
