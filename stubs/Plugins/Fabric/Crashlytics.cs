@@ -1,13 +1,10 @@
-// Stand-in for Fabric.Crashlytics.Crashlytics (crash reporting): plain, writes to the log and keeps the user id.
+// Stand-in for Fabric.Crashlytics.Crashlytics (crash reporting): plain, writes to the log.
 using System.Diagnostics;
 
 namespace Fabric.Crashlytics
 {
   public static class Crashlytics
   {
-    /// <summary>Host side: the user id set last (null before).</summary>
-    public static string UserIdentifier { get; private set; }
-
     public static void SetKeyValue(string key, string value)
     {
       UnityEngine.Debug.Log("[Crashlytics] key " + key + " = " + value);
@@ -15,7 +12,6 @@ namespace Fabric.Crashlytics
 
     public static void SetUserIdentifier(string identifier)
     {
-      UserIdentifier = identifier;
       UnityEngine.Debug.Log("[Crashlytics] user " + identifier);
     }
 

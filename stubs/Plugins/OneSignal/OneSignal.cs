@@ -1,5 +1,5 @@
-// Stand-in for the OneSignal push-notification SDK: plain, no push service here. Initialisation is kept;
-// no notification and no device ids ever arrive.
+// Stand-in for the OneSignal push-notification SDK: plain, no push service here. Initialisation
+// is logged; no notification and no device ids ever arrive.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,33 +16,20 @@ public static class OneSignal
   public sealed class UnityBuilder
   {
     internal string mAppId;
-    internal OSInFocusDisplayOption mDisplay;
-    internal NotificationReceived mReceived;
 
-    public UnityBuilder InFocusDisplaying(OSInFocusDisplayOption display) { mDisplay = display; return this; }
-    public UnityBuilder HandleNotificationReceived(NotificationReceived inNotificationReceivedDelegate) { mReceived = inNotificationReceivedDelegate; return this; }
-    public void EndInit() { Init(this); }
+    public UnityBuilder InFocusDisplaying(OSInFocusDisplayOption display) { return this; }
+    public UnityBuilder HandleNotificationReceived(NotificationReceived inNotificationReceivedDelegate) { return this; }
+    public void EndInit() { Debug.Log("[OneSignal] initialised with app id " + mAppId); }
   }
-
-  static UnityBuilder sInitialized;
-  static readonly List<IdsAvailableCallback> sIdsCallbacks = new List<IdsAvailableCallback>();
 
   public static UnityBuilder StartInit(string appID)
   {
     return new UnityBuilder { mAppId = appID };
   }
 
-  static void Init(UnityBuilder builder)
-  {
-    sInitialized = builder;
-    Debug.Log("[OneSignal] initialised with app id " + builder.mAppId);
-  }
-
-  /// <summary>The callback is queued for ids that never come.</summary>
+  /// <summary>The ids never come, so the callback is never called.</summary>
   public static void IdsAvailable(IdsAvailableCallback inIdsAvailableDelegate)
   {
-    if (inIdsAvailableDelegate == null) return;
-    sIdsCallbacks.Add(inIdsAvailableDelegate);
   }
 }
 
