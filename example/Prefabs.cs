@@ -298,7 +298,6 @@ namespace Example
 			van.progressEffect = Child<AudioSource>("Progress", player.transform);
 			van.cancelEffect = Child<AudioSource>("Cancel", player.transform);
 			van.maxHackingDist = 40.0f;
-			van.minHackingDist = 10.0f;
 			van.minSpeedClamping = 20.0f;
 			van.crashExplosion = crashExplosion;
 			van.BoostPrefab = EngineHost.Prefab("CarBoost", go =>
@@ -412,7 +411,6 @@ namespace Example
 				p.progressEffect = Child<AudioSource>("Progress", go.transform);
 				p.cancelEffect = Child<AudioSource>("Cancel", go.transform);
 				p.maxHackingDist = 40.0f;
-				p.minHackingDist = 10.0f;
 				p.minSpeedClamping = 20.0f;
 			});
 		}

@@ -132,6 +132,18 @@ public class AdsTests
       Assert.Equal(new[] { "reward.offered", "reward.shown", "reward.completed" }, StandInAnalytics.Events.Select(e => e.Name).Where(n => n.StartsWith("reward.")));
       Assert.True(Sent("reward.offered", "location", "postgame") && Sent("reward.completed", "type", "coins"));
       Assert.True(EngineHost.RunUntil(() => !TVPanel.gameObject.activeSelf, 300), "the TV-Panel closes");
+
+      // A run past the coin reward's limit (50 coins) is offered the dynamite reward instead.
+      StandInAds.SetNextResult(ShowResult.Failed);
+      Assert.True(PlayAgain());
+      StandInAds.SetNextResult(ShowResult.Finished);
+      PlayerCar.active.coinsCollected = 51;
+      CrashToGameOver();
+      Assert.Equal("3", TVPanel.Find("RewardAmount").GetComponent<Text>().text);
+      long dynamite = PlayerData.Instance.Dynamite.TotalValue;
+      Click(TVPanel, "Watch");
+      Assert.True(GameOverScreenShown);
+      Assert.Equal(dynamite + 3, PlayerData.Instance.Dynamite.TotalValue);
     }
   }
 

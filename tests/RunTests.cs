@@ -400,9 +400,12 @@ public class RunTests
 
       Rigidbody left = Body(new Vector3(0.0f, 5.0f, 0.0f));
       Rigidbody swimming = Body(new Vector3(5.0f, 0.0f, 0.0f));
-      swimming.velocity = new Vector3(0.0f, 0.0f, 10.0f);
+      swimming.velocity = new Vector3(0.0f, -8.0f, 10.0f);
+      swimming.mass = 1200.0f;
       water.SendMessage("OnTriggerEnter", left.GetComponent<Collider>());
       water.SendMessage("OnTriggerEnter", swimming.GetComponent<Collider>());
+      // Falling in takes three quarters of the vertical speed, whatever the body's mass.
+      Assert.Equal(-2.0f, swimming.velocity.y, 3);
 
       // One physics step: the body that left the water is dropped, the other still gets the drag.
       water.SendMessage("FixedUpdate");

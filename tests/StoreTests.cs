@@ -257,7 +257,7 @@ public class StoreTests
       var clock = System.Diagnostics.Stopwatch.StartNew();
       while (items[2].icon.sprite == null && clock.ElapsedMilliseconds < 10000) { EngineHost.Frame(); System.Threading.Thread.Sleep(5); }
       Assert.Equal(8, items[2].icon.sprite.texture.width);
-      Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "img__icon.png")));
+      Assert.True(File.Exists(Path.Combine(Application.temporaryCachePath, "127.0.0.1__img__icon.png")));
       server.Close();
 
       using (var again = new TestGame(game.DataFolder))

@@ -53,7 +53,11 @@ public class ToolTests
       // From code: the same tool, the next number, and the callback once all is back.
       bool done = false;
       ScreenshotsTool.Instance.Capture(() => done = Time.timeScale == 1f);
+      // A second call while it runs changes nothing: the game is not left frozen.
+      ScreenshotsTool.Instance.Capture();
       Assert.True(EngineHost.RunUntil(() => done, 10));
+      EngineHost.Frames(5);
+      Assert.Equal(1f, Time.timeScale);
       Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(png), "1280x720_2.png")));
       Assert.Empty(EngineHost.Exceptions);
     }

@@ -358,7 +358,7 @@ public class AdsManager : MonoBehaviour {
         foreach (var id in StandInAdNetwork.Ids) RegisterAdProvider(new StandInAdNetwork(id));
         
         string networks = PlayerPrefs.GetString("AdNetworks", null);
-        if(networks == null) {
+        if(string.IsNullOrEmpty(networks)) {
             networks = "inmobi";
         }
         SetAdNetworks(networks);

@@ -22,7 +22,8 @@ public class AnchoredObject : MonoBehaviour {
     private void OnDestroy() {
         // Removes the entry only if this object still owns it, so a replacement with the same name
         // stays registered.
-        if (Application.isPlaying && msObjects[mPath] == gameObject) {
+        GameObject owner;
+        if (Application.isPlaying && msObjects.TryGetValue(mPath, out owner) && owner == gameObject) {
             msObjects.Remove(mPath);
         }
     }

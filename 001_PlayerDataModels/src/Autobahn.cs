@@ -1801,8 +1801,8 @@ public class Autobahn : MonoBehaviour
 		var laneObj = GetLane(lane);
 		laneObj.Blocked = true;
 		float distToTravel = laneObj.LaneSpeed * duration;
-		float distLower = -playerCar.car.length * 4.0f;
-		float distUpper = playerCar.car.length * 4.0f;
+		float distLower = playerCar.car.BahnPosition - playerCar.car.length * 4.0f;
+		float distUpper = playerCar.car.BahnPosition + playerCar.car.length * 4.0f;
 		Car firstObstacle = null;
 		for (var en = laneObj.First; en != null; en = en.Next) {
 			float pos = en.Car.BahnPosition + distToTravel;

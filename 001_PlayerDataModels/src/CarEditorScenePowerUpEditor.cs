@@ -128,7 +128,7 @@ public class CarEditorScenePowerUpEditor : MonoBehaviour {
         Transform root = mPowerUpPrefab.transform;
         for (int i = 0; i < root.childCount; ++i) {
             Transform current = root.GetChild(i);
-            anchorList.anchors.Add(new PowerUpInfo.Anchor { name = current.name, position = current.position, rotation = current.rotation, scale = current.lossyScale });
+            anchorList.anchors.Add(new PowerUpInfo.Anchor { name = current.name, position = current.localPosition, rotation = current.localRotation, scale = current.localScale });
         }
 
         if(mSelected.anchorsForModels == null) {

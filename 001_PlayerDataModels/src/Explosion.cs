@@ -89,6 +89,8 @@ public class Explosion : MonoBehaviour
             car = Car.FindCarInParents(body.transform);
 
         float mass = body.mass;
+        if (body.CompareTag(Tags.Player))
+            mass *= playerDamageFact;
         float expRadius = expRadiusSq;
         // Falloff is (r² - d²) / r²: radius 5, body 3 away gives (25 - 9) / 25 = 0.64.
         float distFact = ((expRadiusSq - (body.position - pos).sqrMagnitude) / expRadius);
@@ -98,12 +100,10 @@ public class Explosion : MonoBehaviour
             distFact = msMinDistFact;
 
         // Scaling by mass gives every body the same push whatever its weight; damage grows with
-        // mass too. Force 3000, mass 2, falloff 0.64 gives force 6000 and damage 1920.
+        // mass too, and a player's mass counts playerDamageFact times. Force 3000, mass 2, falloff
+        // 0.64 gives force 6000 and damage 1920.
         float force = (explosionForce * mass) * explosionFact;
         float damage = (force * msExplosionDamageFact) * distFact;
-
-        if (body.CompareTag(Tags.Player))
-            mass *= playerDamageFact;
 
         // A car that does not accept the crash is left untouched; cars already crashed skip this
         // check.

@@ -105,12 +105,21 @@ public class GameOverCanvas : MonoBehaviour
                 EventSystem.current.SetSelectedGameObject(GameOverMenu.Active.firstSelectedButton);
             }
         }
+        else
+        {
+            // The next queued achievement's panel shows; its animation reports when it is shown.
+            mNextAchievement++;
+            mAchievementShowing = true;
+            mAchievementAnimationInProgress = true;
+            ((Component)achievementPanel).gameObject.SetActive(true);
+        }
     }
 
     private void OnEnable()
     {
         mQueuedAchievements.Clear();
         mQueuedAchievements.AddRange(GameSceneManager.Active.QueuedAchievements);
+        mNextAchievement = 0;
         MoveNextInQueue();
         // Summed as long so the two int counts cannot overflow.
         coins = (long)PlayerCar.active.coinsCollected + (long)PlayerCar.active.coinsEarnedInGame;

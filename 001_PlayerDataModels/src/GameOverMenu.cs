@@ -136,6 +136,7 @@ public class GameOverMenu : MonoBehaviour
         {
             canvas.SetKamcordTexture(loader.texture);
         }
+        loader.Dispose();
     }
 
     void SetThumbnailTextureToFilepath(string filepath)

@@ -5,9 +5,9 @@ public class GameSettings
 	private static GameSettings msInstance;
 
 	/// <summary>
-	/// Kept in memory. The setter also writes PlayerPrefs.
+	/// Read from PlayerPrefs when first used and kept in memory. The setter also writes PlayerPrefs.
 	/// </summary>
-	private bool mIceMuted;
+	private bool mIceMuted = PlayerPrefs.GetInt("IceMuted", 0) != 0;
 
 	public static GameSettings Instance
 	{

@@ -203,7 +203,7 @@ public class GameVars
 						Hashtable blockDecoded = LoadFromBuffer(binBlock, ref dataOffset, out blockHash, out blockData);
 						if(blockDecoded != null)
 						{
-							newData.Add(new VarBlock() { data = blockDecoded, hash = blockHash, bytes = binBlock });
+							newData.Add(new VarBlock() { data = blockDecoded, hash = blockHash, bytes = blockData });
 						}
 					}
 				}

@@ -111,9 +111,11 @@ public class GoogleCloudSaveProvider : ICloudSaveProvider {
 
                 var noUpdate = new SavedGameMetadataUpdate.Builder().Build();
                 // Writes the pending local save over the cloud copy right after reading it; the
-                // metadata is unchanged and the result is ignored.
-                savedGameClient.CommitUpdate(mOpenedSave, noUpdate, mLatestSave.data, (saveStatus, savedMetadata) => {
-                });
+                // metadata is unchanged and the result is ignored. With no local save yet the
+                // cloud copy is left as it is.
+                if (!mLatestSave.isEmpty)
+                    savedGameClient.CommitUpdate(mOpenedSave, noUpdate, mLatestSave.data, (saveStatus, savedMetadata) => {
+                    });
 
                 // Cleared on both paths so the next Synchronize opens the file again.
                 mOpenedSave = null;

@@ -56,7 +56,7 @@ public class Hackervan : MonoBehaviour
     float mHackingTime;
     public float timeToHack = 3f;
     public float maxHackingDist = 30f;
-    public float minHackingDist = 30f;
+    public float minHackingDist = 10f;
     public float hackingDist = 10f;
     public Animator SateliteDish;
     public GameObject ParticleSys;
@@ -244,13 +244,22 @@ public class Hackervan : MonoBehaviour
             mPlayerCar.cameraTargetDistance = mDefCamDistance - longestCar + (mCarToHack.BahnPosition - mCar.BahnPosition);
 
             // Completes when the van is within hackingDist or after timeToHack seconds. DoHack
-            // runs only if successfulHack, which was fixed when the hack started.
+            // runs only if successfulHack, which was fixed when the hack started; otherwise the
+            // hack ends there as a cancelled one.
             if (mCarToHack.BahnPosition - mCar.BahnPosition - mCar.length / 2f <= hackingDist || mHackingTime > timeToHack)
             {
 
                 if (successfulHack)
                 {
                     DoHack();
+                }
+                else
+                {
+                    mHackingInProgress = false;
+                    progressEffect.Stop();
+                    cancelEffect.Play();
+                    if (spawnedParticles != null)
+                        Destroy(spawnedParticles);
                 }
 
             }
@@ -588,13 +597,13 @@ public class Hackervan : MonoBehaviour
     }
 
     /// <summary>
-    /// Both swipe-up and double-tap end here. It is blocked after a success and while the cooldown
-    /// runs.
+    /// Both swipe-up and double-tap end here. It is blocked after a success, during a hack and while
+    /// the cooldown runs.
     /// </summary>
     void DoAction()
     {
 
-        if (HasHacked)
+        if (HasHacked || mHackingInProgress)
             return;
 
         if (mNextHckPoss > Time.time)

@@ -52,7 +52,7 @@ public class MaterialLayers : MonoBehaviour {
 				mMaterialsCache = new Material[meshes.Count][];
 				if (fillMaterials) {
 					for (int i = 0; i < mMaterialsCache.Length; i++) {
-						// Taken once at Awake; later writes go back into these same arrays.
+						// Taken once at Awake.
 						mMaterialsCache[i] = meshes[i].meshRenderer.sharedMaterials;
 					}
 				}
@@ -70,12 +70,9 @@ public class MaterialLayers : MonoBehaviour {
 				MeshLink meshLink = meshes[i];
 				MeshRenderer renderer = meshLink.meshRenderer;
 				if (renderer) {
-					// Cache entries stay null when the cache was built without fillMaterials, so
-					// those renderers read their arrays fresh each time.
-					Material[] mats = mMaterialsCache[i];
-					if (mats == null) {
-						mats = renderer.sharedMaterials;
-					}
+					// The renderer's current array is read each time, so a slot that another link set
+					// on the same renderer is kept.
+					Material[] mats = renderer.sharedMaterials;
 					// materialIndex must be within the renderer's material count, or this throws.
 					mats[meshLink.materialIndex] = material;
 

@@ -32,6 +32,7 @@ public class MultiPageIndicator : MonoBehaviour
             }
         }
 
+        indicatedPage.Value = initiallySelected;
         indicatedPage.Subscribe(page =>
         {
             // The selected indicator is moved to the sibling slot of the page, so under a layout

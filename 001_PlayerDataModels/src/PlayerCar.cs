@@ -265,7 +265,7 @@ public class PlayerCar : MonoBehaviour
     if (Application.isPlaying)
     {
       GameSceneManager.Instance
-      .Select(manager => manager.OnGameStart)
+      .SelectMany(manager => manager.OnGameStart)
         .Subscribe(_ =>
         {
           SendMessage("OnGameStart", null, SendMessageOptions.DontRequireReceiver);

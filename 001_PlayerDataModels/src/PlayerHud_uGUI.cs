@@ -125,10 +125,10 @@ public class PlayerHUD_uGUI : MonoBehaviour
 						}
 
 						bool hasPickup = val.GetComponent<Pickup>() != null;
-						// Not filtered on these two buttons being assigned, unlike the other
-						// subscriptions.
-						dynamiteButton.SetActive(hasPickup);
-						actionButton.SetActive(val.hasAction.Value && !GamePlatform.IsTV && !hasPickup);
+						if (dynamiteButton != null)
+							dynamiteButton.SetActive(hasPickup);
+						if (actionButton != null)
+							actionButton.SetActive(val.hasAction.Value && !GamePlatform.IsTV && !hasPickup);
 					})
 					.AddTo(this);
 			})

@@ -82,8 +82,8 @@ public class PowerUpBlow : MonoBehaviour , IPowerUp {
 		for (int i = 0; i < bodyCount; i++)
 		{
 			// The sensor keeps colliders of one rigidbody next to each other, so skipping repeats
-			// pushes each body once.
-			if(mBodiesInRange[i].body == lastBody)
+			// pushes each body once. A body destroyed while in range is skipped.
+			if(mBodiesInRange[i].body == lastBody || mBodiesInRange[i].body == null)
 				continue;
 	
 			lastBody = mBodiesInRange[i].body;

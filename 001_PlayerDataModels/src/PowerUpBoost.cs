@@ -74,7 +74,8 @@ public class PowerUpBoost : MonoBehaviour , IPowerUp
 					mNitroMaxSpeedTime += TimeManager.smoothDeltaTime;
 
 					mCar.speed = mNitroMaxSpeed;
-					mNitroTrail.transform.SetParent(null,true);
+					if(mNitroTrail != null)
+						mNitroTrail.transform.SetParent(null,true);
 				}
 			}
 			else
@@ -96,7 +97,8 @@ public class PowerUpBoost : MonoBehaviour , IPowerUp
 			}
 		}
 
-		if(mCar.HasCrashed)
+		// Without wheels at setup there is no trail to leave behind.
+		if(mCar.HasCrashed && mNitroTrail != null)
 		{
 			mNitroTrail.transform.SetParent(null,true);
 		}
@@ -142,7 +144,8 @@ public class PowerUpBoost : MonoBehaviour , IPowerUp
 			return;
 		}
 
-		if(mCar.HasCrashed || mCar.tankMode || mNitroActive)
+		// No new boost until the cooldown of the last one has refilled.
+		if(mCar.HasCrashed || mCar.tankMode || mNitroActive || mCooldown.Value < 1.0f)
 		{
 			return;
 		}
@@ -151,10 +154,13 @@ public class PowerUpBoost : MonoBehaviour , IPowerUp
 		mNitroActive = true;
 		mNitroEffectActive = true;
 
-		mNitroTrail.transform.SetParent(transform);
-		mNitroTrail.transform.localPosition = Vector3.zero;
-		mNitroTrail.transform.localRotation = Quaternion.identity;
-		mNitroTrail.SetActive(true);
+		if(mNitroTrail != null)
+		{
+			mNitroTrail.transform.SetParent(transform);
+			mNitroTrail.transform.localPosition = Vector3.zero;
+			mNitroTrail.transform.localRotation = Quaternion.identity;
+			mNitroTrail.SetActive(true);
+		}
 
 		nitroSmoke.Play();
 

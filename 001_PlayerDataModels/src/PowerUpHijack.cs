@@ -17,7 +17,7 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
     public float timeToHack = 3.0f;
 	public float maxHackingDist = 30.0f;
 
-    public float minHackingDist = 30.0f;
+    public float minHackingDist = 10.0f;
 
 	public float hackingDist = 10.0f;
 
@@ -246,13 +246,22 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
             mPlayerCar.cameraTargetDistance = (mDefCamDistance - length) + (mCarToHack.BahnPosition - mCar.BahnPosition);
 
             // Finishes when close enough or after timeToHack seconds, but only if successfulHack
-            // was set when the takeover started.
+            // was set when the takeover started; otherwise the takeover ends there as a cancelled
+            // one.
             if ((mCarToHack.BahnPosition - mCar.BahnPosition - mCar.length / 2 <= hackingDist || mHackingTime > timeToHack))
             {
                 if (successfulHack)
                 {
                     DoHack();
 				}
+                else
+                {
+                    mHackingInProgress = false;
+                    progressEffect.Stop();
+                    cancelEffect.Play();
+                    if (spawnedParticles != null)
+                        Destroy(spawnedParticles);
+                }
             }
 
             if(successfulHack){
@@ -539,14 +548,14 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
 
     /// <summary>
     /// Starts a takeover of the car ahead if it is within maxHackingDist. It is refused after a
-    /// takeover and before mNextHckPoss. successfulHack is fixed here: the gap must exceed
-    /// minHackingDist and the lane must be above 0. Otherwise progress runs without completing or
-    /// slowing the car.
+    /// takeover, during one and before mNextHckPoss. successfulHack is fixed here: the gap must
+    /// exceed minHackingDist and the lane must be above 0. Otherwise progress runs to its end without
+    /// completing or slowing the car.
     /// </summary>
     private void DoAction()
     {
         Debug.Log("Do Hacking Action");
-        if (HasHacked)
+        if (HasHacked || mHackingInProgress)
         {
             return;
         }

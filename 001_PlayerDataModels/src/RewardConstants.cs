@@ -236,9 +236,15 @@ public class RewardConstants : MonoBehaviour {
 		
 		if (!rewardsEnabled) { return false; }
 		if (MayShowOffer()) {
-			rewardType = RewardType.Coins;
-			// coinsCollected and the coin probability are not consulted.
-			rewardAmount = coinRewardAmount;
+			// Coins go to a run that collected at most maxCoinsForCoinReward; else, or when the coin
+			// draw fails, dynamite may be offered.
+			if (coinsCollected <= maxCoinsForCoinReward && UnityEngine.Random.value <= coinRewardProbability) {
+				rewardType = RewardType.Coins;
+				rewardAmount = coinRewardAmount;
+			} else if (UnityEngine.Random.value <= dynamiteRewardProbability) {
+				rewardType = RewardType.Dynamite;
+				rewardAmount = dynamiteRewardAmount;
+			}
 		}
 		
 		if (rewardType == RewardType.None || rewardAmount == 0) { return false; }

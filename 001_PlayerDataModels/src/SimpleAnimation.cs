@@ -20,11 +20,11 @@ public class SimpleAnimation : MonoBehaviour {
 			return;
 		}
 		curTime += Time.deltaTime;
-		// Length maps to pi and is then multiplied by pi again inside Sin, so one pass takes
-		// Length/pi seconds; the motion oscillates around From rather than stopping at To.
+		// Length maps to pi: in Length seconds the object goes from From to To and back, then the
+		// sine carries it as far past From.
 		float val = curTime / Length * Mathf.PI;
 		
-		val = Mathf.Sin(val * Mathf.PI);
+		val = Mathf.Sin(val);
 		transform.localPosition = From * (1.0f - val) + To * val;
 	}
 }

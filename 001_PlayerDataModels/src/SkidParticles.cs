@@ -117,9 +117,10 @@ public class SkidParticles : IPoolable {
 
 	private void Update()
 	{
-		if (mActive && !mEmitting)
+		if (!mEmitting)
 		{
-			// The GameObject stays visible until emitted particles finish their lifetime.
+			// Once stopped (DoUpdate may already have handed it back to the pool), the GameObject
+			// stays visible until emitted particles finish their lifetime.
 			if (!mParticleSystem.IsAlive()) {
 				gameObject.SetActive (false);
 			}

@@ -48,11 +48,16 @@ public class SocialManagerLegacy : MonoBehaviour {
             yield return www;
             
             Texture2D tex = www.texture;
+            www.Dispose();
             // Only a 100 by 100 picture is kept; anything else, including a failed download's
-            // texture, is discarded, and the next UpdateImage retries.
+            // texture, is destroyed, and the next UpdateImage retries.
             if (tex.width == FacebookProfilePictureSize && tex.height == FacebookProfilePictureSize)
             {
                 mImage = tex;   
+            }
+            else
+            {
+                UnityEngine.Object.Destroy(tex);
             }
         }
     }

@@ -40,7 +40,7 @@ public class SoundBtnPlayer : MonoBehaviour {
 
     void Update()
     {
-        if (mIceTruck == null)
+        if (mIceTruck == null && PlayerCar.active != null)
         {
 			// Retries every frame until a truck is found, because Start may run before a player
 			// car exists.
@@ -53,6 +53,9 @@ public class SoundBtnPlayer : MonoBehaviour {
         {
             Clicked();
         }
+
+        if (mIceTruck == null)
+            return;
 
         // The volume is written every frame, so the toggle overrides any other change to it: 0.5
         // when on, 0 when muted.

@@ -47,10 +47,11 @@ public class StorePanelItem : MonoBehaviour {
 		var iapProductInfo 	= itemIdStream.Select(pId => SingletonObject<StoreManager>.Instance.GetProductInfo(pId)).Switch();
 		// Only non-consumables can be owned; consumables and unknown products always count as not
 		// unlocked, so they stay buyable.
-		var iapUnlocked 	= iapProductInfo.SelectMany(p => 
+		// Switch keeps only the current product's unlock stream.
+		var iapUnlocked 	= iapProductInfo.Select(p => 
 			(p == null || p.definition == null || p.definition.type != ProductType.NonConsumable) ? 
 				Observable.Return(false) : 
-				PlayerData.Instance.GetItemUnlocked(p.definition.id));
+				PlayerData.Instance.GetItemUnlocked(p.definition.id)).Switch();
 
 		iapUnlocked.Subscribe(unlocked => {
 			buyButton.interactable = !unlocked;
@@ -84,12 +85,12 @@ public class StorePanelItem : MonoBehaviour {
 
 	/// <summary>
 	/// A single-entry bundle in the game currency is labelled with its coin amount and icon; an
-	/// empty bundle uses the listing's display name; any other bundle, or an unknown item, leaves
-	/// the name blank.
+	/// empty bundle uses the listing's display name; any other bundle, or an unknown or null item,
+	/// leaves the name blank.
 	/// </summary>
 	private void SetItem(PlayerDataModels.StoreListing item) {
-		// Throws if the item is null, since ItemId is read without a check.
-		PlayerDataModels.StoreItem si 	= SingletonDataObject<GameDataManager>.Active.titleData.FindItem(item.ItemId);
+		// A null item, as an unused slot gets, leaves the name blank.
+		PlayerDataModels.StoreItem si 	= item == null ? null : SingletonDataObject<GameDataManager>.Active.titleData.FindItem(item.ItemId);
 		string label 					= null;
 		bool showIcon 					= false;
 		if(si != null) {

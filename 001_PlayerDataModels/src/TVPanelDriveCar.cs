@@ -127,7 +127,8 @@ using Random = UnityEngine.Random;
 			}
 			
 			
-			if (Input.GetKeyDown(KeyCode.S))
+			// A developer's shortcut past the video, in the editor only.
+			if (Application.isEditor && Input.GetKeyDown(KeyCode.S))
 			{
 				Success();
 			}

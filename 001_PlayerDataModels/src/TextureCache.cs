@@ -25,9 +25,9 @@ public class TextureCache
 	
 	public string GetCachePath(Uri uri)
 	{
-		string filename = uri.AbsolutePath.TrimStart(new char[]{'/'});
-		// Flattens the path into one file name, e.g. "/img/a/b.png" becomes "img__a__b.png" in the
-		// temp cache folder.
+		string filename = (uri.Host + uri.PathAndQuery).TrimStart(new char[]{'/'});
+		// Flattens host, path and query into one file name, e.g. "http://cdn/img/a/b.png" becomes
+		// "cdn__img__a__b.png" in the temp cache folder.
 		return Path.Combine(Application.temporaryCachePath, filename.Replace("/", "__"));
 	}
 	
@@ -134,13 +134,14 @@ public class TextureCache
 		// failed is fetched again on the next call.
 		if (!cachedTexture.IsCompleted && !mTextureProgress.TryGetValue(key, out progress))
 		{
+			bool finished = false;
 			Action completeProgress = () => {
+				finished = true;
 				// remove in progress requests from progress cache
 				if (progress != null)
 				{
 					// Called from both error and completion. If the fetch ends before Subscribe
-					// returns, progress is still null, so nothing is removed and the Add below
-					// records it.
+					// returns, progress is still null and the Add below is skipped instead.
 					mTextureProgress.Remove(key);
 					progress = null;
 				}
@@ -198,7 +199,8 @@ public class TextureCache
 						completeProgress();
 					});
 			
-			mTextureProgress.Add(key, progress);
+			if (!finished)
+				mTextureProgress.Add(key, progress);
 		}
 		
 		return cachedTexture;

@@ -143,13 +143,15 @@ public class UnlockPanel : MonoBehaviour
 
     public IUnlockable[] Items { 
         get { return mItems.Value; }
-        // Null becomes an empty array so the streams never see null.
+        // Null becomes an empty array so the streams never see null. A new list starts on its first
+        // page, where the page indicator starts too.
         set { 
             if(value != null) {
                 mItems.Value = value;
             } else {
                 mItems.Value = new IUnlockable[0];
             }
+            mCurPage.Value = 0;
         }
     }
 

@@ -217,11 +217,11 @@ public class WaterSurface : MonoBehaviour
 			vel.x = vel.z = 0;
 
 			body.AddForce(vel,
-				ForceMode.Impulse);
+				ForceMode.VelocityChange);
 			
 			Vector3 ang = body.angularVelocity * -0.75f;
 			body.AddTorque(ang, 
-				ForceMode.Impulse);
+				ForceMode.VelocityChange);
 
 			if(WaterController.active != null)
 			{
@@ -415,9 +415,12 @@ public class WaterSurface : MonoBehaviour
 				
 				waterPos.y = mWaterLevel;
 				
-				AudioController.Play(WaterController.active.bubbleAudioId, waterPos);
-				
-				WaterController.active.EmmitRipple(waterPos);
+				if(WaterController.active != null)
+				{
+					AudioController.Play(WaterController.active.bubbleAudioId, waterPos);
+					
+					WaterController.active.EmmitRipple(waterPos);
+				}
 				
 				item = mColliders[startIdx];
 				item.data.wasUnderwater = true;

@@ -44,9 +44,12 @@ public class WheelController : MonoBehaviour
 			return;
 
 		// Skips bodies that are kinematic or not yet attached, and runs only while an Autobahn
-		// instance exists.
+		// instance exists; a running skid ends there.
 		if(mWheelCollider == null || !mWheelCollider.enabled || mAttachedBody == null || mAttachedBody.isKinematic || Autobahn.Instance == null)
+		{
+			EndSkidTrail();
 			return;
+		}
 		
 		// The ground under the wheel has gone inactive, so the car is despawned instead of left
 		// floating.

@@ -168,9 +168,13 @@ namespace STool
 			return true;
 		}
 
+		/// <summary>
+		/// Ignored while a capture is running, whose backup of the game's state would be lost.
+		/// </summary>
 		public void Capture(Action callback = null)
 		{
-			mainCoroutine = StartCoroutine(MainCoroutine(callback));
+			if (mainCoroutine == null)
+				mainCoroutine = StartCoroutine(MainCoroutine(callback));
 		}
 
 		private IEnumerator MainCoroutine(Action callback)

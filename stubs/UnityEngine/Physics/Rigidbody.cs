@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-  public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
+  public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
   public enum RigidbodyInterpolation { Interpolate = 1 }
 
