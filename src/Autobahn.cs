@@ -85,7 +85,7 @@ public class Autobahn : MonoBehaviour
 	private float mNextCone = 70.0f;
 	private int mLastCoinLane = 0;
 	private int mCoinLaneSign = 1;
-	private int mCoinLaneSign2 = 1;
+	private int mPrevCoinLaneSign = 1;
 
 	private float mCarFactSum = 0.0f;
 	private float mTruckFactSum = 0.0f;
@@ -514,8 +514,8 @@ public class Autobahn : MonoBehaviour
 				if (mRoadTypeCounter < 11) {
 					mCoinLaneSign = 0;
 				} else if (mRoadTypeCounter == 11) {
-					mCoinLaneSign = -mCoinLaneSign2;
-					mCoinLaneSign2 = mCoinLaneSign;
+					mCoinLaneSign = -mPrevCoinLaneSign;
+					mPrevCoinLaneSign = mCoinLaneSign;
 				}
 			}
 			if (mRoadTypeCounter < 15) {
@@ -634,8 +634,8 @@ public class Autobahn : MonoBehaviour
 					if (mRoadTypeCounter < orl - third) {
 						mCoinLaneSign = 0;
 					} else if (mRoadTypeCounter >= orl - third) {
-						mCoinLaneSign = -mCoinLaneSign2;
-						mCoinLaneSign2 = mCoinLaneSign;
+						mCoinLaneSign = -mPrevCoinLaneSign;
+						mPrevCoinLaneSign = mCoinLaneSign;
 					}
 				}
 				// Closes early when a curve follows and there is no open-road curve piece, because
@@ -651,8 +651,8 @@ public class Autobahn : MonoBehaviour
 				{
 					// Close road
 					if (mCoinLaneSign == 0) {
-						mCoinLaneSign = -mCoinLaneSign2;
-						mCoinLaneSign2 = mCoinLaneSign;
+						mCoinLaneSign = -mPrevCoinLaneSign;
+						mPrevCoinLaneSign = mCoinLaneSign;
 					}
 					AutobahnPart part;
 					part = AppendPart(partOpenToBase, 15.0f, 0.0f);
@@ -1165,7 +1165,7 @@ public class Autobahn : MonoBehaviour
 	/// </summary>
 	GameObject AppendEditorObject(Transform baseObj, Vector3 pos, Quaternion rot)
 	{
-		var obj = GameObject.Instantiate(baseObj.gameObject, pos, rot) as GameObject;
+		var obj = GameObject.Instantiate(baseObj.gameObject, pos, rot);
 		obj.transform.parent = this.transform;
 		obj.name = "Road" + mChildObjectId.ToString("D3");
 		++mChildObjectId;
@@ -1618,8 +1618,7 @@ public class Autobahn : MonoBehaviour
 				// Trees stand 4.2 m up to 15 m + 1.5 m per lane step to the side of the road, and
 				// every 4.2..4.5 m along it, for each of the six lanes.
 				float posBeside = side * UnityEngine.Random.Range(minDistOnRoad, maxDistOnRoad + Mathf.Abs(laneId) * 1.5f);
-				float pOR = posOnRoad;
-				newPart.SpawnTree(trees[UnityEngine.Random.Range(0, trees.Count)], pOR, posBeside);
+				newPart.SpawnTree(trees[UnityEngine.Random.Range(0, trees.Count)], posOnRoad, posBeside);
 
 				posOnRoad += UnityEngine.Random.Range(MinOffset, MaxOffset);
 			}
@@ -1656,20 +1655,20 @@ public class Autobahn : MonoBehaviour
 
 		if (part != null) {
 			float posBoost = pos;
-			var part2 = part;
+			var spawnPart = part;
 			var truck = carType.GetComponent<Truck>();
 			// A truck's origin is moved half its trailer length forward in its travel direction,
 			// so the whole rig sits on the lane from the spawn point.
 			if (truck != null) {
 				float ld = reverse ? -1.0f : 1.0f;
 				posBoost += truck.hangerLength * 0.5f * ld;
-				part2 = GetPart(posBoost, part);
-				if (part2 == null) {
-					part2 = part;
+				spawnPart = GetPart(posBoost, part);
+				if (spawnPart == null) {
+					spawnPart = part;
 				}
 			}
-			spawnPos = part2.GetCarPosition(posBoost, lane);
-			spawnRot = part2.GetCarRotation(posBoost);
+			spawnPos = spawnPart.GetCarPosition(posBoost, lane);
+			spawnRot = spawnPart.GetCarRotation(posBoost);
 
 			spawnRot *= lane < 0 ? carType.modelRotationReversed : carType.modelRotation;
 		}
@@ -1692,11 +1691,11 @@ public class Autobahn : MonoBehaviour
 			float dist = pos - mPlayerCar.BahnPosition;
 			float diffSpeed = playerSpeed - laneSpeed;
 
-			float diff = GetTimeForDistance(dist, diffSpeed, playerA);
+			float meetTime = GetTimeForDistance(dist, diffSpeed, playerA);
 
-			float diff2 = pos + laneSpeed * diff;
+			float meetPos = pos + laneSpeed * meetTime;
 
-			laneObj.RemoveCollectablesInRange(diff2 - car.length * 0.5f, diff2 + car.length * 0.5f);
+			laneObj.RemoveCollectablesInRange(meetPos - car.length * 0.5f, meetPos + car.length * 0.5f);
 		}
 
         if (mPlayerCar != null && mFriendSet.Count != 0)
