@@ -18,9 +18,9 @@ public class ATVBorderManager : MonoBehaviour {
 			return;
 
 		// Check attached RectTransform is valid.
-		RectTransform accessor = GetComponent<RectTransform>();
+		RectTransform rectTransform = GetComponent<RectTransform>();
 
-		if(accessor == null)
+		if(rectTransform == null)
 			return;
 
 		// Anchors to place edges.
@@ -35,26 +35,26 @@ public class ATVBorderManager : MonoBehaviour {
 		{
 			if(isTop)
 			{
-				accessor.anchorMin = new Vector2(horizontalAnchor, 1-verticalAnchor);
-				accessor.anchorMax = new Vector2(horizontalAnchor, 1-verticalAnchor);
+				rectTransform.anchorMin = new Vector2(horizontalAnchor, 1-verticalAnchor);
+				rectTransform.anchorMax = new Vector2(horizontalAnchor, 1-verticalAnchor);
 			}
 			else
 			{
-				accessor.anchorMin = new Vector2(horizontalAnchor, verticalAnchor);
-				accessor.anchorMax = new Vector2(horizontalAnchor, verticalAnchor);
+				rectTransform.anchorMin = new Vector2(horizontalAnchor, verticalAnchor);
+				rectTransform.anchorMax = new Vector2(horizontalAnchor, verticalAnchor);
 			}
 		}
 		else
 		{
 			if(isTop)
 			{
-				accessor.anchorMin = new Vector2(1-horizontalAnchor, 1-verticalAnchor);
-				accessor.anchorMax = new Vector2(1-horizontalAnchor, 1-verticalAnchor);
+				rectTransform.anchorMin = new Vector2(1-horizontalAnchor, 1-verticalAnchor);
+				rectTransform.anchorMax = new Vector2(1-horizontalAnchor, 1-verticalAnchor);
 			}
 			else
 			{
-				accessor.anchorMin = new Vector2(1-horizontalAnchor, verticalAnchor);
-				accessor.anchorMax = new Vector2(1-horizontalAnchor, verticalAnchor);
+				rectTransform.anchorMin = new Vector2(1-horizontalAnchor, verticalAnchor);
+				rectTransform.anchorMax = new Vector2(1-horizontalAnchor, verticalAnchor);
 			}
 		}
 	}

@@ -101,25 +101,25 @@ public class AchievementUIElement :  MonoBehaviour {
 					achUI.scrollBar.value += ((1.0f/(achUI.numElements*1.0f))*1f);
 				}
 			}	
-			Vector2 v2=RectTransformUtility.WorldToScreenPoint (achUI.UICam,panelTransform.position);
+			Vector2 screenPos=RectTransformUtility.WorldToScreenPoint (achUI.UICam,panelTransform.position);
 			// Nudges the scrollbar in steps of 1/(numElements·20) until the row crosses the screen
 			// middle, stopping at either end so the loops end.
-			if (v2.y >= Screen.height/2) 
+			if (screenPos.y >= Screen.height/2) 
 			{
 				while(achUI.scrollBar.value < 0.999f)
 				{
 					achUI.scrollBar.value += ((1.0f/(achUI.numElements*20)));
-					v2 = RectTransformUtility.WorldToScreenPoint (achUI.UICam,panelTransform.position);
-					if (v2.y < Screen.height/2)
+					screenPos = RectTransformUtility.WorldToScreenPoint (achUI.UICam,panelTransform.position);
+					if (screenPos.y < Screen.height/2)
 						break;
 				}
 			}
-			while(v2.y <= Screen.height/2)
+			while(screenPos.y <= Screen.height/2)
 			{
 				if (achUI.scrollBar.value <= 0.001f)
 					break;
 				achUI.scrollBar.value -= ((1.0f/(achUI.numElements*20)));
-				v2 = RectTransformUtility.WorldToScreenPoint (achUI.UICam,panelTransform.position);
+				screenPos = RectTransformUtility.WorldToScreenPoint (achUI.UICam,panelTransform.position);
 			}
 			// All rememberers take this button so navigation back into the list returns here.
 			remembererBottom.lastSelected=but;
