@@ -25,8 +25,8 @@ public class AnimationController : MonoBehaviour {
         mCurTime += Time.deltaTime * mCurSpeed;
         // Whichever is further along wins: elapsed fraction or loading beyond half. Example: 0.25
         // and 0.9 gives 0.4, so animators run at 0.6 × speed.
-        var lMaxDuration = Mathf.Max(mCurTime / animationDuration, Preloader.LoadingProgress - 0.5f);
-        var lFactor = 1f - lMaxDuration;
+        var lMaxProgress = Mathf.Max(mCurTime / animationDuration, Preloader.LoadingProgress - 0.5f);
+        var lFactor = 1f - lMaxProgress;
         if (lFactor > 0)
             mCurSpeed = lFactor * speed;
         else

@@ -18,7 +18,7 @@ public class AudioVolumeController : MonoBehaviour {
 		ReactiveProperty<bool> muted = PlayerPrefsManager.Instance.Muted;
 		// AddTo ends the subscription when this object is destroyed, so a later mute change does
 		// not reach a dead component.
-		muted.Subscribe( ( muted2 ) => AudioListener.volume = muted2 ? 0 : 1 ).AddTo( this );
+		muted.Subscribe( ( isMuted ) => AudioListener.volume = isMuted ? 0 : 1 ).AddTo( this );
 	}
 
 	void OnDestroy()
