@@ -2,7 +2,6 @@ using InControl;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Object = UnityEngine.Object;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -56,21 +55,19 @@ public class GameOverCanvas : MonoBehaviour
     private void Awake()
     {
         tapToContinue.GetComponent<LocalizedText>().addTVSuffix = true;
-        ((Component)achievementPanel).gameObject.SetActive(false);
+        achievementPanel.gameObject.SetActive(false);
         tapToContinue.SetActive(false);
-        ((Component)contentPanel).gameObject.SetActive(false);
-        bool flag = false;
+        contentPanel.gameObject.SetActive(false);
+        bool isKamcordEnabled = false;
         meButton.sprite = meDefaultSprite;
-        flag = false;
-        ((Component)kamcordPanel).gameObject.SetActive(false);
-        ((Component)spacingPanel).gameObject.SetActive(!flag);
-        if (flag)
+        kamcordPanel.gameObject.SetActive(false);
+        spacingPanel.gameObject.SetActive(!isKamcordEnabled);
+        if (isKamcordEnabled)
         {
             meButton.sprite = meKamcordSprite;
         }
 
-        AudioSource[] componentsInChildren = GetComponentsInChildren<AudioSource>();
-        foreach (AudioSource audioSource in componentsInChildren)
+        foreach (AudioSource audioSource in GetComponentsInChildren<AudioSource>())
         {
             // Unless muted, these sources ignore listener volume and keep playing while the
             // listener is paused.
@@ -89,14 +86,14 @@ public class GameOverCanvas : MonoBehaviour
         {
             // Only the first call after the queue runs out reveals the content panel; later calls
             // change nothing.
-            if (!((Component)contentPanel).gameObject.activeSelf)
+            if (!contentPanel.gameObject.activeSelf)
             {
-                ((Behaviour)panelBottom.GetComponent<Animator>()).enabled = true;
+                panelBottom.GetComponent<Animator>().enabled = true;
                 // Toggling the object off and on restarts its Animator from the default state.
                 panelBottom.SetActive(false);
                 panelBottom.SetActive(true);
-                ((Component)contentPanel).gameObject.SetActive(true);
-                if (((Component)kamcordPanel).gameObject.activeSelf)
+                contentPanel.gameObject.SetActive(true);
+                if (kamcordPanel.gameObject.activeSelf)
                 {
                     // The panel shrinks only when the screenshot panel is shown.
                     GetComponent<Animator>().Play("PanelReduce");
@@ -111,7 +108,7 @@ public class GameOverCanvas : MonoBehaviour
             mNextAchievement++;
             mAchievementShowing = true;
             mAchievementAnimationInProgress = true;
-            ((Component)achievementPanel).gameObject.SetActive(true);
+            achievementPanel.gameObject.SetActive(true);
         }
     }
 
@@ -173,15 +170,15 @@ public class GameOverCanvas : MonoBehaviour
     {
         mAchievementAnimationInProgress = false;
         tapToContinue.SetActive(true);
-        ((Component)achievementPanel).GetComponent<Animator>().speed = 1f;
+        achievementPanel.GetComponent<Animator>().speed = 1f;
     }
 
     private IEnumerator OnAchievementPanelHidden()
     {
         mAchievementAnimationInProgress = false;
         mAchievementShowing = false;
-        ((Component)achievementPanel).GetComponent<Animator>().speed = 1f;
-        ((Component)achievementPanel).gameObject.SetActive(false);
+        achievementPanel.GetComponent<Animator>().speed = 1f;
+        achievementPanel.gameObject.SetActive(false);
         // Queue handling resumes one frame after the panel is deactivated.
         yield return null;
         MoveNextInQueue();
@@ -227,8 +224,7 @@ public class GameOverCanvas : MonoBehaviour
 
     public void Close()
     {
-        Animator component = GetComponent<Animator>();
-        component.Play("PanelHide");
+        GetComponent<Animator>().Play("PanelHide");
     }
 
     public void Tap()
@@ -238,12 +234,12 @@ public class GameOverCanvas : MonoBehaviour
         {
             if (mAchievementAnimationInProgress)
             {
-                ((Component)achievementPanel).GetComponent<Animator>().speed = 100f;
+                achievementPanel.GetComponent<Animator>().speed = 100f;
             }
             else
             {
-                ((Component)achievementPanel).GetComponent<Animator>().speed = 1f;
-                ((Component)achievementPanel).GetComponent<Animator>().Play("AchievementHide");
+                achievementPanel.GetComponent<Animator>().speed = 1f;
+                achievementPanel.GetComponent<Animator>().Play("AchievementHide");
                 mAchievementAnimationInProgress = true;
                 // When no entries remain, the content panel is revealed now instead of after the
                 // hide animation.
@@ -297,13 +293,13 @@ public class GameOverCanvas : MonoBehaviour
 
     public void SetKamcordTexture(Texture2D texture)
     {
-        if ((Object)texture == (Object)null)
+        if (texture == null)
         {
             return;
         }
         mKamcordTexture = texture;
         // While inactive, the texture is stored and applied in OnEnable.
-        if (((Component)this).gameObject.activeInHierarchy)
+        if (gameObject.activeInHierarchy)
         {
             UpdateKamcordTexture();
         }
@@ -311,27 +307,27 @@ public class GameOverCanvas : MonoBehaviour
 
     private void UpdateKamcordTexture()
     {
-        Texture2D texture2D = mKamcordTexture;
+        Texture2D texture = mKamcordTexture;
         // Does nothing when there is no texture or the image already shows this texture, so no
         // duplicate sprite is created on each enable.
-        if (!((Object)texture2D == (Object)null) && !((Object)kamcordImage.sprite != (Object)null && (Object)kamcordImage.sprite.texture == (Object)texture2D))
+        if (texture != null && !(kamcordImage.sprite != null && kamcordImage.sprite.texture == texture))
         {
-            int height = ((Texture)texture2D).height;
+            int height = texture.height;
             // Crops to a 16:9 strip of the full width. For example, a 1280x1024 texture gives 720
             // rows starting at row (1024-720)/2 = 152. A texture already wider than 16:9 clamps to
             // its full height, and a zero-width one gives 0 and is skipped.
-            int num = Mathf.RoundToInt((float)((Texture)texture2D).width / 16f * 9f);
-            if (num != 0)
+            int cropHeight = Mathf.RoundToInt(texture.width / 16f * 9f);
+            if (cropHeight != 0)
             {
-                if (num > height)
+                if (cropHeight > height)
                 {
-                    num = height;
+                    cropHeight = height;
                 }
-                ((Component)kamcordPanel).gameObject.SetActive(true);
-                Sprite sprite = Sprite.Create((Texture2D)texture2D, new Rect(0f, (float)((height - num) / 2), (float)((Texture)texture2D).width, (float)num), new Vector2(0.5f, 0.5f));
+                kamcordPanel.gameObject.SetActive(true);
+                Sprite sprite = Sprite.Create(texture, new Rect(0f, (height - cropHeight) / 2, texture.width, cropHeight), new Vector2(0.5f, 0.5f));
                 kamcordImage.sprite = sprite;
-                ((Graphic)kamcordImage).color = Color.white;
-                ((Transform)((Graphic)kamcordImage).rectTransform).localScale = new Vector3(1f, -1f, 1f);
+                kamcordImage.color = Color.white;
+                kamcordImage.rectTransform.localScale = new Vector3(1f, -1f, 1f);
             }
         }
     }
