@@ -188,7 +188,7 @@ public class CarBoost : MonoBehaviour
             return;
         }
 
-        Explosion newExplosion = Instantiate(crashExplosion, transform.position, Quaternion.identity) as Explosion;
+        Explosion newExplosion = Instantiate(crashExplosion, transform.position, Quaternion.identity);
         newExplosion.transform.parent = transform;
     }
 }

@@ -136,9 +136,9 @@ public class CarEditorScenePowerUpEditor : MonoBehaviour {
         }
 
         // At most one anchor list per car model; saving again replaces it instead of appending.
-        var i2 = mSelected.anchorsForModels.FindIndex(l => l.modelId == anchorList.modelId);
-        if(i2 != -1) {
-            mSelected.anchorsForModels[i2] = anchorList;
+        var existingIndex = mSelected.anchorsForModels.FindIndex(l => l.modelId == anchorList.modelId);
+        if(existingIndex != -1) {
+            mSelected.anchorsForModels[existingIndex] = anchorList;
         }
         else {
             mSelected.anchorsForModels.Add(anchorList);

@@ -91,9 +91,8 @@ public class Explosion : MonoBehaviour
         float mass = body.mass;
         if (body.CompareTag(Tags.Player))
             mass *= playerDamageFact;
-        float expRadius = expRadiusSq;
         // Falloff is (r² - d²) / r²: radius 5, body 3 away gives (25 - 9) / 25 = 0.64.
-        float distFact = ((expRadiusSq - (body.position - pos).sqrMagnitude) / expRadius);
+        float distFact = ((expRadiusSq - (body.position - pos).sqrMagnitude) / expRadiusSq);
         if (distFact > 1f)
             distFact = 1f;
         else if (distFact < msMinDistFact)

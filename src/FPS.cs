@@ -175,7 +175,7 @@ public class FPS : MonoBehaviour
 
                         // With eight samples this picks index 4, the upper of the two middle
                         // values.
-                        float medianTime = FRAMETIMES2[FRAMETIMES2.Length / 2];
+                        float medianFps = FRAMETIMES2[FRAMETIMES2.Length / 2];
 
                         if (!Application.isEditor && qualityChangeLogicEnabled)
                         {
@@ -184,7 +184,7 @@ public class FPS : MonoBehaviour
                             {
                                 if (!GameSession.IsLegacyDevice())
                                 {
-                                    if (medianTime < lowerBound)
+                                    if (medianFps < lowerBound)
                                     {
                                         QualitySettings.DecreaseLevel();
 
@@ -194,7 +194,7 @@ public class FPS : MonoBehaviour
                                         increaseBlocked += increaseBlock;
                                         increaseBlock *= 2f;
                                     }
-                                    else if (medianTime > upperBound && increaseBlocked <= 0f)
+                                    else if (medianFps > upperBound && increaseBlocked <= 0f)
                                     {
                                         QualitySettings.IncreaseLevel();
                                         FRAMES_SINCE_START = 0;
