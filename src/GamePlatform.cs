@@ -11,9 +11,7 @@ public class GamePlatform
         // True whenever the bindings report a TV device.
         get
         {
-            var val = false;
-            val = BundleVersionBindings.IsDeviceTV;
-            return val;
+            return BundleVersionBindings.IsDeviceTV;
         }
     }
 
@@ -39,8 +37,7 @@ public class GamePlatform
         // Always false.
         get
         {
-            var val = false;
-            return val;
+            return false;
         }
     }
 
@@ -53,9 +50,7 @@ public class GamePlatform
         // Also follows the TV binding, so key input is assumed exactly on TV devices.
         get
         {
-            var val = false;
-            val = BundleVersionBindings.IsDeviceTV;
-            return val;
+            return BundleVersionBindings.IsDeviceTV;
         }
     }
 }
