@@ -325,7 +325,7 @@ public class GameSceneManager : MonoBehaviour
 
 			// Players with any recorded game time get m_StartLane. A total of zero gets
 			// m_TutorialStartLane.
-			int tutorialOffset = PlayerData.Instance.GameTime.TotalValue > 0 ? m_StartLane : m_TutorialStartLane;
+			int initialLane = PlayerData.Instance.GameTime.TotalValue > 0 ? m_StartLane : m_TutorialStartLane;
 
 			Dictionary<string, object> eventParams = new Dictionary<string, object>();
 
@@ -354,7 +354,7 @@ public class GameSceneManager : MonoBehaviour
 			playerCar.MakeActive();
 
 
-			autobahn.InitPlayerCar(playerCar.gameObject, m_StartPosition, tutorialOffset);
+			autobahn.InitPlayerCar(playerCar.gameObject, m_StartPosition, initialLane);
 
 			// Playing is entered only after InitPlayerCar, so start subscribers already see the
 			// car.
