@@ -184,11 +184,11 @@ public class Hackervan : MonoBehaviour
             {
                 // True only when the car in range differs from the one already marked, so the
                 // in-range cue fires once per new target.
-                bool timeToolow = (nextCar != mCarToHack) && (mNextHckPoss <= Time.time);
+                bool isNewTarget = (nextCar != mCarToHack) && (mNextHckPoss <= Time.time);
 
 
 
-                if (timeToolow && !cancelEffect.isPlaying && !inRangeEffect.isPlaying)
+                if (isNewTarget && !cancelEffect.isPlaying && !inRangeEffect.isPlaying)
                 {
                     inRangeEffect.Play();
                     mCarToHack = nextCar;
@@ -389,19 +389,19 @@ public class Hackervan : MonoBehaviour
                 // Nitro objects are cloned from BoostPrefab and parented to the new mesh so they
                 // move with it. The smoke keeps the prefab's local pose; audio and trail sit at
                 // the origin.
-                cB.nitroAudio = (AudioSource)Instantiate(boost.nitroAudio);
+                cB.nitroAudio = Instantiate(boost.nitroAudio);
                 cB.nitroAudio.transform.SetParent(mCar.meshTransform);
                 cB.nitroAudio.transform.localPosition = Vector3.zero;
                 cB.nitroAudio.transform.localRotation = Quaternion.identity;
 
                 Vector3 nPos = boost.nitroSmoke.transform.localPosition;
                 Quaternion nRot = boost.nitroSmoke.transform.localRotation;
-                cB.nitroSmoke = (ParticleSystem)Instantiate(boost.nitroSmoke);
+                cB.nitroSmoke = Instantiate(boost.nitroSmoke);
                 cB.nitroSmoke.transform.SetParent(mCar.meshTransform);
                 cB.nitroSmoke.transform.localPosition = nPos;
                 cB.nitroSmoke.transform.localRotation = nRot;
 
-                cB.nitroTrail = (GameObject)Instantiate(boost.nitroTrail);
+                cB.nitroTrail = Instantiate(boost.nitroTrail);
                 cB.nitroTrail.transform.SetParent(mCar.meshTransform);
                 cB.nitroTrail.transform.localPosition = Vector3.zero;
                 cB.nitroTrail.transform.localRotation = Quaternion.identity;
