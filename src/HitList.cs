@@ -78,8 +78,7 @@ public class HitList : MonoBehaviour
             HitListElement x = mList[i];
             if (x.carType == carType)
             {
-                HitListElement e = mList[i];
-                e.text.text = value.ToString();
+                x.text.text = value.ToString();
                 return;
             }
         }
@@ -95,21 +94,21 @@ public class HitList : MonoBehaviour
         text.text = value.ToString();
         Shadow shadow = text.gameObject.AddComponent<Shadow>();
         shadow.effectDistance = new Vector2(1.5f, -1.5f);
-        HitListElement e2;
-        e2.carType = carType;
-        e2.image = image;
-        e2.text = text;
-        int tmp = mList.Count / msItemsPerRow;
-        if (tmp < rows.Length)
+        HitListElement newElement;
+        newElement.carType = carType;
+        newElement.image = image;
+        newElement.text = text;
+        int rowIndex = mList.Count / msItemsPerRow;
+        if (rowIndex < rows.Length)
         {
-            go.transform.SetParent(rows[tmp].transform);
+            go.transform.SetParent(rows[rowIndex].transform);
         }
         else
         {
             Debug.LogError("ERROR: not enough rows");
         }
         go.transform.localPosition = new Vector3(go.transform.position.x, go.transform.position.y, 0);
-        mList.Add(e2);
+        mList.Add(newElement);
         go.transform.localScale = Vector3.one;
 
     }
@@ -126,8 +125,7 @@ public class HitList : MonoBehaviour
             PlayerCar.CrashedCar o = order[i];
             e.carType = o.type;
             e.image.sprite = FindSprite(order[i].type);
-            Text e2 = e.text;
-            e2.text = order[i].num.ToString();
+            e.text.text = order[i].num.ToString();
             mList[i] = e;
         }
     }
