@@ -335,8 +335,7 @@ public class PlayerCar : MonoBehaviour
 
   string GetCrashedCarString(CrashedCar[] lst)
   {
-    string s = ",";
-    return string.Join(s, lst.SelectMany((CrashedCar l) => new string[] { l.type, l.num.ToString() }).ToArray());
+    return string.Join(",", lst.SelectMany((CrashedCar l) => new string[] { l.type, l.num.ToString() }).ToArray());
   }
 
   PlayerValue GetBestCrashProperty()
@@ -361,8 +360,8 @@ public class PlayerCar : MonoBehaviour
     crashesTotal = 0;
     treeCrashed = false;
 
-    numWoodTrucks = (ELong)PlayerData.Instance.numWoodTrucks.Value;
-    numCarsUnderwater = (ELong)PlayerData.Instance.numCarsUnderwater.Value;
+    numWoodTrucks = PlayerData.Instance.numWoodTrucks.Value;
+    numCarsUnderwater = PlayerData.Instance.numCarsUnderwater.Value;
 
     foreach (WheelMeshController wmc in GetComponentsInChildren<WheelMeshController>()) wmc.enabled = false;
 
@@ -435,14 +434,14 @@ public class PlayerCar : MonoBehaviour
 
   public void UpdateStats()
   {
-    long s = PlayerData.Instance.Best.ValueLong;
+    long best = PlayerData.Instance.Best.ValueLong;
     // Distance score is truncated to whole units before comparing with the best.
-    long d = (long)mCar.ScoredBahnPosition;
-    if (d > s)
+    long distance = (long)mCar.ScoredBahnPosition;
+    if (distance > best)
     {
-      PlayerData.Instance.Best.Value = d;
+      PlayerData.Instance.Best.Value = distance;
     }
-    PlayerData.Instance.Total.AddAmount(d);
+    PlayerData.Instance.Total.AddAmount(distance);
     PlayerData.Instance.ConesCollected.Value = conesCollected;
   }
 
@@ -813,17 +812,17 @@ public class PlayerCar : MonoBehaviour
             "car", modelName,
             "coins", coinsCollected.ToString());
 
-          PlayerValue b = GetBestCrashProperty();
-          long d = (long)damageCaused.Value;
+          PlayerValue bestCrash = GetBestCrashProperty();
+          long damage = (long)damageCaused.Value;
 
-          if (d > b.Value)
+          if (damage > bestCrash.Value)
           {
-            b.Value = d;
+            bestCrash.Value = damage;
           }
 
-          SocialManager.Instance.ReportScore("best", d);
+          SocialManager.Instance.ReportScore("best", damage);
 
-          PlayerData.Instance.TotalCrashValue.AddAmount(d);
+          PlayerData.Instance.TotalCrashValue.AddAmount(damage);
           float trc = PlayerData.Instance.TotalCrashValue.TotalValue;
 
           PlayerData.Instance.numWoodTrucks.Value = (long)numWoodTrucks;
