@@ -88,7 +88,7 @@ public class Pickup : MonoBehaviour {
 		if (mHasExploded) {
 			return;
 		}
-		Explosion newExplosion = (Explosion)Instantiate(crashExplosion, transform.position, Quaternion.identity);
+		Explosion newExplosion = Instantiate(crashExplosion, transform.position, Quaternion.identity);
 		newExplosion.transform.parent = this.transform;
 		mHasExploded = true;
 	}

@@ -14,8 +14,8 @@ public class PlayerBalanceLabel : MonoBehaviour {
 	//  Public Methods  ///////////////////////////////////////////////////////
 
 	void Start() {
-		PlayerData.Instance.GetBalance(key).Subscribe(val => {
-			mNewValue = val;
+		PlayerData.Instance.GetBalance(key).Subscribe(balance => {
+			mNewValue = balance;
 		}).AddTo(this);
 	}
 
