@@ -328,10 +328,10 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
         if (!mTruckHack)
         {
             mCar.BahnPosition = mCarToHack.BahnPosition;
-            Transform transform = GameObject.Instantiate(mCarToHack.meshTransform);
+            Transform meshCopy = GameObject.Instantiate(mCarToHack.meshTransform);
             if (mCarToHack.shadow != null)
             {
-                mCar.shadow = transform.FindChild(mCarToHack.shadow.name);
+                mCar.shadow = meshCopy.FindChild(mCarToHack.shadow.name);
             }
             GameObject.Destroy(mCar.meshTransform.gameObject);
             GameObject.Destroy(mCar.body.gameObject);
@@ -347,7 +347,7 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
             {
                 mCar.wheelMeshes = mCarToHack.wheelMeshes;
             }
-            mCar.meshTransform = transform;
+            mCar.meshTransform = meshCopy;
             mCar.carInfo = tmpCar.carInfo;
             mCar.body = tmpCar.body;
             mCar.body.transform.parent = mCar.transform;
@@ -384,9 +384,9 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
             // Truck path: only the tractor becomes the player's car. The copy's trailer and hanger
             // are cut loose as free rigidbodies.
             mCar.BahnPosition = mCarToHack.BahnPosition;
-            Transform transform = GameObject.Instantiate(mCarToHack.meshTransform);
-            Transform transform2 = transform.FindChild("TractorMesh");
-            mCar.shadow = transform.FindChild(mCarToHack.shadow.name);
+            Transform meshCopy = GameObject.Instantiate(mCarToHack.meshTransform);
+            Transform tractorMesh = meshCopy.FindChild("TractorMesh");
+            mCar.shadow = meshCopy.FindChild(mCarToHack.shadow.name);
             GameObject.Destroy(mCar.meshTransform.gameObject);
             GameObject.Destroy(mCar.body.gameObject);
             GameObject.Destroy(mCar.wheels.gameObject);
@@ -402,7 +402,7 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
                 Debug.Log("No Truck coomponent on Truck Object");
                 return;
             }
-            mCar.meshTransform = transform2;
+            mCar.meshTransform = tractorMesh;
             mCar.body = truck.tractorColliders;
             mCar.body.transform.parent = mCar.transform;
             mCar.body.transform.localPosition = new Vector3(0, 1.96f, -3.5f);
@@ -426,7 +426,7 @@ public class  PowerUpHijack : MonoBehaviour, IPowerUp
             mCar.bodyProperties.drag = truck.tractor.drag;
             mCar.bodyProperties.angularDrag = truck.tractor.angularDrag;;
             StartCoroutine(WaitAndStartBody());
-            StartCoroutine(WaitAndDoTracktorHackStuff(transform));
+            StartCoroutine(WaitAndDoTracktorHackStuff(meshCopy));
 
             // The freed trailer keeps 90% of the player's velocity. It sits on layer 0 tagged
             // Decor for one second, then is tagged Car again.
