@@ -184,7 +184,7 @@ public class PowerUpBoost : MonoBehaviour , IPowerUp
 		if(crashExplosion == null || !mNitroActive)
 			return;
 
-		Explosion newExplosion = Instantiate(crashExplosion, transform.position, Quaternion.identity) as Explosion;
+		Explosion newExplosion = Instantiate(crashExplosion, transform.position, Quaternion.identity);
 		newExplosion.transform.parent = transform;
 	}
 

@@ -52,7 +52,7 @@ public class PowerUpExplosive : MonoBehaviour, IPowerUp {
 		if(crashExplosion == null)
 			return;
 		
-		Explosion newExplosion = Instantiate(crashExplosion, transform.position, Quaternion.identity) as Explosion;
+		Explosion newExplosion = Instantiate(crashExplosion, transform.position, Quaternion.identity);
 		newExplosion.transform.parent = transform;
 	}
 	
