@@ -20,9 +20,7 @@ public class PowerUpCollection : ScriptableObject
 
 	public PowerUpInfo GetObject(string name)
 	{
-		PowerUpInfo prefab = FindObject(name);
-		
-		return prefab;
+		return FindObject(name);
 	}
 	
 	/// <summary>
