@@ -67,11 +67,11 @@ public class PlayerHUD_uGUI : MonoBehaviour
 						if(multiplicatorThing != null)
 						{
 							float spacing = 0.1f;
-							int sectionssss = 10;
+							int sections = 10;
 							// Fraction of the current 0.1 step, snapped to tenths: 2.37 gives
 							// 0.07/0.1 = 0.7 fill.
 							float mod = Mathf.Repeat(val.DamageMultiplicator, spacing)/spacing;
-							mod = Mathf.Floor(mod*sectionssss)/sectionssss;
+							mod = Mathf.Floor(mod*sections)/sections;
 							multiplicatorThing.fillAmount = mod;
 						}
 					})
