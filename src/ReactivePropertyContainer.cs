@@ -346,15 +346,15 @@ public abstract class ReactivePropertyContainer<T> : ScriptableObject, IProperty
 	
 	public void RemoveFromSet(string key, string value)
 	{
-		var array = GetStringArrayProperty(key);
-		if (array.Value != null)
+		var arrayProp = GetStringArrayProperty(key);
+		if (arrayProp.Value != null)
 		{
-			var valueAsList = new List<string>(array.Value);
+			var valueAsList = new List<string>(arrayProp.Value);
 			if (valueAsList.Remove(value))
 			{
 				// Only the first matching entry is removed, and the property is only reassigned
 				// when something was removed.
-				array.Value = valueAsList.ToArray();
+				arrayProp.Value = valueAsList.ToArray();
 			}
 		}
 	}
