@@ -22,12 +22,9 @@ namespace Solvaro
         {
             get
             {
-                var instance = msActive; 
                 // Skips null values and completes with the first non-null manager, possibly the
                 // current one.
-                var observableVal = Observable.Where<SceneManager>((IObservable<SceneManager>) instance, z => z != null);
-                var observableValue = Observable.First<SceneManager>(observableVal);
-                return observableValue;
+                return Observable.First<SceneManager>(Observable.Where<SceneManager>(msActive, z => z != null));
             }
         }
 
