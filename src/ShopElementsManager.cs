@@ -47,7 +47,7 @@ public class ShopElementsManager : MonoBehaviour {
         mUIButtons = new Button[mItems.Length]; 
 		for (int i = 0; i < mButtons.Length; i++)
 		{
-			ShopElement button = (ShopElement)Object.Instantiate(shopButton);
+			ShopElement button = Object.Instantiate(shopButton);
 			button.transform.SetParent(tr, false);
 			button.SetItem(mItems[i]);
 			button.gameObject.SetActive(true);

@@ -99,8 +99,7 @@ public class StorePanelItem : MonoBehaviour {
 					si.Bundle[0].Currency == GameGlobals.currencyKey;
 				if(isCoins) {
 					int coinAmount 	= si.Bundle[0].Amount;
-					var labelText		 	= string.Format(coinAmountFormatString, coinAmount);
-					label 			  	= labelText;
+					label 			  	= string.Format(coinAmountFormatString, coinAmount);
 					showIcon		  	= true;
 				}
 			} else {
