@@ -22,9 +22,9 @@ public class SimpleAnimation : MonoBehaviour {
 		curTime += Time.deltaTime;
 		// Length maps to pi: in Length seconds the object goes from From to To and back, then the
 		// sine carries it as far past From.
-		float val = curTime / Length * Mathf.PI;
+		float weight = curTime / Length * Mathf.PI;
 		
-		val = Mathf.Sin(val);
-		transform.localPosition = From * (1.0f - val) + To * val;
+		weight = Mathf.Sin(weight);
+		transform.localPosition = From * (1.0f - weight) + To * weight;
 	}
 }

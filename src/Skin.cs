@@ -75,10 +75,10 @@ public class Skin : MonoBehaviour {
 
         var dict = msActive.mTextureReplacementDict;
 
-        Texture val = null;
+        Texture replacement = null;
 
-        if(dict.TryGetValue(texture, out val)) {
-            return val;
+        if(dict.TryGetValue(texture, out replacement)) {
+            return replacement;
         }
         else {
             return texture;
@@ -90,11 +90,11 @@ public class Skin : MonoBehaviour {
             return false;
         }
         
-        Material val = null;
+        Material replacement = null;
         // Only the shared material is swapped, affecting every renderer sharing it; a null
         // sharedMaterial would throw as a dictionary key.
-        if(msActive.mMaterialReplacementDict.TryGetValue(renderer.sharedMaterial, out val)) {
-            renderer.sharedMaterial = val;
+        if(msActive.mMaterialReplacementDict.TryGetValue(renderer.sharedMaterial, out replacement)) {
+            renderer.sharedMaterial = replacement;
             return true;
         }
         else {
