@@ -55,7 +55,7 @@ public class Tank : MonoBehaviour
 
         // The muzzle effect is created once and parented to the car mesh so it follows the body;
         // each shot replays it.
-        mFireObject = Instantiate(smallExplosionWithSmoke, fireExitPoint.position, fireExitPoint.rotation) as GameObject;
+        mFireObject = Instantiate(smallExplosionWithSmoke, fireExitPoint.position, fireExitPoint.rotation);
         mFireObject.transform.parent = mPlayerCar.car.meshTransform;
         mFireLight = mFireObject.GetComponentInChildren<LightFlash>();
 
@@ -131,13 +131,13 @@ public class Tank : MonoBehaviour
 
         mReloadStatus = reloadTime;
 
-        var lp = fireOrigin.position;
+        var rayOrigin = fireOrigin.position;
         // The ray starts at a fixed world height, not at the muzzle's height.
-        lp.y = raycastHeight;
+        rayOrigin.y = raycastHeight;
 
 		// RaycastAll returns hits in no set order, so the nearest one not skipped below is found
 		// by scanning.
-		RaycastHit[] hits = Physics.RaycastAll(lp, fireExitPoint.TransformDirection(Vector3.forward));
+		RaycastHit[] hits = Physics.RaycastAll(rayOrigin, fireExitPoint.TransformDirection(Vector3.forward));
 
         var hit = new RaycastHit();
         var hitSomething = false;
@@ -181,8 +181,8 @@ public class Tank : MonoBehaviour
         {
             engineSmoke.SetActive(true);
             // Intensity 0.5 gives grey 0.25 at alpha 0.25; intensity 1 gives black at alpha 0.5.
-            var otherFactor = (1f - smokeIntensity) * 0.5f;
-            mSmokeMaterial.SetColor("_TintColor", new Color(otherFactor, otherFactor, otherFactor, smokeIntensity * 0.5f));
+            var grey = (1f - smokeIntensity) * 0.5f;
+            mSmokeMaterial.SetColor("_TintColor", new Color(grey, grey, grey, smokeIntensity * 0.5f));
         }
         else
         {
@@ -330,7 +330,7 @@ public class Tank : MonoBehaviour
         //If crashed fire explosion
         if (crashExplosion != null){
             // Parented so the explosion moves with the wreck.
-            var explosion = (Explosion)Instantiate(crashExplosion, transform.position, Quaternion.identity);
+            var explosion = Instantiate(crashExplosion, transform.position, Quaternion.identity);
             explosion.transform.parent = transform;
         }
     }
