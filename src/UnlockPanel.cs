@@ -38,7 +38,7 @@ public class UnlockPanel : MonoBehaviour
         // Copies are made from the first slot while it is still inactive, so they also start
         // inactive until an item is assigned.
         for(int i = 1; i<itemsPerPage; ++i) {
-            var item  = (UnlockPanelItem)Instantiate(mGridItems[0]);
+            var item  = Instantiate(mGridItems[0]);
             item.transform.SetParent(grid, false);
 
             mGridItems[i] = item;

@@ -66,7 +66,7 @@ public class WaterController : MonoBehaviour
         }
         if (ripple == null)
         {
-            ripple = (ParticleEmitter)Instantiate(ripplePrefab, transform);
+            ripple = Instantiate(ripplePrefab, transform);
             mRipples.Add(ripple);
         }
         ripple.gameObject.SetActive(true);

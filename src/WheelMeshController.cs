@@ -103,7 +103,7 @@ public class WheelMeshController : MonoBehaviour
 			mWheelMesh = null;
 		}
 		
-		WheelMesh wheelMesh = (WheelMesh)Object.Instantiate(newWheelMesh);
+		WheelMesh wheelMesh = Object.Instantiate(newWheelMesh);
 		mWheelMesh = wheelMesh.gameObject;
 		wheelMesh.transform.SetParent(transform, false);
 		
