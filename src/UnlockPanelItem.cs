@@ -13,7 +13,7 @@ public class UnlockPanelItem : MonoBehaviour
 
     void Awake() {
         // Null never counts as selected, so empty slots are never shown as selected.
-        selected            = item.CombineLatest(panel.SelectedItemAsObservable, (id, selectedId) => selectedId != null && id == selectedId);
+        selected            = item.CombineLatest(panel.SelectedItemAsObservable, (slotItem, selectedItem) => selectedItem != null && slotItem == selectedItem);
     }
 
     public void MakeActive()
