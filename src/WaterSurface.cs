@@ -88,16 +88,16 @@ public class WaterSurface : MonoBehaviour
 		
 		if(!mActivated)
 		{
-			Transform carRoot = part.transform.parent;
+			Transform tileRoot = part.transform.parent;
 			
 			// Walks up to the ancestor tagged as terrain root so the surface travels with that
 			// tile.
-			while(carRoot != null && !carRoot.CompareTag(TerrainPart.RootTag))
-				carRoot = carRoot.parent;
+			while(tileRoot != null && !tileRoot.CompareTag(TerrainPart.RootTag))
+				tileRoot = tileRoot.parent;
 		
-			if(carRoot != null && transform.parent != carRoot)
+			if(tileRoot != null && transform.parent != tileRoot)
 			{
-				transform.parent = carRoot;
+				transform.parent = tileRoot;
 				transform.localPosition = mOriginalLocalPos;
 				transform.localRotation = mOriginalLocalRot;
 			}
@@ -250,22 +250,22 @@ public class WaterSurface : MonoBehaviour
 
 	void FixedUpdate() 
 	{
-		Rigidbody ountilBody = null;
+		Rigidbody runBody = null;
 		
 		int start = 0, i, iEnd, colCount = mColliders.Count;
 		
 		// Runs one step past the end so the last body's run is also processed.
 		for(i = 0, iEnd = colCount; i <= iEnd; ++i)
 		{
-			if(i == iEnd || mColliders[i].body != ountilBody)
+			if(i == iEnd || mColliders[i].body != runBody)
 			{
 				// we've reached another body, so lets update the previous one or cleanup...
 
-				if(ountilBody != null)
+				if(runBody != null)
 				{	
 					// we've reached another body, so enclosure for previous body is over. process the previous one.
 					
-					if(!UpdateBody(ountilBody, start, i - 1))
+					if(!UpdateBody(runBody, start, i - 1))
 					{
 						// A body fully out of the water is dropped with all its entries, the loop
 						// bounds shrink to match, and i steps back to where the next body now starts.
@@ -280,7 +280,7 @@ public class WaterSurface : MonoBehaviour
 					// start a new enclosure for the collider, but prepare to update the prevous one first...
 					
 					start = i;
-					ountilBody = mColliders[i].body;
+					runBody = mColliders[i].body;
 				}
 			}
 		}
@@ -316,14 +316,10 @@ public class WaterSurface : MonoBehaviour
 		
 		bool sleeping = body.IsSleeping();
 
-		float linearSqVel = 0, angularSqVel = 0;
-
-		bool pieceNotMoving = true;
+		float linearSqVel 	= body.velocity.sqrMagnitude;
+		float angularSqVel 	= body.angularVelocity.sqrMagnitude;
 		
-		linearSqVel 	= body.velocity.sqrMagnitude;
-		angularSqVel 	= body.angularVelocity.sqrMagnitude;
-		
-		pieceNotMoving = 	linearSqVel 	< ksRippleLinearVelThreshold 	* ksRippleLinearVelThreshold 
+		bool pieceNotMoving = 	linearSqVel 	< ksRippleLinearVelThreshold 	* ksRippleLinearVelThreshold 
 						&&	angularSqVel 	< ksRippleAngularVelThreshold 	* ksRippleAngularVelThreshold;
 		
 		for(int i = startIdx; i <= endIdx; ++i)
@@ -444,14 +440,14 @@ public class WaterSurface : MonoBehaviour
 		float angularDragCoefficient 	= 5f;
 
 		// Drag scales with mass so heavy and light bodies slow alike; coefficient 5 per second.
-		Vector3 velocity 		= body.velocity * (-dragCoefficient * body.mass);
-		Vector3 angularVelocity 	= body.angularVelocity * (-angularDragCoefficient * body.mass);
+		Vector3 dragForce 		= body.velocity * (-dragCoefficient * body.mass);
+		Vector3 dragTorque 	= body.angularVelocity * (-angularDragCoefficient * body.mass);
 
-		body.AddTorque(angularVelocity);
+		body.AddTorque(dragTorque);
 
 		if(allBelow) 
 		{
-			body.AddForce(velocity);
+			body.AddForce(dragForce);
 		}
 		else if(totalVolume > 0)
 		{
@@ -479,7 +475,7 @@ public class WaterSurface : MonoBehaviour
 
 					float fact = intersectionVolume / totalVolume;
 
-					body.AddForceAtPosition(velocity * fact, colBounds.center);
+					body.AddForceAtPosition(dragForce * fact, colBounds.center);
 				}
 			}
 		}
