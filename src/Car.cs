@@ -710,7 +710,7 @@ public class Car : MonoBehaviour
 	/// <summary>
 	/// Brakes this frame; afterwards the car speeds up to its lane speed again.
 	/// </summary>
-	public void Break()
+	public void Brake()
 	{
 		mBrake = true;
 	}

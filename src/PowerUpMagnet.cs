@@ -51,7 +51,7 @@ public class PowerUpMagnet : MonoBehaviour, IPowerUp
                             }
                             else
                             {
-                                nextCar.Break();
+                                nextCar.Brake();
                             }
                         }
 
@@ -68,7 +68,7 @@ public class PowerUpMagnet : MonoBehaviour, IPowerUp
                         // part is open or the player is below lane -1.
                         if (nextCar != null && nextCar.BahnPosition - nextCar.length * 0.5f < c.BahnPosition + c.length + 120.0f && !nextCar.HasCrashed)
                         {
-                            nextCar.Break();
+                            nextCar.Brake();
                         }
                         if (nextCar != null && nextCar.BahnPosition - nextCar.length * 0.5f < c.BahnPosition + c.length + 25.0f && !nextCar.HasCrashed && nextCar.GetComponent<Truck>() == null && nextCar.GetComponent<Pickup>() == null)
                         {
