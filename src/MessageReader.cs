@@ -17,7 +17,7 @@ public class MessageReader
 
   private int _MoveAlong(int size)
   {
-    int tmp = mOffset;
+    int start = mOffset;
     // mLength is an absolute end position: the clamped offset + length from SetBuffer.
     mOffset = (mOffset + size);
 
@@ -26,7 +26,7 @@ public class MessageReader
       throw new System.IO.EndOfStreamException();
     }
 
-    return tmp;
+    return start;
   }
 
   public void SetBuffer(byte[] buffer, int offset, int length)

@@ -32,7 +32,7 @@ public class MessageWriter
 
   private int _MoveAlong(int size)
   {
-    int tmp = mOffset;
+    int start = mOffset;
     mOffset = (mOffset + size);
 
     if (mBuffer == null || mOffset > mLength)
@@ -40,7 +40,7 @@ public class MessageWriter
       throw new System.IO.EndOfStreamException();
     }
 
-    return tmp;
+    return start;
   }
 
   public int Offset
