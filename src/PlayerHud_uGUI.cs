@@ -46,17 +46,17 @@ public class PlayerHUD_uGUI : MonoBehaviour
 	{
 		// Nested subscriptions are tied to this object only, so a later player car adds a new set
 		// without disposing the earlier car's.
-		GameSceneManager.Active.playerCar.Where(val => (val != null)).Subscribe(val =>
+		GameSceneManager.Active.playerCar.Where(playerCar => (playerCar != null)).Subscribe(playerCar =>
 			{
-				val.damageCaused.Where(_ => scoreLabel != null).Subscribe(vall=>
+				playerCar.damageCaused.Where(_ => scoreLabel != null).Subscribe(_=>
 					{
-						scoreLabel.text = string.Format(damageFormatString, val.damageCaused.Value);
+						scoreLabel.text = string.Format(damageFormatString, playerCar.damageCaused.Value);
 					})
 					.AddTo(this);
 
-				val.car.ScoredBahnPos.Where(_ => multiplicatorLabel != null).Subscribe(_=>
+				playerCar.car.ScoredBahnPos.Where(_ => multiplicatorLabel != null).Subscribe(_=>
 					{
-						float mult = val.DamageMultiplicator;
+						float mult = playerCar.DamageMultiplicator;
 						if(multiplicatorThing != null)
 						{
 							// With a fill image present the label shows whole tenths, e.g. 2.37
@@ -70,28 +70,27 @@ public class PlayerHUD_uGUI : MonoBehaviour
 							int sections = 10;
 							// Fraction of the current 0.1 step, snapped to tenths: 2.37 gives
 							// 0.07/0.1 = 0.7 fill.
-							float mod = Mathf.Repeat(val.DamageMultiplicator, spacing)/spacing;
+							float mod = Mathf.Repeat(playerCar.DamageMultiplicator, spacing)/spacing;
 							mod = Mathf.Floor(mod*sections)/sections;
 							multiplicatorThing.fillAmount = mod;
 						}
 					})
 					.AddTo(this);
 
-				PlayerData.Instance.Dynamite.Total.Where(_ => dynamiteLabel != null && dynamiteButton != null).Subscribe(vall=>
+				PlayerData.Instance.Dynamite.Total.Where(_ => dynamiteLabel != null && dynamiteButton != null).Subscribe(dynamite=>
 					{
-						dynamiteLabel.text = vall.ToString();
-						dynamiteButton.SetActive(vall > 0);
+						dynamiteLabel.text = dynamite.ToString();
+						dynamiteButton.SetActive(dynamite > 0);
 					})
 					.AddTo(this);
 
-				val.coinsCollectedRProp.Where(_ => coinsLabel != null).Subscribe(vall =>
+				playerCar.coinsCollectedRProp.Where(_ => coinsLabel != null).Subscribe(coins =>
 					{
-						coinsLabel.text = vall.ToString();
+						coinsLabel.text = coins.ToString();
 					})
 					.AddTo(this);
 
-				val.car.HasCrashedRP.Where(_ => actionButton != null && dynamiteButton != null)
-					.Select(x => x)
+				playerCar.car.HasCrashedRP.Where(_ => actionButton != null && dynamiteButton != null)
 					.Subscribe(_ => 
 					{
 						actionButton.SetActive(false);
@@ -99,23 +98,23 @@ public class PlayerHUD_uGUI : MonoBehaviour
 					})
 					.AddTo(this);
 				
-				val.hasAction.Where(_ => dynamiteButton != null && actionButton != null).Subscribe(vall =>
+				playerCar.hasAction.Where(_ => dynamiteButton != null && actionButton != null).Subscribe(hasAction =>
 					{
 						// The action button yields to the dynamite button and stays hidden after a
 						// crash, off the road or on TV.
-						actionButton.SetActive(!dynamiteButton.activeSelf && (val.car.Autobahn != null) && vall == true && val.car.HasCrashed == false && !GamePlatform.IsTV);						
+						actionButton.SetActive(!dynamiteButton.activeSelf && (playerCar.car.Autobahn != null) && hasAction == true && playerCar.car.HasCrashed == false && !GamePlatform.IsTV);						
 					})
 					.AddTo(this);
 
-				val.car.BahnPos.Where(_ => SoundIceButton != null).Subscribe(vall=>
+				playerCar.car.BahnPos.Where(_ => SoundIceButton != null).Subscribe(bahnPos=>
 					{
-						SoundIceButton.SetActive(GameSceneManager.GameStarted && vall > 0 && !GameSettings.Muted && val.car.HasCrashed == false && val.GetComponent<IceTruck>() != null && !GamePlatform.IsTV);
+						SoundIceButton.SetActive(GameSceneManager.GameStarted && bahnPos > 0 && !GameSettings.Muted && playerCar.car.HasCrashed == false && playerCar.GetComponent<IceTruck>() != null && !GamePlatform.IsTV);
 					})
 					.AddTo(this);
 
 				// Fires only when the scored position flips between zero and positive, not on
 				// every scored step.
-				val.car.ScoredBahnPos.Where(_ => playerHUDInGame != null && playerHUDCanvasGroup != null).Select(x => x > 0).DistinctUntilChanged().Subscribe(_=>
+				playerCar.car.ScoredBahnPos.Where(_ => playerHUDInGame != null && playerHUDCanvasGroup != null).Select(x => x > 0).DistinctUntilChanged().Subscribe(_=>
 					{
 						if(GameSceneManager.GameStarted)
 						{
@@ -124,11 +123,11 @@ public class PlayerHUD_uGUI : MonoBehaviour
 							playerHUDCanvasGroup.interactable = true;
 						}
 
-						bool hasPickup = val.GetComponent<Pickup>() != null;
+						bool hasPickup = playerCar.GetComponent<Pickup>() != null;
 						if (dynamiteButton != null)
 							dynamiteButton.SetActive(hasPickup);
 						if (actionButton != null)
-							actionButton.SetActive(val.hasAction.Value && !GamePlatform.IsTV && !hasPickup);
+							actionButton.SetActive(playerCar.hasAction.Value && !GamePlatform.IsTV && !hasPickup);
 					})
 					.AddTo(this);
 			})
