@@ -32,9 +32,6 @@ public class MaterialLayers : MonoBehaviour {
 		public List<Material> materials = new List<Material>();
 		public List<MeshLink> meshes = new List<MeshLink>();
 
-		[NonSerialized]
-		private Material[][] mMaterialsCache;
-		
 		public Layer(string name, IEnumerable<Material> materials = null, IEnumerable<MeshLink> meshes = null) {
 			this.name = name;
 			if (materials != null) {
@@ -45,27 +42,12 @@ public class MaterialLayers : MonoBehaviour {
 			}
 		}
 
-		public void PrepareCache(bool fillMaterials = false) {
-			// The cache is rebuilt whenever the mesh count changes, so links added after Awake are
-			// still covered.
-			if (mMaterialsCache == null || meshes.Count != mMaterialsCache.Length) {
-				mMaterialsCache = new Material[meshes.Count][];
-				if (fillMaterials) {
-					for (int i = 0; i < mMaterialsCache.Length; i++) {
-						// Taken once at Awake.
-						mMaterialsCache[i] = meshes[i].meshRenderer.sharedMaterials;
-					}
-				}
-			}
-		}
-
 		public void ApplyMaterial(int matIndex) {
 			Material mat = materials[matIndex];
 			ApplyMaterial(mat);
 		}
 		
 		public void ApplyMaterial(Material material) {
-			PrepareCache();
 			for (int i = 0; i < meshes.Count; i++) {
 				MeshLink meshLink = meshes[i];
 				MeshRenderer renderer = meshLink.meshRenderer;
@@ -86,12 +68,6 @@ public class MaterialLayers : MonoBehaviour {
 
 	[SerializeField]
 	private List<Layer> m_Layers = new List<Layer>();
-	
-	void Awake() {
-		for (int i = 0; i < m_Layers.Count; i++) {
-			m_Layers[i].PrepareCache(true);
-		}
-	}
 	
 	/// <summary>
 	/// Add layer
